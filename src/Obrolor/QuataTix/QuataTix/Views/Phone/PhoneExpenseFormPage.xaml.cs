@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace QuataTix.Views.Phone
+{
+    public partial class PhoneExpenseFormPage : ContentPage
+    {
+    }
+}

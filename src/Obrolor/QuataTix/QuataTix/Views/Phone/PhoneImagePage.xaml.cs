@@ -1,0 +1,35 @@
+using System;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using System.IO;
+using System.Runtime.CompilerServices;
+
+namespace QuataTix.Views.Phone
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class PhoneImagePage : ContentPage
+    {
+        public PhoneImagePage()
+        {
+            InitializeComponent();
+        }
+
+        public PhoneImagePage(byte[] receiptFile)
+        {
+            InitializeComponent();
+            MemoryStream memoryStream = new MemoryStream(receiptFile);
+
+            image.Source = ImageSource.FromStream(() => memoryStream);
+        }
+
+        public PhoneImagePage(string url)
+        {
+            InitializeComponent();
+            UriImageSource uriImageSource = new UriImageSource();
+            uriImageSource.CachingEnabled = false;
+            uriImageSource.Uri = new Uri(url);
+            image.Source = null;
+            image.Source = uriImageSource;
+        }
+    }
+}

@@ -1,0 +1,4 @@
+public interface ILocationService
+{
+    void CreateGps(bool isManual = false);
+}
