@@ -1,3 +1,5 @@
+using System;
+
 namespace QuataTix.Services
 {
     class Constants
@@ -14,17 +16,24 @@ namespace QuataTix.Services
 
         public static string GenerateApiUrl(string environment)
         {
-            return string.Format(API_URL, environment);
+            return string.Format(ServerUrl("api/") ?? API_URL, environment);
         }
 
         public static string GenerateSignalrUrl(string environment)
         {
-            return string.Format(SIGNALR_URL, environment);
+            return string.Format(ServerUrl("chatHub") ?? SIGNALR_URL, environment);
         }
 
         public static string GenerateFileUploadsUrl(string environment)
         {
-            return string.Format(FILE_UPLOADS_URL, environment);
+            return string.Format(ServerUrl("uploads/") ?? FILE_UPLOADS_URL, environment);
+        }
+
+        // The QUATATIX_SERVER setting (e.g. http://127.0.0.1:5080) points every URL at that server: {server}/{environment}/...
+        private static string ServerUrl(string path)
+        {
+            var server = Environment.GetEnvironmentVariable("QUATATIX_SERVER");
+            return string.IsNullOrEmpty(server) ? null : server.TrimEnd('/') + "/{0}/" + path;
         }
 
         public static bool IsDebug()

@@ -9,7 +9,6 @@ using QuataTix.Models;
 using QuataTix.Services;
 using QuataTix.Services.Auth;
 using Xamarin.Forms;
-using static QuataTix.Helpers.AppConstants;
 
 namespace QuataTix.ViewModels.Columns
 {

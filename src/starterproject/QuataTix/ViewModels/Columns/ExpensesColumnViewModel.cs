@@ -11,7 +11,6 @@ using QuataTix.Helpers;
 using QuataTix.Models;
 using QuataTix.Services;
 using QuataTix.Services.Auth;
-using QuataTix.Services.Cache;
 using Xamarin.Forms;
 
 namespace QuataTix.ViewModels.Columns

@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Windows.Input;
-using Rg.Plugins.Popup.Extensions;
 using QuataTix.Services.Auth;
 using Xamarin.Forms;
 using SelectionRange = Syncfusion.SfCalendar.XForms.SelectionRange;

@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Windows.Input;
-using Rg.Plugins.Popup.Extensions;
 using QuataTix.Services.Auth;
 using Xamarin.Forms;
 

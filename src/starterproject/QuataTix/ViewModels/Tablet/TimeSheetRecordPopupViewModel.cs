@@ -1,6 +1,5 @@
 using System.Collections.ObjectModel;
 using System.ComponentModel;
-using Rg.Plugins.Popup.Extensions;
 using Xamarin.Forms;
 
 

@@ -1,0 +1,65 @@
+using System;
+using System.IO;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
+using QuataTix.Host;
+using QuataTix.Server;
+using Xunit;
+
+namespace QuataTix.Tests
+{
+    // The app's tests share the stand-ins' static state (Application.Current, the popup stack...), so they run one by one.
+    [CollectionDefinition("app", DisableParallelization = true)]
+    public class AppCollection
+    {
+    }
+
+    // Each test: a fresh server stand-in on a free loopback port (QUATATIX_SERVER points at it) and a fresh database
+    // folder for the app; Start() starts App on the host's phone as the host does.
+    [Collection("app")]
+    public abstract class AppTest : IDisposable
+    {
+        readonly string dataHome = Path.Combine(Path.GetTempPath(), "quatatix-tests", Guid.NewGuid().ToString("N"));
+        readonly WebApplication server;
+
+        protected AppTest()
+        {
+            server = ServerHost.Create(new[] { "--urls", "http://127.0.0.1:0" });
+            server.StartAsync().GetAwaiter().GetResult();
+            Store = server.Services.GetRequiredService<Store>();
+            Environment.SetEnvironmentVariable("QUATATIX_SERVER", ServerHost.BaseAddress(server));
+            Directory.CreateDirectory(dataHome);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataHome);
+        }
+
+        protected Store Store { get; }
+        protected Phone Phone { get; private set; }
+
+        protected Phone Start(string idiom = "tablet")
+        {
+            Phone = Phone.Start(idiom);
+            return Phone;
+        }
+
+        // Starts the app and logs in through the log-in page.
+        protected Phone LogIn(string idiom = "tablet", string email = "worker@demo.example")
+        {
+            Start(idiom);
+            Phone.Do("type envEntry demo");
+            Phone.Do("type emailEntry " + email);
+            Phone.Do("type passwordEntry password1");
+            Phone.Do("tap loginBtn");
+            return Phone;
+        }
+
+        public void Dispose()
+        {
+            var errors = Phone?.Errors.Count ?? 0;
+            Phone?.Dispose();
+            server.StopAsync().GetAwaiter().GetResult();
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", null);
+            try { Directory.Delete(dataHome, true); } catch (IOException) { }
+            Assert.Equal(0, errors);
+        }
+    }
+}
