@@ -14,7 +14,10 @@ namespace QuataTix.Tests
         static UserModel SavedUser()
         {
             using (var db = new SQLiteConnection(SxAppConfig.DatabaseLocation))
+            {
+                db.CreateTable<UserModel>();
                 return db.Table<UserModel>().FirstOrDefault();
+            }
         }
 
         [Fact]
