@@ -7,6 +7,7 @@ using Xamarin.Forms.Xaml;
 using QuataTix.Helpers;
 using QuataTix.Services;
 using QuataTix.ViewModels;
+using QuataTix.Views;
 
 namespace QuataTix
 {
@@ -29,6 +30,8 @@ namespace QuataTix
             Directory.CreateDirectory(folder);
             SxAppConfig.DatabaseLocation = Path.Combine(folder, "QuataTix.db3");
             SxAppConfig.SetDeviceType();
+
+            MainPage = new NavigationPage(new LoginPage());
         }
     }
 }

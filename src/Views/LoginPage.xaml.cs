@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
-using Rg.Plugins.Popup.Extensions;
 using SQLite;
 
 using QuataTix.Models;

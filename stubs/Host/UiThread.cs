@@ -86,6 +86,8 @@ namespace QuataTix.Host
         // Runs work on the UI thread and waits for it; its exception comes back to the caller.
         public T Invoke<T>(Func<T> work)
         {
+            if (Thread.CurrentThread == thread)
+                return work();
             T result = default(T);
             Exception error = null;
             using (var done = new ManualResetEventSlim())

@@ -154,13 +154,25 @@ namespace Xamarin.Forms
                 SetValue(property, Convert(value, property.ReturnType));
                 return;
             }
-            var info = GetType().GetProperty(name);
+            var info = PropertyOf(GetType(), name);
             info.SetValue(this, Convert(value, info.PropertyType));
         }
 
         internal object GetNamedValue(string name, BindableProperty property)
         {
-            return property != null ? GetValue(property) : GetType().GetProperty(name).GetValue(this);
+            return property != null ? GetValue(property) : PropertyOf(GetType(), name).GetValue(this);
+        }
+
+        // The property of that name nearest to the type (a "new" property hides its base's).
+        internal static PropertyInfo PropertyOf(Type type, string name)
+        {
+            for (var t = type; t != null; t = t.BaseType)
+            {
+                var info = t.GetProperty(name, BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly);
+                if (info != null)
+                    return info;
+            }
+            return null;
         }
 
         static object Convert(object value, Type type)
@@ -244,7 +256,7 @@ namespace Xamarin.Forms
                     notifying.PropertyChanged += OnSourceChanged;
                     observed.Add(notifying);
                 }
-                var info = current.GetType().GetProperty(parts[i]);
+                var info = BindableObject.PropertyOf(current.GetType(), parts[i]);
                 current = info?.GetValue(current);
             }
             if (EffectiveMode == BindingMode.OneWayToSource || current == null && parts.Length > 0 && !PathComplete())
@@ -260,7 +272,7 @@ namespace Xamarin.Forms
             var parts = Parts;
             for (int i = 0; i < parts.Length - 1; i++)
             {
-                current = current?.GetType().GetProperty(parts[i])?.GetValue(current);
+                current = (current == null ? null : BindableObject.PropertyOf(current.GetType(), parts[i])?.GetValue(current));
                 if (current == null)
                     return false;
             }
@@ -283,8 +295,8 @@ namespace Xamarin.Forms
                 return;
             object current = root;
             for (int i = 0; i < parts.Length - 1 && current != null; i++)
-                current = current.GetType().GetProperty(parts[i])?.GetValue(current);
-            var info = current?.GetType().GetProperty(parts[parts.Length - 1]);
+                current = BindableObject.PropertyOf(current.GetType(), parts[i])?.GetValue(current);
+            var info = (current == null ? null : BindableObject.PropertyOf(current.GetType(), parts[parts.Length - 1]));
             if (info == null || !info.CanWrite)
                 return;
             info.SetValue(current, Target.GetNamedValue(TargetName, TargetProperty));

@@ -237,7 +237,7 @@ namespace Xamarin.Forms.Xaml
                 return;
             }
             var property = BindableProperty.Find(type, local);
-            var clr = type.GetProperty(local);
+            var clr = BindableObject.PropertyOf(type, local);
             if (local == "TargetType" && clr != null && !clr.CanWrite)
                 return; // given to the constructor
             if (property == null && clr == null)
@@ -249,7 +249,7 @@ namespace Xamarin.Forms.Xaml
         {
             var type = setterTargets.Peek();
             return BindableProperty.Find(type, name)
-                ?? BindableProperty.Create(name, type.GetProperty(name)?.PropertyType ?? typeof(object), type);
+                ?? BindableProperty.Create(name, BindableObject.PropertyOf(type, name)?.PropertyType ?? typeof(object), type);
         }
 
         void SetValue(object target, string name, BindableProperty property, string text, Type type, XElement context)
@@ -296,7 +296,7 @@ namespace Xamarin.Forms.Xaml
             if (property != null)
                 ((BindableObject)target).SetValue(property, value);
             else
-                target.GetType().GetProperty(name).SetValue(target, value);
+                BindableObject.PropertyOf(target.GetType(), name).SetValue(target, value);
         }
 
         static Tuple<string, Dictionary<string, string>> ParseMarkup(string text)
@@ -333,7 +333,7 @@ namespace Xamarin.Forms.Xaml
             var dot = member.LastIndexOf('.');
             var type = ResolveType(TypeName(member.Substring(0, dot), context), null);
             var name = member.Substring(dot + 1);
-            return (object)type.GetField(name)?.GetValue(null) ?? type.GetProperty(name).GetValue(null);
+            return (object)type.GetField(name)?.GetValue(null) ?? BindableObject.PropertyOf(type, name).GetValue(null);
         }
 
         object Convert(string text, Type type, XElement context = null)
@@ -391,7 +391,7 @@ namespace Xamarin.Forms.Xaml
             }
             var type = target.GetType();
             var property = BindableProperty.Find(type, name);
-            var clr = type.GetProperty(name) ?? throw new XamlParseException("No property " + name + " on " + type.Name);
+            var clr = BindableObject.PropertyOf(type, name) ?? throw new XamlParseException("No property " + name + " on " + type.Name);
             var current = clr.GetValue(target);
             if (current is ResourceDictionary dictionary)
             {
@@ -409,10 +409,10 @@ namespace Xamarin.Forms.Xaml
                 SetValue(target, name, property, element.Value.Trim(), clr.PropertyType, element);
                 return;
             }
-            if (current is IList list && !(children.Count == 1 && clr.PropertyType.IsAssignableFrom(ResolveType(children[0].Name, null))))
+            if (current is IEnumerable && !(current is string) && !(children.Count == 1 && clr.PropertyType.IsAssignableFrom(ResolveType(children[0].Name, null))))
             {
                 foreach (var child in children)
-                    list.Add(Create(child));
+                    TryAdd(current, Create(child));
                 return;
             }
             var value = Create(children[0]);
@@ -421,6 +421,19 @@ namespace Xamarin.Forms.Xaml
             if (target is Setter setter && name == "Value" && value is string text)
                 value = Convert(text, setter.Property.ReturnType, element);
             Assign(target, name, property, value);
+        }
+
+        // Adds to a collection (IList, or a generic one through its Add method).
+        static bool TryAdd(object collection, object value)
+        {
+            if (collection is IList list)
+            {
+                list.Add(value);
+                return true;
+            }
+            var add = collection?.GetType().GetMethods().FirstOrDefault(m => m.Name == "Add" && m.GetParameters().Length == 1 && m.GetParameters()[0].ParameterType.IsInstanceOfType(value));
+            add?.Invoke(collection, new[] { value });
+            return add != null;
         }
 
         void AddContent(object target, object value, XElement element)
@@ -441,13 +454,10 @@ namespace Xamarin.Forms.Xaml
             }
             var attribute = target.GetType().GetCustomAttributes(typeof(ContentPropertyAttribute), true).Cast<ContentPropertyAttribute>().FirstOrDefault()
                 ?? throw new XamlParseException(target.GetType().Name + " has no content property");
-            var clr = target.GetType().GetProperty(attribute.Name);
+            var clr = BindableObject.PropertyOf(target.GetType(), attribute.Name);
             var current = clr.GetValue(target);
-            if (current is IList collection && !clr.PropertyType.IsInstanceOfType(value))
-            {
-                collection.Add(value);
+            if (!clr.PropertyType.IsInstanceOfType(value) && TryAdd(current, value))
                 return;
-            }
             if (value is string s)
                 value = Convert(s, clr.PropertyType, element);
             Assign(target, attribute.Name, BindableProperty.Find(target.GetType(), attribute.Name), value);

@@ -30,6 +30,7 @@ namespace QuataTix.Tests
             Environment.SetEnvironmentVariable("QUATATIX_SERVER", ServerHost.BaseAddress(server));
             Directory.CreateDirectory(dataHome);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataHome);
+            QuataTix.Helpers.SxAppConfig.ActiveUser = null; // as in a newly started app
         }
 
         protected Store Store { get; }

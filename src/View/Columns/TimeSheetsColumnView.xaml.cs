@@ -7,7 +7,6 @@ using QuataTix.ViewModels;
 using QuataTix.ViewModels.Columns;
 using QuataTix.Views.Phone;
 using QuataTix.Views.Tablet;
-using Syncfusion.XForms.Border;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -2,7 +2,6 @@ using System;
 using Xamarin.Forms;
 using MR.Gestures;
 using QuataTix.ViewModels.Tablet;
-using QuataTix.ViewModels.Common;
 using Xamarin.Essentials;
 using Syncfusion.SfCalendar.XForms;
 using System.Windows.Input;

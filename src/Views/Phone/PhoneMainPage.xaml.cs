@@ -7,7 +7,6 @@ using Syncfusion.XForms.ComboBox;
 using Syncfusion.XForms.TabView;
 using QuataTix.Helpers;
 using QuataTix.Models.TimeSheets;
-using QuataTix.Models.User;
 using QuataTix.Services;
 using QuataTix.Services.Auth;
 using QuataTix.ViewModels.Phone;
@@ -29,6 +28,14 @@ namespace QuataTix.Views.Phone
 	public partial class PhoneMainPage : ContentPage
 	{
 		private string volumeIcon = "\ue812";
+		private PhoneMainPageViewModel _viewModel;
+		private DeviceConnectionService _deviceConnectionService;
+		private HubConnection _hubConnection;
+		private QuataTix.Assets.UIHelpers.NotificationGridTemplateContainer selectedNotification;
+		private IBackgroundWorker BackgroundWorker = App.Container.GetInstance<IBackgroundWorker>();
+		private ILocationService WorkerGps = App.Container.GetInstance<ILocationService>();
+		private double screenHeight;
+		private bool isLoadingMoreTimeSheets, isLoadingMoreNotifications, isLoadingMoreExpenses;
 		private Color fieldColor = (Color)Application.Current.Resources["formFieldGreen"];
 		private Color systemxSecondaryColor = (Color)Application.Current.Resources["systemxSecondaryColor"];
 		private Color disabledColor = (Color)Application.Current.Resources["disabledColor"];

@@ -6,7 +6,6 @@ using QuataTix.Models.Helpers;
 using QuataTix.Models.TimeSheets;
 using QuataTix.Services;
 using Syncfusion.XForms.Buttons;
-using Syncfusion.XForms.ImageEditor;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -18,7 +17,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Syncfusion.XForms.PopupLayout;
 using Syncfusion.SfCalendar.XForms;
-using Syncfusion.XForms.Graphics;
 
 namespace QuataTix.Views.Phone
 {

@@ -10,15 +10,26 @@ using Xamarin.Forms.Xaml;
 
 namespace QuataTix.Views.Tablet
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class TimeSheetSummaryPopupView : PopupPage
     {
-        public static TimeSheetSummaryPopupView rCreateTimeLogPopup = null;
-        public TimeSheetSummaryPopupView() : base()
-        {
-            this.InitializeComponent();
-            rCreateTimeLogPopup = this;
-        }
+        private PopupPage popupPage;
+        private Label title;
+        private MR.Gestures.Label xIcon;
+        private Label errorMessage;
+        private DatePicker dateEntry;
+        private SfTextInputLayout dateEntryLayout;
+        private SfButton locationOfficeBtn;
+        private SfButton locationHomeBtn;
+        private SfButton locationClientBtn;
+        private Label startTimeCheckMark;
+        private TimePicker startTimeEntry;
+        private SfButton checkInBtn;
+        private Label endTimeCheckMark;
+        private TimePicker endTimeEntry;
+        private SfButton checkOutBtn;
+        private Entry hoursEntry;
+        private Entry minutesEntry;
+        private SfButton createBtn;
 
         private void InitializeComponent()
         {

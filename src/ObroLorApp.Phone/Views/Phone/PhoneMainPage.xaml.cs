@@ -5,8 +5,6 @@ using Plugin.Media;
 using Plugin.Media.Abstractions;
 using SQLite;
 using QuataTix.Models;
-using QuataTix.Models.Clients;
-using QuataTix.Models.Projects;
 using QuataTix.Models.Workers;
 using QuataTix.Services;
 using System;
@@ -16,17 +14,19 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
-using QuataTix.Views.Timesheets;
-using QuataTix.Views.Notifications;
 using QuataTix.Helpers;
 using Plugin.SimpleAudioPlayer;
 using Syncfusion.XForms.TabView;
-using QuataTix.Models.CheckinOut;
 
 namespace QuataTix.Views.Phone
 {
     public partial class PhoneMainPage : ContentPage
     {
+        private LayoutModel layoutModel;
+        private ISimpleAudioPlayer _audioPlayer;
+        private double soundVolume;
+        private bool soundMuted;
+        private bool suppressNotification;
 
         public async Task ConnectToHub()
         {

@@ -12,7 +12,6 @@ using Xamanimation.Helpers;
 using Rg.Plugins.Popup.Services;
 
 using QuataTix.ViewModels;
-using QuataTix.TabletElements.Popups;
 using QuataTix.Models.TimeSheets;
 using QuataTix.Services;
 using QuataTix.Models;
@@ -22,6 +21,10 @@ namespace QuataTix.Views.Phone
 {
     public partial class PhoneMainPage : ContentPage
     {
+        private ProjectModel _longPressedProject;
+        private TimeSheetListModel _longPressedTimeSheet;
+        private ExpenseReportModel _longPressedExpense;
+
         public void RenderSidebarEnvironments()
         {
             envContainer.Children.Clear();

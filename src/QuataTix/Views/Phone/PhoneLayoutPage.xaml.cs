@@ -97,7 +97,7 @@ namespace QuataTix.Views.Phone
             return false;
         }
 
-        async void ActivateLayout(object sender, MR.Gestures.TapEventArgs e)
+        async void ActivateLayout(object sender, EventArgs e)
         {
             renderedLayout.IsCheckInOutEnabled = (bool) checkInOutSwitch.IsOn;
             renderedLayout.IsProjectsEnabled = (bool) projectsSwitch.IsOn;
@@ -163,7 +163,7 @@ namespace QuataTix.Views.Phone
             await Navigation.PopAsync();
         }
 
-        void ResetLayout(object sender, MR.Gestures.TapEventArgs e)
+        void ResetLayout(object sender, EventArgs e)
         {
             RenderControls(defaultLayoutId);
         }

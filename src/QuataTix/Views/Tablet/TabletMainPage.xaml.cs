@@ -1,8 +1,6 @@
 using Gestures = MR.Gestures;
-using Rg.Plugins.Popup.Events;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
-using Syncfusion.Licensing;
 using QuataTix.Assets.UIHelpers;
 using QuataTix.Helpers;
 using QuataTix.Models;
@@ -20,12 +18,15 @@ using Plugin.SimpleAudioPlayer;
 using SQLite;
 using Xamarin.Forms.Xaml;
 using System.Globalization;
-using QuataTix.ViewModel.Tablet;
 
 namespace QuataTix.Views.Tablet
 {
     public partial class TabletMainPage : ContentPage
     {
+        private double screenWidth, screenHeight;
+        private bool dragInitated, isDragging, newItemBeingAdded;
+        private ExpenseReportModel _longPressedExpense;
+
         [Obsolete]
         public void EditLayoutTapped(object sender, Gestures.TapEventArgs e)
         {
@@ -60,7 +61,7 @@ namespace QuataTix.Views.Tablet
 
                 var checkInOut = await Services.TimeSheetsService.GetCheckInOut(timeSheetRecord.Date);
 
-                await PopupNavigation.PushAsync(new TimeSheetSummaryPopupView(timeSheetRecord: timeSheetRecord, editable: _viewModel.SelectedTimeSheetType.Type == "open" ? true : false, checkInOut: checkInOut));
+                await PopupNavigation.PushAsync(new TimeSheetSummaryPopupView(timesheet: timeSheetRecord, isTypeOpen: _viewModel.SelectedTimeSheetType.Type == "open" ? true : false, checkInOut: checkInOut));
             }
             else
             {
@@ -168,7 +169,7 @@ namespace QuataTix.Views.Tablet
             ToggleLoadingSpinner();
             var record = (sender as Assets.UIHelpers.TimeSheetRecordGridTemplateContainer);
             record.BackgroundColor = Color.FromHex("A3CBAE");
-            await PopupNavigation.PushAsync(new TimeSheetRecordPopupView(record.TimeSheetRecord, record.Date, editable: _viewModel.SelectedTimeSheetType.Type == "open" ? true : false));
+            await PopupNavigation.PushAsync(new TimeSheetRecordPopupView(record.TimeSheetRecord, record.Date, isTypeOpen: _viewModel.SelectedTimeSheetType.Type == "open" ? true : false));
             record.BackgroundColor = (Color)Application.Current.Resources["timeSheetRecordTileColor"];
 
             newItemBeingAdded = false;
@@ -227,8 +228,8 @@ namespace QuataTix.Views.Tablet
             summary.BackgroundColor = Color.FromHex("#1A3921");
 
             await PopupNavigation.PushAsync(new TimeSheetSummaryPopupView(
-                timeSheetRecord: summary.TimeSheet,
-                editable: _viewModel.SelectedTimeSheetType.Type == "open" ? true : false,
+                timesheet: summary.TimeSheet,
+                isTypeOpen: _viewModel.SelectedTimeSheetType.Type == "open" ? true : false,
                 checkInOut: checkInOut
             ));
             summary.BackgroundColor = (Color)Application.Current.Resources["timeSheetTileColor"];
@@ -333,7 +334,7 @@ namespace QuataTix.Views.Tablet
             var container = (sender as ExpenseEntryGridTemplateContainer);
             var expenseEntry = container.ExpenseEntry;
 
-            await PopupNavigation.PushAsync(new ExpensePopupView(expenseEntry, editable: _viewModel.SelectedExpenseType.Type == "open" ? true : false), true);
+            await PopupNavigation.PushAsync(new ExpensePopupView(expenseEntry, isTypeOpen: _viewModel.SelectedExpenseType.Type == "open" ? true : false), true);
             newItemBeingAdded = false;
             ToggleLoadingSpinner();
         }

@@ -1,11 +1,6 @@
 using Syncfusion.XForms.Buttons;
 using Syncfusion.XForms.TextInputLayout;
-using ObroLor.Net.Data;
-using ObroLor.Net.Helper;
-using QuataTix.Event;
 using QuataTix.Helpers;
-using QuataTix.Utils;
-using QuataTix.Views.Popups;
 using System;
 using System.Linq;
 using Xamarin.Forms;
@@ -13,7 +8,6 @@ using Xamarin.Forms.Xaml;
 
 namespace QuataTix.Views.Columns
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CheckInOutView : ContentView
     {
         private Grid mainGrid;
@@ -36,18 +30,6 @@ namespace QuataTix.Views.Columns
         private Label checkOutCheckMark;
         private TimePicker checkOutTime;
         private StackLayout loading;
-
-        public CheckInOutView()
-        {
-            InitializeComponent();
-
-            ApiHelper.CheckInOutResults = results =>
-            {
-                SaveResults(results);
-                UpdateCheckInOutView();
-            };
-            IsUpdate = false;
-        }
 
         private static T GetResource<T>(string key)
         {
@@ -342,197 +324,6 @@ namespace QuataTix.Views.Columns
                 TrailingView = checkMark,
                 InputView = timePicker
             };
-        }
-
-        private void OnLeftArrowDateClicked(object sender, EventArgs e)
-        {
-            leftArrrowDate.IsEnabled = false;
-
-            DateTime dt = DateTime.Now;
-
-            if(!string.IsNullOrEmpty(CurrentInOutData.CheckInDate))
-            {
-                dt = ApiHelper.DateFormat(ApiHelper.DateFormatType.mm_dd_yyyy, CurrentInOutData.CheckInDate);
-            }
-
-            dt = dt.AddDays(-1);
-
-            GetCheckInOutData(dt.ToString(ApiHelper.DateFormat(ApiHelper.DateFormatType.mm_dd_yyyy)));
-
-            leftArrrowDate.IsEnabled = true;
-        }
-        
-        private void OnRightArrowDateClicked(object sender, EventArgs e)
-        {
-            rightArrrowDate.IsEnabled = false;
-
-            DateTime dt = DateTime.Now;
-
-            if (!string.IsNullOrEmpty(CurrentInOutData.CheckInDate))
-            {
-                dt = ApiHelper.DateFormat(ApiHelper.DateFormatType.mm_dd_yyyy, CurrentInOutData.CheckInDate);
-            }
-
-            dt = dt.AddDays(1);
-
-            GetCheckInOutData(dt.ToString(ApiHelper.DateFormat(ApiHelper.DateFormatType.mm_dd_yyyy)));
-
-            rightArrrowDate.IsEnabled = true;
-        }
-
-        private void LocationOfficeClicked(object sender, EventArgs e)
-        {
-            try
-            {
-                ResetLocation();
-                                     
-                var prop = locationOfficeBtn;
-
-                UpdateLocationButtonBG(prop);
-                
-                SetCheckInOutLocationType(LocationType.Type.Office);
-            }
-            catch(Exception ex)
-            {
-                ErrorDataHelper.AddErrors(ErrorDataHelper.Column.CheckInOut, ex.Message, ex.StackTrace, 1);
-            }
-        }
-
-        private void LocationHomeClicked(object sender, EventArgs e)
-        {
-            try
-            {
-                ResetLocation();
-                
-                var prop = locationHomeBtn;
-
-                UpdateLocationButtonBG(prop);
-
-                SetCheckInOutLocationType(LocationType.Type.Home);
-            }
-            catch (Exception ex)
-            {
-                ErrorDataHelper.AddErrors(ErrorDataHelper.Column.CheckInOut, ex.Message, ex.StackTrace, 1);
-            }
-        }
-
-       
-
-        private void LocationClientClicked(object sender, EventArgs e)
-        {
-            try
-            {
-                ResetLocation();
-
-                var prop = locationClientBtn;
-                
-                EmployeeProjectSchedule employeeProjectSchedule = new EmployeeProjectSchedule(CurrentInOutData.CurrentDate);
-                employeeProjectSchedule.EmployeeId = MasterData.CurrentEmployeeId;
-                employeeProjectSchedule.ScheduleFilter();
-                var result = employeeProjectSchedule._List;
-
-                if (result != null && result.Count > 0)
-                {
-                    UpdateLocationButtonBG(prop);
-
-                    SetCheckInOutLocationType(LocationType.Type.Project);
-                }
-                else
-                {
-                    Popup.Instance.AlertError($"There are no project schedule on { CurrentInOutData.CurrentDate }", "Error");
-                }
-            }
-            catch (Exception ex)
-            {
-                ErrorDataHelper.AddErrors(ErrorDataHelper.Column.CheckInOut, ex.Message, ex.StackTrace, 1);
-            }
-        }
-        
-        private void CheckInClicked(object sender, EventArgs e)
-        {
-            try
-            {
-                MasterData.Latitude = 0;
-                MasterData.Longitude = 0;
-                new Location().GetLocation(CheckInBtn);
-            }
-            catch (Exception ex)
-            {
-                ErrorDataHelper.AddErrors(ErrorDataHelper.Column.CheckInOut, ex.Message, ex.StackTrace, 1);
-            }
-        }
-
-        bool isProcessing = false;
-        private void CheckOutClicked(object sender, EventArgs e)
-        {
-            try
-            {
-                if (!isProcessing)
-                {
-                    if (IsUpdate)
-                    {
-                        isProcessing = true;
-
-                        checkOutBtn.IsVisible = false;
-
-                        MasterData.Latitude = 0;
-                        MasterData.Longitude = 0;
-                        new Location().GetLocation(CheckOutBtn);
-                    }
-                    else
-                    {
-                        Popup.Instance.Alert("Nothing has been updated from check-in and check-out.", "Info");
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-                ErrorDataHelper.AddErrors(ErrorDataHelper.Column.CheckInOut, ex.Message, ex.StackTrace, 1);
-            }
-        }
-        
-        #region Location
-        private void UpdateLocationButtonBG(SfButton sfButton)
-        {	
-            var bgColor = Application.Current.Resources["disabledColor"];
-
-            locationOfficeBtn.BorderColor = (Color)bgColor;
-            locationHomeBtn.BorderColor = (Color)bgColor;
-            locationClientBtn.BorderColor = (Color)bgColor;
-            if(sfButton != null)
-            {
-                sfButton.BorderColor = (Color)Application.Current.Resources["obrolorPrimaryColor"];
-            }
-        }
-
-        #endregion
-
-
-        private void UpdateCheckInOutView()
-        {
-            bool isHoliday = CurrentInOutData.HolidayId > 0 ? true : false;
-            bool isCheckInOnly = false;
-            SwitchCheckInOutButton(isCheckInOnly || isHoliday, isHoliday);
-            if (isHoliday) { SetCheckInOutViewHoliday(); }
-            LoadingPopUpAnimation(true);
-        }
-        
-
-        internal static void FetchAccountedTime(string checkIn, string checkOut)
-        {
-            TimeSpan dt1Span;
-            TimeSpan dt2Span;
-
-            if (TimeSpan.TryParse(checkIn, out dt1Span) && TimeSpan.TryParse(checkOut, out dt2Span))
-            {
-                TimeSpan diff = dt2Span.Subtract(dt1Span);
-
-                instance.accountedTime.Text = ApiHelper.HoursAccounted(diff.TotalHours, HoursAccountedSetting.type.hhmm, true);
-            }
-            else
-            {   
-                instance.accountedTime.Text = "00:00";
-            }
         }
     }
 }

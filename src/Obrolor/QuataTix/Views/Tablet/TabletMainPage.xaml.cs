@@ -31,6 +31,9 @@ namespace QuataTix.Views.Tablet
     {
         TabletMainPageViewModel _viewModel;
         private DeviceConnectionService _deviceConnectionService;
+        private HubConnection _hubConnection;
+        private NotificationGridTemplateContainer selectedNotification;
+        private bool layoutBeingChanged;
 
         // sound variables    
         ISimpleAudioPlayer _audioPlayer;

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using QuataTix.Models;
 using QuataTix.Services;
 using QuataTix.Assets.UIHelpers;
-using QuataTix.Views.Popups;
 using QuataTix.ViewModels.Columns;
 using QuataTix.ViewModels.Phone;
 using MR.Gestures;

@@ -1,10 +1,7 @@
 using Microsoft.AspNetCore.SignalR.Client;
 using MR.Gestures;
 using Newtonsoft.Json;
-using PropertyChanged;
 using Syncfusion.XForms.TabView;
-using QuataTix.Assets.CellTemplates;
-using QuataTix.Assets.CellTemplates.portrait;
 using QuataTix.Assets.UIHelpers;
 using QuataTix.Helpers;
 using QuataTix.Models;
@@ -20,15 +17,18 @@ using SQLite;
 using System.Xml.Serialization;
 using Plugin.SimpleAudioPlayer;
 using Syncfusion.XForms.ComboBox;
-using QuataTix.Assets.CellTemplates.quickEntryTemplates;
 using Syncfusion.XForms.PopupLayout;
-using QuataTix.Views.Popups;
-using Rg.Plugins.Popup.Extensions;
 
 namespace QuataTix.Views.Tablet
 {
     public partial class TabletMainPage : Xamarin.Forms.ContentPage
     {
+        private double soundVolume;
+        private bool soundMuted;
+        private bool suppressNotification;
+        private TimeSheetListModel _longPressedTimeSheet;
+        private SfTabItem checkInOutTab, projectsTab, timesheetsTab, notiuficationsTab, expensesTab;
+
         private async void ToggleActionMenu(object sender, EventArgs e)
         {
             fabBg.IsVisible = !fabBg.IsVisible;

@@ -426,5 +426,11 @@ namespace QuataTix.Views.Tablet
             finalAmountField.IsVisible = false;
             foreignCurrencyFields.IsVisible = false;
         }
+        private void ClearAmountFieldsVals()
+        {
+            kilometersEntry.Text = string.Empty;
+            finalAmountEntry.Text = string.Empty;
+            finalAmountLbl.Text = string.Empty;
+        }
     }
 }

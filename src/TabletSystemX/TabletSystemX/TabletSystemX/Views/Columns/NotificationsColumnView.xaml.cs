@@ -1,5 +1,4 @@
 using QuataTix.Models;
-using QuataTix.Services.Models;
 using QuataTix.ViewModels.Columns;
 using System;
 using System.Collections.Generic;
@@ -9,7 +8,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using QuataTix.Assets.UIHelpers;
-using QuataTix.Services.Api;
 using System.ComponentModel;
 using Syncfusion.SfCalendar.XForms;
 

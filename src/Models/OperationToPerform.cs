@@ -1,0 +1,7 @@
+namespace QuataTix.Models.Notification
+{
+    public enum OperationToPerform
+    {
+        Unacknowledge = 2
+    }
+}

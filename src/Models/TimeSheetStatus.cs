@@ -1,0 +1,9 @@
+namespace QuataTix.Models
+{
+    public enum TimeSheetStatus
+    {
+        Open = 1,
+        Closed = 2,
+        Submitted = 3
+    }
+}
