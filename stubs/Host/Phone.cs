@@ -332,7 +332,8 @@ namespace QuataTix.Host
             }
         }
 
-        static string Quote(string s) => "\"" + s + "\"";
+        // Icon-font glyphs (private use characters) are shown as \uXXXX.
+        static string Quote(string s) => "\"" + string.Concat((s ?? "").Select(c => c >= '\uE000' && c <= '\uF8FF' ? "\\u" + ((int)c).ToString("x4") : c.ToString())) + "\"";
 
         static string Describe(Element e)
         {

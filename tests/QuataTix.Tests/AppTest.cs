@@ -42,6 +42,17 @@ namespace QuataTix.Tests
             return Phone;
         }
 
+        // The page on top of the navigation stack (under any popup).
+        protected Xamarin.Forms.Page CurrentPage => ((Xamarin.Forms.NavigationPage)Phone.App.MainPage).CurrentPage;
+
+        // Closes the app, as when the phone stops it.
+        protected void Stop()
+        {
+            Phone.Dispose();
+            Phone = null;
+            QuataTix.Helpers.SxAppConfig.ActiveUser = null;
+        }
+
         // Starts the app and logs in through the log-in page.
         protected Phone LogIn(string idiom = "tablet", string email = "worker@demo.example")
         {
@@ -56,8 +67,10 @@ namespace QuataTix.Tests
         public void Dispose()
         {
             var errors = Phone?.Errors.Count ?? 0;
+            if (errors > 0)
+                Console.WriteLine(Phone.Errors[0]);
             Phone?.Dispose();
-            server.StopAsync().GetAwaiter().GetResult();
+            server.StopAsync(new System.Threading.CancellationTokenSource(500).Token).GetAwaiter().GetResult(); // the app's hub connection stays open
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", null);
             try { Directory.Delete(dataHome, true); } catch (IOException) { }
             Assert.Equal(0, errors);
