@@ -102,6 +102,12 @@ namespace Xamarin.Forms
             foreach (var item in items)
                 owner.Release(item);
         }
+
+        protected override void OnCollectionChanged(System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
+        {
+            base.OnCollectionChanged(e);
+            LayoutPass.ChildrenChanged(owner);
+        }
     }
 
     static class ElementExtensions
@@ -178,16 +184,32 @@ namespace Xamarin.Forms
 
         public event EventHandler SizeChanged;
 
-        // The host lays pages out (there is no measuring); a page passes its size on to what it shows.
+        // The host lays pages out; each element then lays out its children (the plain pass in Layouts.cs).
         public void Layout(Rectangle bounds)
         {
             var changed = bounds.Width != Width || bounds.Height != Height;
             Bounds = bounds;
-            if (!changed)
-                return;
-            OnSizeAllocated(bounds.Width, bounds.Height);
-            SizeChanged?.Invoke(this, EventArgs.Empty);
+            LayoutPass.Depth++;
+            try
+            {
+                if (changed)
+                {
+                    OnSizeAllocated(bounds.Width, bounds.Height);
+                    SizeChanged?.Invoke(this, EventArgs.Empty);
+                }
+                LayoutChildren(bounds.Width, bounds.Height);
+            }
+            finally
+            {
+                LayoutPass.Depth--;
+            }
         }
+
+        internal virtual void LayoutChildren(double width, double height) => LayoutPass.Fill(this, width, height);
+
+        internal virtual double MeasureHeight(double width) => LayoutPass.NominalHeight;
+
+        internal double HeightFor(double width) => HeightRequest >= 0 ? HeightRequest : MeasureHeight(width);
 
         protected virtual void OnSizeAllocated(double width, double height)
         {

@@ -1,4 +1,5 @@
-// Stand-in for Xamarin.Forms layouts: they keep their children and the attached layout values; nothing is measured.
+// Stand-in for Xamarin.Forms layouts: they keep their children and the attached layout values, and place them in a
+// plain layout pass (no text is measured: what is no layout is LayoutPass.NominalHeight tall unless it asks for a height).
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -53,6 +54,52 @@ namespace Xamarin.Forms
 
         public StackOrientation Orientation { get => Get(StackOrientation.Vertical); set => Set(value); }
         public double Spacing { get => (double)GetValue(SpacingProperty); set => SetValue(SpacingProperty, value); }
+
+        // Visible children one after the other; in a column, those that expand share the height left.
+        internal override void LayoutChildren(double width, double height)
+        {
+            var shown = Children.Where(c => c.IsVisible).ToList();
+            double x = Padding.Left, y = Padding.Top, w = width - Padding.Left - Padding.Right, h = height - Padding.Top - Padding.Bottom;
+            var spacing = Spacing * Math.Max(0, shown.Count - 1);
+            if (Orientation == StackOrientation.Vertical)
+            {
+                var heights = shown.Select(c => c.HeightFor(w)).ToList();
+                var expanding = shown.Count(c => c.VerticalOptions.Expands);
+                var extra = expanding == 0 ? 0 : Math.Max(0, h - spacing - heights.Sum()) / expanding;
+                for (int i = 0; i < shown.Count; i++)
+                {
+                    var size = heights[i] + (shown[i].VerticalOptions.Expands ? extra : 0);
+                    shown[i].Layout(new Rectangle(x, y, w, size));
+                    y += size + Spacing;
+                }
+            }
+            else
+            {
+                foreach (var child in shown)
+                {
+                    var size = child.WidthRequest >= 0 ? child.WidthRequest : Share(shown, w - spacing);
+                    child.Layout(new Rectangle(x, y, size, h));
+                    x += size + Spacing;
+                }
+            }
+        }
+
+        internal override double MeasureHeight(double width)
+        {
+            var shown = Children.Where(c => c.IsVisible).ToList();
+            var w = width - Padding.Left - Padding.Right;
+            var heights = Orientation == StackOrientation.Vertical
+                ? shown.Select(c => c.HeightFor(w)).Sum() + Spacing * Math.Max(0, shown.Count - 1)
+                : shown.Select(c => c.HeightFor(c.WidthRequest >= 0 ? c.WidthRequest : Share(shown, w - Spacing * Math.Max(0, shown.Count - 1)))).DefaultIfEmpty(0).Max();
+            return Padding.Top + Padding.Bottom + heights;
+        }
+
+        // In a row, the children without a width request share what the others leave.
+        static double Share(List<View> shown, double width)
+        {
+            var free = shown.Count(c => c.WidthRequest < 0);
+            return free == 0 ? 0 : Math.Max(0, width - shown.Where(c => c.WidthRequest >= 0).Sum(c => c.WidthRequest)) / free;
+        }
     }
 
     public sealed class RowDefinition : BindableObject
@@ -140,6 +187,62 @@ namespace Xamarin.Forms
         public static void SetColumn(BindableObject bindable, int value) => bindable.SetValue(ColumnProperty, value);
         public static void SetRowSpan(BindableObject bindable, int value) => bindable.SetValue(RowSpanProperty, value);
         public static void SetColumnSpan(BindableObject bindable, int value) => bindable.SetValue(ColumnSpanProperty, value);
+
+        internal override void LayoutChildren(double width, double height)
+        {
+            var widths = ColumnWidths(width);
+            var heights = RowHeights(widths, height);
+            foreach (var child in Children)
+            {
+                int column = Cell(GetColumn(child), widths.Length), row = Cell(GetRow(child), heights.Length);
+                child.Layout(new Rectangle(Padding.Left + Offset(widths, column, ColumnSpacing), Padding.Top + Offset(heights, row, RowSpacing),
+                    Span(widths, column, GetColumnSpan(child), ColumnSpacing), Span(heights, row, GetRowSpan(child), RowSpacing)));
+            }
+        }
+
+        internal override double MeasureHeight(double width)
+        {
+            var heights = RowHeights(ColumnWidths(width), null);
+            return Padding.Top + Padding.Bottom + heights.Sum() + RowSpacing * (heights.Length - 1);
+        }
+
+        // Absolute columns take their width; star (and auto: no text is measured) columns share the rest.
+        double[] ColumnWidths(double width)
+        {
+            var lengths = ColumnDefinitions.Count == 0 ? new[] { GridLength.Star } : ColumnDefinitions.Select(d => d.Width).ToArray();
+            var left = width - Padding.Left - Padding.Right - ColumnSpacing * (lengths.Length - 1) - lengths.Where(l => l.IsAbsolute).Sum(l => l.Value);
+            var stars = lengths.Where(l => !l.IsAbsolute).Sum(l => l.IsStar ? l.Value : 1);
+            return lengths.Select(l => l.IsAbsolute ? l.Value : Math.Max(0, left) * (l.IsStar ? l.Value : 1) / stars).ToArray();
+        }
+
+        // Absolute rows take their height, auto rows their tallest child; star rows share the height left, or are
+        // as tall as their tallest child when the grid is measured.
+        double[] RowHeights(double[] widths, double? height)
+        {
+            var lengths = RowDefinitions.Count == 0 ? new[] { GridLength.Star } : RowDefinitions.Select(d => d.Height).ToArray();
+            var heights = new double[lengths.Length];
+            for (int i = 0; i < lengths.Length; i++)
+                heights[i] = lengths[i].IsAbsolute ? lengths[i].Value : lengths[i].IsAuto || height == null ? Tallest(i, widths, heights.Length) : 0;
+            if (height != null)
+            {
+                var left = height.Value - Padding.Top - Padding.Bottom - RowSpacing * (lengths.Length - 1) - heights.Sum();
+                var stars = lengths.Where(l => l.IsStar).Sum(l => l.Value);
+                for (int i = 0; i < lengths.Length; i++)
+                    if (lengths[i].IsStar)
+                        heights[i] = Math.Max(0, left) * lengths[i].Value / stars;
+            }
+            return heights;
+        }
+
+        double Tallest(int row, double[] widths, int rows)
+        {
+            return Children.Where(c => c.IsVisible && GetRowSpan(c) == 1 && Cell(GetRow(c), rows) == row)
+                .Select(c => c.HeightFor(Span(widths, Cell(GetColumn(c), widths.Length), GetColumnSpan(c), ColumnSpacing))).DefaultIfEmpty(0).Max();
+        }
+
+        static int Cell(int index, int count) => Math.Max(0, Math.Min(index, count - 1));
+        static double Offset(double[] sizes, int index, double spacing) => sizes.Take(index).Sum() + spacing * index;
+        static double Span(double[] sizes, int index, int span, double spacing) => sizes.Skip(index).Take(Math.Max(1, span)).Sum() + spacing * (Math.Min(Math.Max(1, span), sizes.Length - index) - 1);
     }
 
     public class AbsoluteLayout : Layout<View>
@@ -151,6 +254,22 @@ namespace Xamarin.Forms
         public static void SetLayoutBounds(BindableObject bindable, Rectangle bounds) => bindable.SetValue(LayoutBoundsProperty, bounds);
         public static AbsoluteLayoutFlags GetLayoutFlags(BindableObject bindable) => (AbsoluteLayoutFlags)bindable.GetValue(LayoutFlagsProperty);
         public static void SetLayoutFlags(BindableObject bindable, AbsoluteLayoutFlags flags) => bindable.SetValue(LayoutFlagsProperty, flags);
+
+        // Each child where its layout bounds put it: proportional values are shares of the layout's size, -1 sizes
+        // are the layout's width and the child's height.
+        internal override void LayoutChildren(double width, double height)
+        {
+            foreach (var child in Children)
+            {
+                var bounds = GetLayoutBounds(child);
+                var flags = GetLayoutFlags(child);
+                var w = flags.HasFlag(AbsoluteLayoutFlags.WidthProportional) ? bounds.Width * width : bounds.Width >= 0 ? bounds.Width : width;
+                var h = flags.HasFlag(AbsoluteLayoutFlags.HeightProportional) ? bounds.Height * height : bounds.Height >= 0 ? bounds.Height : child.HeightFor(w);
+                var x = flags.HasFlag(AbsoluteLayoutFlags.XProportional) ? (width - w) * bounds.X : bounds.X;
+                var y = flags.HasFlag(AbsoluteLayoutFlags.YProportional) ? (height - h) * bounds.Y : bounds.Y;
+                child.Layout(new Rectangle(x, y, w, h));
+            }
+        }
     }
 
     [ContentProperty("Content")]
@@ -174,6 +293,16 @@ namespace Xamarin.Forms
             Release(old);
             value?.Parent?.DetachChild(value);
             Adopt(value);
+        }
+
+        internal override void LayoutChildren(double width, double height)
+        {
+            Content?.Layout(new Rectangle(Padding.Left, Padding.Top, width - Padding.Left - Padding.Right, height - Padding.Top - Padding.Bottom));
+        }
+
+        internal override double MeasureHeight(double width)
+        {
+            return Content == null ? LayoutPass.NominalHeight : Padding.Top + Padding.Bottom + Content.HeightFor(width - Padding.Left - Padding.Right);
         }
     }
 
@@ -216,6 +345,15 @@ namespace Xamarin.Forms
                 Content = null;
         }
 
+        // The content is as tall as it measures (its ContentSize); the scroll view is a window on it.
+        internal override void LayoutChildren(double width, double height)
+        {
+            if (content == null)
+                return;
+            ContentSize = new Size(width, content.HeightFor(width));
+            content.Layout(new Rectangle(0, 0, ContentSize.Width, ContentSize.Height));
+        }
+
         public Task ScrollToAsync(double x, double y, bool animated)
         {
             ScrollX = x;
@@ -228,6 +366,41 @@ namespace Xamarin.Forms
         {
             // Nothing is drawn, so the content never moves: the position stays where it is.
             return Task.FromResult(true);
+        }
+    }
+
+    // The stand-in's layout pass, in place of measuring what is drawn.
+    static class LayoutPass
+    {
+        internal const double NominalHeight = 20;
+        internal static int Depth;
+
+        // What is no layout (a page, a drawer, a tab view) gives each view it shows all of its area.
+        internal static void Fill(Element element, double width, double height)
+        {
+            foreach (var child in element.LogicalChildren)
+            {
+                if (child is VisualElement visual)
+                    visual.Layout(new Rectangle(0, 0, width, height));
+                else if (child != null)
+                    Fill(child, width, height);
+            }
+        }
+
+        // When children come or go, the page is laid out again (unless a layout pass is running).
+        internal static void ChildrenChanged(Element owner)
+        {
+            if (Depth > 0)
+                return;
+            for (var e = owner; e != null; e = e.Parent)
+            {
+                if (e is Page page)
+                {
+                    if (page.Width >= 0)
+                        page.Layout(page.Bounds);
+                    return;
+                }
+            }
         }
     }
 }
