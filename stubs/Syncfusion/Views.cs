@@ -184,13 +184,13 @@ namespace Syncfusion.XForms.ProgressBar
 
 namespace Syncfusion.XForms.RichTextEditor
 {
-    // The plain text and its HTML follow each other, as the editor keeps them.
+    // The plain text and its HTML follow each other, as the editor keeps them; Text also takes HTML, as the editor's does.
     public class SfRichTextEditor : View
     {
         public string Text
         {
             get { return Get<string>(); }
-            set { Set(value); Set(value == null ? null : "<p>" + System.Net.WebUtility.HtmlEncode(value) + "</p>", nameof(HtmlText)); }
+            set { Set(value); Set(value == null || value.StartsWith("<") ? value : "<p>" + System.Net.WebUtility.HtmlEncode(value) + "</p>", nameof(HtmlText)); }
         }
 
         public string HtmlText
