@@ -119,9 +119,9 @@ namespace QuataTix.Views.Tablet
 
                     // Let know time sheet page that a new ts was added
                     MessagingCenter.Send(this, "new time sheet record added");
+                } else {
+                    ShowError(response);
                 }
-
-                ShowError(response);
             }
         }
 
@@ -157,9 +157,9 @@ namespace QuataTix.Views.Tablet
 
                     // Let know time sheet page that a ts was updated
                     MessagingCenter.Send(this, "time sheet record updated");
+                } else {
+                    ShowError(response);
                 }
-
-                ShowError(response);
             }
         }
 

@@ -100,13 +100,13 @@ namespace QuataTix.Assets.UIHelpers
 
             Span TimeOffTitle = new Span() { Text = "Time Off: " };
             string TimeOffFormatted = "-";
-            if (timesheet.TimeOffInMinutes >= 60)
+            if (timesheet.TotalTimeOffInMinutes >= 60)
             {
-                TimeOffFormatted = (timesheet.TimeOffInMinutes / 60).ToString() + "h " + (timesheet.TimeOffInMinutes % 60).ToString() + "m";
+                TimeOffFormatted = (timesheet.TotalTimeOffInMinutes / 60).ToString() + "h " + (timesheet.TotalTimeOffInMinutes % 60).ToString() + "m";
             }
-            else if (timesheet.TimeOffInMinutes > 0)
+            else if (timesheet.TotalTimeOffInMinutes > 0)
             {
-                TimeOffFormatted = timesheet.TimeOffInMinutes.ToString() + "m";
+                TimeOffFormatted = timesheet.TotalTimeOffInMinutes.ToString() + "m";
             }
             Span TimeOffData = new Span() { Text = TimeOffFormatted, FontAttributes = FontAttributes.Bold, FontSize = 14 };
 
