@@ -42,6 +42,7 @@ namespace QuataTix.Views.Columns {
                     loading = true;
                     timeSheetsList.Children.Clear();
                     _viewModel.TimeSheetType = "open";
+                    _viewModel.Page = 1;
                     await DisplayTimeSheetsList(_viewModel.GetWorkerTimeSheets());
                 }
             });
@@ -51,6 +52,7 @@ namespace QuataTix.Views.Columns {
                     loading = true;
                     timeSheetsList.Children.Clear();
                     _viewModel.TimeSheetType = "open";
+                    _viewModel.Page = 1;
                     await DisplayTimeSheetsList(_viewModel.GetWorkerTimeSheets());
                 }
             });
@@ -60,6 +62,7 @@ namespace QuataTix.Views.Columns {
                     loading = true;
                     timeSheetsList.Children.Clear();
                     _viewModel.TimeSheetType = "open";
+                    _viewModel.Page = 1;
                     await DisplayTimeSheetsList(_viewModel.GetWorkerTimeSheets());
                 }
             });
@@ -69,6 +72,7 @@ namespace QuataTix.Views.Columns {
                     loading = true;
                     timeSheetsList.Children.Clear();
                     _viewModel.TimeSheetType = "open";
+                    _viewModel.Page = 1;
                     await DisplayTimeSheetsList(_viewModel.GetWorkerTimeSheets());
                 }
             });
@@ -288,6 +292,7 @@ namespace QuataTix.Views.Columns {
                 timesheetRecordTileSize = "regular";
             }
 
+            _viewModel.Page = 1;
             DisplayTimeSheetsList(_viewModel.GetWorkerTimeSheets());
         }
 
