@@ -222,7 +222,7 @@ namespace QuataTix.Views.Tablet
         {
             newItemBeingAdded = true;
             ToggleLoadingSpinner();
-            var checkInOut = await Services.TimeSheetsService.GetCheckInOut(DateTime.Now.Date);
+            var checkInOut = await Services.TimeSheetsService.GetCheckInOut((sender as TimeSheetSummaryGridTemplateContainer).TimeSheet.Date);
 
             var summary = (sender as TimeSheetSummaryGridTemplateContainer);
             summary.BackgroundColor = Color.FromHex("#1A3921");
@@ -417,7 +417,7 @@ namespace QuataTix.Views.Tablet
                     targetDate = portraitTimeSheetsColumnView.GetTargetTimeSheetId(new Point(0, dropLocation.Y + timeSheetsListContainerScrollable.ScrollY));
                 }
 
-                if (timeSheetsListContainer.Bounds.Contains(dropLocation))
+                if (timeSheetsListContainer.Bounds.Contains(new Point(dropLocation.X + landscapeProjectsListContainer.X, dropLocation.Y + landscapeProjectsListContainer.Y)))
                 {
                     loading.IsVisible = true;
                     await PopupNavigation.PushAsync(new TimeSheetRecordPopupView(container.Project, targetDate));

@@ -374,6 +374,7 @@ namespace QuataTix.Views.Tablet
             if (result == "success")
             {
                 ShowSuccess("Successfully submitted time sheets.");
+                TimeSheetTabTapped(timeSheetsSubmittedTab, new TapEventArgs());
             }
             else
             {
