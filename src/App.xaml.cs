@@ -26,8 +26,7 @@ namespace QuataTix
             Container.RegisterSingleton<IBackgroundWorker, BackgroundWorker>();
             Container.Register<LoginViewModel>();
 
-            string folder = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-            Directory.CreateDirectory(folder);
+            string folder = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create);
             SxAppConfig.DatabaseLocation = Path.Combine(folder, "QuataTix.db3");
             SxAppConfig.SetDeviceType();
 
