@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Threading.Tasks;
 using QuataTix.Server;
 using QuataTix.Views.Tablet;
 using Syncfusion.XForms.ComboBox;
@@ -217,7 +218,7 @@ namespace QuataTix.Tests
         }
 
         [Fact]
-        public void Tapping_an_open_entry_edits_it_with_its_receipt_from_the_uploads()
+        public async Task Tapping_an_open_entry_edits_it_with_its_receipt_from_the_uploads()
         {
             lock (Store.Sync)
             {
@@ -235,7 +236,7 @@ namespace QuataTix.Tests
             var url = Environment.GetEnvironmentVariable("QUATATIX_SERVER") + "/demo/uploads/receipts/405.png";
             Assert.Contains("image  SfImageEditor  source=" + url, Phone.Do("tap viewImageLbl"));
             using (var http = new HttpClient())
-                Assert.Equal(Photo, http.GetByteArrayAsync(url).Result);
+                Assert.Equal(Photo, await http.GetByteArrayAsync(url));
             Phone.Do("tap xIcon");
             Phone.Do("tap nextBtn");
             Phone.Do("type finalAmountEntry 22.60");
