@@ -116,7 +116,8 @@ namespace QuataTix.Host
             {
                 bool quiet = queue.Count == 0 && Volatile.Read(ref running) == 0 && HttpTracker.InFlight == 0
                     && (Volatile.Read(ref operations) <= 0 || IsWaitingForUser())
-                    && Stopwatch.GetTimestamp() - Interlocked.Read(ref lastWork) > Stopwatch.Frequency / 15;
+                    && Stopwatch.GetTimestamp() - Interlocked.Read(ref lastWork) > Stopwatch.Frequency / 15
+                    && Stopwatch.GetTimestamp() - HttpTracker.LastDone > Stopwatch.Frequency / 5;
                 if (quiet)
                     return;
                 Thread.Sleep(10);
@@ -136,9 +137,13 @@ namespace QuataTix.Host
     static class HttpTracker
     {
         static int inFlight;
+        static long lastDone;
         static bool started;
 
         public static int InFlight => Volatile.Read(ref inFlight);
+
+        // When the last response's headers came; its body is read after that.
+        public static long LastDone => Interlocked.Read(ref lastDone);
 
         public static void Start()
         {
@@ -153,7 +158,10 @@ namespace QuataTix.Host
                         if (e.Key == "System.Net.Http.HttpRequestOut.Start")
                             Interlocked.Increment(ref inFlight);
                         else if (e.Key == "System.Net.Http.HttpRequestOut.Stop")
+                        {
+                            Interlocked.Exchange(ref lastDone, Stopwatch.GetTimestamp());
                             Interlocked.Decrement(ref inFlight);
+                        }
                     }), name => name.StartsWith("System.Net.Http.HttpRequestOut"));
             }));
         }
