@@ -281,7 +281,7 @@ namespace Xamarin.Forms
 
         void OnSourceChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (EffectiveMode == BindingMode.OneTime)
+            if (EffectiveMode == BindingMode.OneTime || !string.IsNullOrEmpty(e.PropertyName) && Array.IndexOf(Parts, e.PropertyName) < 0)
                 return;
             Update();
         }
