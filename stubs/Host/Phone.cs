@@ -397,6 +397,7 @@ namespace QuataTix.Host
                     PopupNavigation.Instance.RemovePageAsync(popup);
             });
             Ui.Dispose();
+            MessagingCenter.ClearSubscribers();
             App = null;
             Application.Current = null;
             GC.Collect();

@@ -98,6 +98,13 @@ namespace Xamarin.Forms
             }
         }
 
+        // For the host: forgets every subscriber, as when the app's process ends.
+        public static void ClearSubscribers()
+        {
+            lock (subscriptions)
+                subscriptions.Clear();
+        }
+
         static void Deliver(string message, Type senderType, Type argsType, object sender, object[] args)
         {
             List<Subscription> list;
