@@ -36,9 +36,9 @@ namespace QuataTix.Tests
         protected Store Store { get; }
         protected Phone Phone { get; private set; }
 
-        protected Phone Start(string idiom = "tablet")
+        protected Phone Start(string idiom = "tablet", string platform = Xamarin.Forms.Device.Android)
         {
-            Phone = Phone.Start(idiom);
+            Phone = Phone.Start(idiom, platform);
             return Phone;
         }
 
