@@ -85,6 +85,9 @@ namespace QuataTix.Host
         // Runs one command of the host's language, waits until the UI is idle and returns the screen.
         public string Do(string command)
         {
+            Ui.Invoke(WatchAll);
+            lock (flashes)
+                flashes.Clear();
             var parts = command.Trim().Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
             if (parts.Length == 0)
                 return Screen();
@@ -297,6 +300,36 @@ namespace QuataTix.Host
 
         public T Find<T>(string path) where T : Element => (T)Find(path);
 
+        // Like a platform's renderers, the host follows the elements' visibility, so that what shows only for a
+        // moment during a command (a banner) is still reported.
+        readonly HashSet<Element> watched = new HashSet<Element>();
+        readonly List<Tuple<Element, string>> flashes = new List<Tuple<Element, string>>();
+
+        void WatchAll()
+        {
+            var roots = new List<Element> { App };
+            roots.AddRange(PopupNavigation.Instance.PopupStack);
+            foreach (var root in roots)
+                Watch(root);
+        }
+
+        void Watch(Element element)
+        {
+            if (watched.Add(element))
+                element.PropertyChanged += (sender, e) =>
+                {
+                    if (e.PropertyName == nameof(VisualElement.IsVisible) && sender is VisualElement visual && visual.IsVisible)
+                    {
+                        var texts = new[] { visual }.Concat(new Tree(visual).Descendants(visual)).Select(Describe).Where(d => d != null && d.StartsWith("\""));
+                        lock (flashes)
+                            flashes.Add(Tuple.Create((Element)visual, string.Join("  ", texts)));
+                    }
+                };
+            foreach (var child in element.LogicalChildren)
+                if (child != null)
+                    Watch(child);
+        }
+
         // The screen as text: the open alert, then one line per visible element with a name, a text or a gesture.
         public string Screen()
         {
@@ -313,6 +346,9 @@ namespace QuataTix.Host
                 var tree = new Tree(top);
                 var names = tree.Descendants(top).Where(tree.Visible).Select(tree.Name).Where(n => n != null).GroupBy(n => n).Where(g => g.Count() > 1).Select(g => g.Key).ToList();
                 Write(text, tree, top, "", names);
+                lock (flashes)
+                    foreach (var flash in flashes.Where(f => !tree.Visible(f.Item1)))
+                        text.AppendLine("~ shown meanwhile: " + (tree.Name(flash.Item1) ?? flash.Item1.GetType().Name) + "  " + flash.Item2);
                 return text.ToString().TrimEnd();
             });
         }
