@@ -143,6 +143,7 @@ namespace QuataTix.Views.Tablet
 
                 landscapeLayout.IsVisible = false;
                 portraitLayout.IsVisible = true;
+                floatingActionBtn.IsVisible = tabView.SelectedIndex != 0;
             }
             else
             {
@@ -158,6 +159,7 @@ namespace QuataTix.Views.Tablet
 
                 landscapeLayout.IsVisible = true;
                 portraitLayout.IsVisible = false;
+                floatingActionBtn.IsVisible = true;
             }
         }
 

@@ -316,7 +316,7 @@ namespace QuataTix.Views.Tablet
             if (layoutModel.IsCheckInOutEnabled)
             {
                 col.Add(checkInOutTab);
-                floatingActionBtn.IsVisible = false;
+                floatingActionBtn.IsVisible = screenWidth > screenHeight;
             }
             else
             {
