@@ -447,6 +447,12 @@ namespace QuataTix.Views.Tablet
                 {
                     Device.BeginInvokeOnMainThread(() =>
                     {
+                        // only the dashboard on top answers (pages it replaced keep their connection)
+                        if (Navigation.NavigationStack.LastOrDefault() != this)
+                        {
+                            return;
+                        }
+
                         RefreshToken();
                         MessagingCenter.Send(this, "reload notifications list");
                         MessagingCenter.Send(this, "reload projects list");

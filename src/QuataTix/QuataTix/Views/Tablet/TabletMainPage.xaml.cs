@@ -140,10 +140,11 @@ namespace QuataTix.Views.Tablet
                     {
                         soundVolume = (double)appSettings.soundVolume.Value;
                     }
+                    soundMuted = appSettings.soundMute == true;
                     db.Update(appSettings);
                     db.Close();
                 }
-                suppressNotification = true;
+                suppressNotification = redSlider.Value != soundVolume;
                 redSlider.Value = soundVolume;
 
                 if (soundVolume > .66)
