@@ -487,11 +487,6 @@ namespace QuataTix.Views.Tablet
             this.SetLayout(); // for the layout to the last known choice of the user
             this.SetVolume();
 
-            if (Authentication.IsActiveTokenValid() == false)
-            {
-                Navigation.PushAsync(new LoginPage(SxAppConfig.ActiveUser));
-            }
-
             // for the sx logo on the side bar
             sidebarSxLogo.Source = ImageSource.FromResource("QuataTix.Assets.Images.sx_logo.png");
 
