@@ -475,7 +475,7 @@ namespace QuataTix.Views.Tablet
             var defaultProfileFrameContainer = new LayoutProfileFrameTemplateContainer(defaultLayout);
             LayoutProfileFrameTemplate defaultProfileFrameTemplate;
 
-            if (activeLayoutId == null)
+            if (activeLayoutId == defaultLayoutId)
             {
                 defaultProfileFrameTemplate = new LayoutProfileFrameTemplate(defaultLayout.Name, true);
             }

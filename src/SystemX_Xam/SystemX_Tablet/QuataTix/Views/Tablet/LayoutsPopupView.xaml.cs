@@ -146,6 +146,7 @@ namespace QuataTix.Views.Tablet
 
         private void DeleteLayout(object sender, EventArgs e)
         {
+            var deletedLayoutId = selectedLayoutContainer.Layout.Id;
             using (SQLiteConnection db = new SQLiteConnection(SxAppConfig.DatabaseLocation))
             {
                 db.Delete<LayoutModel>(selectedLayoutContainer.Layout.Id);
@@ -153,8 +154,14 @@ namespace QuataTix.Views.Tablet
                 db.Close();
             }
 
-            RenderLayouts();
+            PopulateDefaultControls(sender, null);
             ShowSuccess("Layout deleted.");
+
+            // the active layout is gone: the default one takes its place
+            if (deletedLayoutId == activeLayoutId)
+            {
+                SelectLayout();
+            }
         }
         #endregion
     }
