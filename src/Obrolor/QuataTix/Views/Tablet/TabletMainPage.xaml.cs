@@ -447,6 +447,12 @@ namespace QuataTix.Views.Tablet
                 {
                     Device.BeginInvokeOnMainThread(() =>
                     {
+                        // only the dashboard on top answers (pages it replaced keep their connection)
+                        if (Navigation.NavigationStack.LastOrDefault() != this)
+                        {
+                            return;
+                        }
+
                         RefreshToken();
                         MessagingCenter.Send(this, "reload notifications list");
                         MessagingCenter.Send(this, "reload projects list");
@@ -480,11 +486,6 @@ namespace QuataTix.Views.Tablet
             base.OnAppearing();
             this.SetLayout(); // for the layout to the last known choice of the user
             this.SetVolume();
-
-            if (Authentication.IsActiveTokenValid() == false)
-            {
-                Navigation.PushAsync(new LoginPage(SxAppConfig.ActiveUser));
-            }
 
             // for the sx logo on the side bar
             sidebarSxLogo.Source = ImageSource.FromResource("QuataTix.Assets.Images.sx_logo.png");
