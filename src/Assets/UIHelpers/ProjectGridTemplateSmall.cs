@@ -41,9 +41,9 @@ namespace QuataTix.Assets.UIHelpers
 
             if ((DateTime.Now - project.Modified).TotalSeconds < 300 && acknowledgedOn < project.Modified)
             {
-                var task = Task.Run(async () => {
+                var task = Task.Factory.StartNew(() => {
                     TriggerUpdatedProject(project);
-                });
+                }, TaskCreationOptions.LongRunning);
             }
         }
 
