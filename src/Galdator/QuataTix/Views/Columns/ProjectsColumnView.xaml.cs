@@ -86,6 +86,7 @@ namespace QuataTix.Views.Columns
 
             MessagingCenter.Subscribe<ProjectPopupView, int>(this, "project updated", async (sender, projectId) =>
             {
+                this.viewModel.Page = 1;
                 _lastUpdatedProjectId = projectId;
                 await DisplayProjectsList(this.viewModel.GetProjects());
             });
@@ -277,6 +278,7 @@ namespace QuataTix.Views.Columns
                 projectTileSize = "regular";
             }
 
+            viewModel.Page = 1;
             DisplayProjectsList(viewModel.GetProjects());
         }
 
