@@ -154,11 +154,25 @@ namespace QuataTix.Host
                 }
                 if (Handler(e, "Tapped") != null)
                 {
-                    Raise(e, "Tapped", new TapEventArgs { Touches = new[] { new Point(1, 1) } });
+                    Raise(e, "Tapped", new TapEventArgs { Touches = new[] { Touch(element, e) } });
                     return;
                 }
             }
             throw new InvalidOperationException("nothing to tap there");
+        }
+
+        // Where a tap on element lands in target, the element that answers it: nothing is measured, so only the fixed
+        // grid columns and rows (and spacings) before the element and its ancestors count.
+        static Point Touch(Element element, Element target)
+        {
+            double x = 1, y = 1;
+            for (var e = element; e != target; e = e.Parent)
+                if (e.Parent is Grid grid)
+                {
+                    x += Enumerable.Range(0, Grid.GetColumn(e)).Sum(i => grid.ColumnSpacing + (i < grid.ColumnDefinitions.Count && grid.ColumnDefinitions[i].Width.IsAbsolute ? grid.ColumnDefinitions[i].Width.Value : 0));
+                    y += Enumerable.Range(0, Grid.GetRow(e)).Sum(i => grid.RowSpacing + (i < grid.RowDefinitions.Count && grid.RowDefinitions[i].Height.IsAbsolute ? grid.RowDefinitions[i].Height.Value : 0));
+                }
+            return new Point(x, y);
         }
 
         void TypeText(Element element, string text)
