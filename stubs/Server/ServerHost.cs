@@ -56,6 +56,7 @@ namespace QuataTix.Server
                 });
             }
             store.NotificationAdded += (env, n) => _ = hub.Clients.Group(ChatHub.GroupOf(env)).SendAsync("SyncNotifications", n.Subject);
+            store.ProjectsChanged += (env, p) => _ = hub.Clients.Group(ChatHub.GroupOf(env)).SendAsync("refresh projects", p.Code);
 
             app.Use(WriteErrors);
             app.Use(CheckEnvironment);

@@ -631,6 +631,7 @@ namespace QuataTix.Server
                     IsFixedCost = m.IsFixedCost,
                 };
                 c.Tenant.Projects.Add(p);
+                ProjectsChanged?.Invoke(c.Tenant.Name, p);
                 if (assignee != c.Worker.Id)
                 {
                     AddNotification(c.Tenant.Name, assignee, $"New project {p.Code}: {p.Name}",
@@ -676,6 +677,7 @@ namespace QuataTix.Server
                 }
                 p.Modified = Now;
                 p.IsAcknowledged = false;
+                ProjectsChanged?.Invoke(c.Tenant.Name, p);
                 if (p.AssignedToWorkerId != c.Worker.Id)
                 {
                     AddNotification(c.Tenant.Name, p.AssignedToWorkerId, $"Project {p.Code} updated",
@@ -772,5 +774,8 @@ namespace QuataTix.Server
 
         /// <summary>Monday of the date's week.</summary>
         public static DateTime WeekStart(DateTime date) => date.Date.AddDays(-(((int)date.DayOfWeek + 6) % 7));
+
+        /// <summary>Raised (inside the lock) for every project created or updated; ServerHost pushes "refresh projects" to the environment's hub connections.</summary>
+        public event Action<string, Project> ProjectsChanged;
     }
 }
