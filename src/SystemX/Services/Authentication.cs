@@ -73,6 +73,12 @@ namespace QuataTix.Services.Auth
                     {
                         conn.Insert(user);
                     }
+                    else
+                    {
+                        usr.Token = user.Token;
+                        usr.TokenExpirationDate = user.TokenExpirationDate;
+                        conn.Update(usr);
+                    }
                     conn.Close();
                     return "success";
                 }

@@ -145,22 +145,30 @@ namespace QuataTix.Views.Phone
                     .WithAutomaticReconnect()
                     .Build();
 
+                ConnectToHub();
+
                 _hubConnection.On<string, string>("ReceiveMessage", (user, message) =>
                 {
                 });
 
                 _hubConnection.On<string>("SyncNotifications", message =>
                 {
-                    RefreshToken();
-                    MessagingCenter.Send(this, "reload notifications list");
-                    MessagingCenter.Send(this, "reload projects list");
-                    PlayNotificationSound();
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        RefreshToken();
+                        MessagingCenter.Send(this, "reload notifications list");
+                        MessagingCenter.Send(this, "reload projects list");
+                        PlayNotificationSound();
+                    });
                 });
 
                 _hubConnection.On<string>("refresh projects", message =>
                 {
-                    RefreshToken();
-                    MessagingCenter.Send(this, "reload projects list");
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        RefreshToken();
+                        MessagingCenter.Send(this, "reload projects list");
+                    });
                 });
             }
 
@@ -182,6 +190,7 @@ namespace QuataTix.Views.Phone
             });
 
             MessagingCenter.Subscribe<NotificationsColumnView>(this, "notifications loaded", (sender) => {
+                isLoadingMoreNotifications = false;
                 notifcalendar.IsVisible = false;
             });
 			if(Device.RuntimePlatform == "iOS"){
@@ -492,7 +501,7 @@ namespace QuataTix.Views.Phone
                 return;
             }
 
-            if (isLoadingMoreExpenses)
+            if (isLoadingMoreNotifications)
             {
                 return;
             }

@@ -192,12 +192,14 @@ namespace QuataTix.Views.Phone
                     soundVolume = (double)appSettings.soundVolume;
                 }
 
+                suppressNotification = true;
+                redSlider.Value = soundVolume;
+                suppressNotification = false;
+                soundMuted = appSettings.soundMute == true;
+
                 conn.Update(appSettings);
                 conn.Close();
             }
-
-            suppressNotification = true;
-            redSlider.Value = soundVolume;
 
             if (soundVolume > .66)
             {
@@ -216,8 +218,10 @@ namespace QuataTix.Views.Phone
             {
                 AudioIcon.Text = "\ue811";
             }
-
-            AudioIcon.Text = volumeIcon;
+            else
+            {
+                AudioIcon.Text = volumeIcon;
+            }
         }
 
 

@@ -256,7 +256,7 @@ namespace QuataTix.Views.Phone
         {
             loading.IsVisible = true;
 
-            TImeSheetCheckInOutReadModel checkInOut = await TimeSheetsService.GetCheckInOut(DateTime.Now.Date);
+            TImeSheetCheckInOutReadModel checkInOut = await TimeSheetsService.GetCheckInOut((sender as Assets.UIHelpers.TimeSheetSummaryGridTemplateContainer).TimeSheet.Date);
 
             Boolean isEditable;
 
@@ -566,7 +566,7 @@ namespace QuataTix.Views.Phone
             if (result == "success")
             {
                 ShowSuccess("Successfully submitted time sheets.");
-                MessagingCenter.Send<PhoneMainPage>(this, "load more time sheets");
+                MessagingCenter.Send<PhoneMainPage, DateTime>(this, "read time sheets", new DateTime());
             }
             else
             {

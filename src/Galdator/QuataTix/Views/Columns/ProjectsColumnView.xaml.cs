@@ -118,6 +118,12 @@ namespace QuataTix.Views.Columns
                     MessagingCenter.Send(this, "projects loaded");
                 }
             });
+
+            MessagingCenter.Subscribe<PhoneMainPage>(this, "reload projects list", async (sender) =>
+            {
+                this.viewModel.Page = 1;
+                await DisplayProjectsList(this.viewModel.GetProjects());
+            });
         }
         #endregion
 
