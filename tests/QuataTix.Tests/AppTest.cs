@@ -36,9 +36,9 @@ namespace QuataTix.Tests
         protected Store Store { get; }
         protected Phone Phone { get; private set; }
 
-        protected Phone Start(string idiom = "tablet")
+        protected Phone Start(string idiom = "tablet", string platform = Xamarin.Forms.Device.Android)
         {
-            Phone = Phone.Start(idiom);
+            Phone = Phone.Start(idiom, platform);
             return Phone;
         }
 
@@ -54,9 +54,9 @@ namespace QuataTix.Tests
         }
 
         // Starts the app and logs in through the log-in page.
-        protected Phone LogIn(string idiom = "tablet", string email = "worker@demo.example")
+        protected Phone LogIn(string idiom = "tablet", string email = "worker@demo.example", string platform = Xamarin.Forms.Device.Android)
         {
-            Start(idiom);
+            Start(idiom, platform);
             Phone.Do("type envEntry demo");
             Phone.Do("type emailEntry " + email);
             Phone.Do("type passwordEntry password1");

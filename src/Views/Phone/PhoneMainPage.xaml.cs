@@ -174,6 +174,7 @@ namespace QuataTix.Views.Phone
 
 
             MessagingCenter.Subscribe<NotificationPage>(this,"mark unread",(sender) => {
+                if (selectedNotification == null) { return; }
                 var gridChildren = (Grid)selectedNotification.Children[0];
                 var bar = (BoxView)gridChildren.Children[0];
                 if(selectedNotification.Size == "small")
