@@ -12,6 +12,7 @@ using MR.Gestures;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using Syncfusion.SfCalendar.XForms;
+using Syncfusion.SfImageEditor.XForms;
 using Syncfusion.SfNavigationDrawer.XForms;
 using Syncfusion.XForms.Buttons;
 using Syncfusion.XForms.ComboBox;
@@ -380,6 +381,7 @@ namespace QuataTix.Host
                     if (layout.HasError) parts.Add("error=" + Quote(layout.ErrorText));
                     break;
                 case Image image: if (image.Source != null) parts.Add("source=" + image.Source); break;
+                case SfImageEditor editor: if (editor.Source != null) parts.Add("source=" + editor.Source); break;
                 case SfChip chip: parts.Add(Quote(chip.Text)); break;
                 case ActivityIndicator busy: if (busy.IsRunning) parts.Add("running"); break;
                 case SfCalendar calendar: if (calendar.SelectedRange != null) parts.Add(calendar.SelectedRange.StartDate.ToString("yyyy-MM-dd") + ".." + calendar.SelectedRange.EndDate.ToString("yyyy-MM-dd")); break;
