@@ -341,8 +341,8 @@ namespace QuataTix.Views.Phone
 					}
 					if(string.IsNullOrEmpty(localReceiptAmountEntry.Text))
 					{
-						foreignReceiptAmountEntryLayout.HasError = true;
-						foreignReceiptAmountEntryLayout.ErrorText = "Local Receipt Amount is required";
+						localReceiptAmountEntryLayout.HasError = true;
+						localReceiptAmountEntryLayout.ErrorText = "Local Receipt Amount is required";
 					}
 					return false;
 				}

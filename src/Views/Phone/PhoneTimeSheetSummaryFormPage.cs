@@ -12,6 +12,7 @@ using System.Globalization;
 using System.Linq;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
+using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -133,7 +134,7 @@ namespace QuataTix.Views.Phone
             await Navigation.PopAsync();
         }
 
-        private async void Create(bool isClose = true, bool isCheckIn = false, bool isCheckOut = false)
+        private async Task Create(bool isClose = true, bool isCheckIn = false, bool isCheckOut = false)
         {
             errorMessage.IsVisible = false;
             DateTime timeStart = new DateTime(startTimeEntry.Time.Ticks);
@@ -192,7 +193,7 @@ namespace QuataTix.Views.Phone
 
         }
 
-        private async void Update(bool isClose = true)
+        private async Task Update(bool isClose = true)
         {
             if (timeSheet == null)
             {
@@ -292,11 +293,11 @@ namespace QuataTix.Views.Phone
 
                 if (!IsUpdate)
                 {
-                    Create(false, true, false);
+                    await Create(false, true, false);
                 }
                 else
                 {
-                    Update(false);
+                    await Update(false);
                 }
 
                 
@@ -359,11 +360,11 @@ namespace QuataTix.Views.Phone
 
                 if (!IsUpdate)
                 {
-                    Create(false, false, true);
+                    await Create(false, false, true);
                 }
                 else
                 {
-                    Update(false);
+                    await Update(false);
                 }
 
                 GetCheckInOut();
@@ -425,14 +426,10 @@ namespace QuataTix.Views.Phone
         {
             try
             {
-                if (timeSheet == null)
-                {
-                    return;
-                }
                 List<FilterModel> filters = new List<FilterModel>();
 
                 //dates
-                string dateFilterPeriod = timeSheet.Date.ToString();
+                string dateFilterPeriod = dateEntry.Date.ToString();
 
                 filters.Add(new FilterModel() { Name = "date", Values = new string[] { dateFilterPeriod } });
 
@@ -440,7 +437,7 @@ namespace QuataTix.Views.Phone
 
                 if (timeSheetRecords != null && timeSheetRecords.Count() > 0)
                 {
-                    TImeSheetCheckInOutReadModel checkInOut = await TimeSheetsService.GetCheckInOut(timeSheet.Date);
+                    TImeSheetCheckInOutReadModel checkInOut = await TimeSheetsService.GetCheckInOut(dateEntry.Date);
                     InitUpdate(timeSheetRecords[0], true, checkInOut);
                 }
             } catch (Exception e)

@@ -288,6 +288,10 @@ namespace QuataTix.Views.Phone
         private async void PopulateProjectsDropDown(int clientId)
         {
             List<SimpleProjectModel> projects = await ProjectsService.GetClientProjects(clientId);
+            if (otherActivityRadioBtn.IsChecked == true)
+            {
+                return;
+            }
             projectDropdown.DataSource = projects;
             projectDropdown.DisplayMemberPath = "ProjectName";
 
@@ -327,8 +331,10 @@ namespace QuataTix.Views.Phone
         private async void PopulateProjectsDropDownWithOtherActivities()
         {   
             List<OtherActivityModel> otherActivities = await ProjectsService.GetOtherActivities();
+            OtherActivityModel selectedActivity = projectDropdown.SelectedItem as OtherActivityModel;
             projectDropdown.Clear();
             projectDropdown.DataSource = otherActivities;
+            projectDropdown.SelectedItem = otherActivities.Find(activity => activity.Id == selectedActivity?.Id);
             projectDropdown.DisplayMemberPath = "Name";
             projectDropdown.Watermark = "Select an other activity";
             projectTitle.Text = "Other Activity";
