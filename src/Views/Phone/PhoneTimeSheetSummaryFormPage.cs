@@ -41,7 +41,7 @@ namespace QuataTix.Views.Phone
         {
             InitializeComponent();
 
-            createBtn.Clicked += (s, e) => Create();
+            createBtn.Clicked += async (s, e) => await Create();
         }
 
         public PhoneTimeSheetSummaryFormPage(TimeSheetListModel timesheet, bool isTypeOpen, TImeSheetCheckInOutReadModel checkInOut)
@@ -119,9 +119,9 @@ namespace QuataTix.Views.Phone
 
         }
 
-        private void UpdateClicked(object sender, EventArgs e)
+        private async void UpdateClicked(object sender, EventArgs e)
         {
-            Update();
+            await Update();
         }
 
         [Obsolete]
