@@ -230,6 +230,7 @@ namespace QuataTix.Tests
             Phone.Do("tap applyBtn");
 
             Assert.DoesNotContain("projectsTab", Phone.Find<SfTabView>("tabView").Items.Select(i => i.Title));
+            Assert.Contains("leftArrowTimeSHeets  Button", Phone.Do("tap rightArrowCheckInOut"));
             Assert.True(Wendy.IsAutoCheckIn);
             Assert.False(SavedUser("demo").IsPermissionLocation);
 

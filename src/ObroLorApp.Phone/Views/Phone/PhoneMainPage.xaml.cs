@@ -338,7 +338,7 @@ namespace QuataTix.Views.Phone
             if (layoutModel.IsTimesheetsEnabled == true)
             {
                 tabsCollection.Add(timesheetsTab);
-                if (layoutModel.IsProjectsEnabled == false)
+                if (layoutModel.IsProjectsEnabled == false && layoutModel.IsCheckInOutEnabled == false)
                 {
                     leftArrowTimeSHeets.IsVisible = false;
                 }
@@ -346,7 +346,7 @@ namespace QuataTix.Views.Phone
                 {
                     leftArrowTimeSHeets.IsVisible = true;
                 }
-                if (layoutModel.IsCheckInOutEnabled == false && layoutModel.IsNotificationsEnabled == false && layoutModel.IsCalendarEnabled == false)
+                if (layoutModel.IsNotificationsEnabled == false && layoutModel.IsCalendarEnabled == false)
                 {
                     rightArrowTimeSHeets.IsVisible = false;
                 }
@@ -358,7 +358,7 @@ namespace QuataTix.Views.Phone
             if (layoutModel.IsNotificationsEnabled == true)
             {
                 tabsCollection.Add(notiuficationsTab);
-                if (layoutModel.IsProjectsEnabled == false && layoutModel.IsTimesheetsEnabled == false)
+                if (layoutModel.IsCheckInOutEnabled == false && layoutModel.IsProjectsEnabled == false && layoutModel.IsTimesheetsEnabled == false)
                 {
                     leftArrowNotifications.IsVisible = false;
                 }
@@ -366,7 +366,7 @@ namespace QuataTix.Views.Phone
                 {
                     leftArrowNotifications.IsVisible = true;
                 }
-                if (layoutModel.IsCheckInOutEnabled == true && layoutModel.IsCalendarEnabled == false)
+                if (layoutModel.IsCalendarEnabled == false)
                 {
                     rightArrowNotifications.IsVisible = false;
                 }
