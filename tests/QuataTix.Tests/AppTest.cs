@@ -54,9 +54,9 @@ namespace QuataTix.Tests
         }
 
         // Starts the app and logs in through the log-in page.
-        protected Phone LogIn(string idiom = "tablet", string email = "worker@demo.example")
+        protected Phone LogIn(string idiom = "tablet", string email = "worker@demo.example", string platform = Xamarin.Forms.Device.Android)
         {
-            Start(idiom);
+            Start(idiom, platform);
             Phone.Do("type envEntry demo");
             Phone.Do("type emailEntry " + email);
             Phone.Do("type passwordEntry password1");

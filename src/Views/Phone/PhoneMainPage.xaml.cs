@@ -145,27 +145,36 @@ namespace QuataTix.Views.Phone
                     .WithAutomaticReconnect()
                     .Build();
 
+                ConnectToHub();
+
                 _hubConnection.On<string, string>("ReceiveMessage", (user, message) =>
                 {
                 });
 
                 _hubConnection.On<string>("SyncNotifications", message =>
                 {
-                    RefreshToken();
-                    MessagingCenter.Send(this, "reload notifications list");
-                    MessagingCenter.Send(this, "reload projects list");
-                    PlayNotificationSound();
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        RefreshToken();
+                        MessagingCenter.Send(this, "reload notifications list");
+                        MessagingCenter.Send(this, "reload projects list");
+                        PlayNotificationSound();
+                    });
                 });
 
                 _hubConnection.On<string>("refresh projects", message =>
                 {
-                    RefreshToken();
-                    MessagingCenter.Send(this, "reload projects list");
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        RefreshToken();
+                        MessagingCenter.Send(this, "reload projects list");
+                    });
                 });
             }
 
 
             MessagingCenter.Subscribe<NotificationPage>(this,"mark unread",(sender) => {
+                if (selectedNotification == null) { return; }
                 var gridChildren = (Grid)selectedNotification.Children[0];
                 var bar = (BoxView)gridChildren.Children[0];
                 if(selectedNotification.Size == "small")
@@ -182,6 +191,7 @@ namespace QuataTix.Views.Phone
             });
 
             MessagingCenter.Subscribe<NotificationsColumnView>(this, "notifications loaded", (sender) => {
+                isLoadingMoreNotifications = false;
                 notifcalendar.IsVisible = false;
             });
 			if(Device.RuntimePlatform == "iOS"){
@@ -492,7 +502,7 @@ namespace QuataTix.Views.Phone
                 return;
             }
 
-            if (isLoadingMoreExpenses)
+            if (isLoadingMoreNotifications)
             {
                 return;
             }

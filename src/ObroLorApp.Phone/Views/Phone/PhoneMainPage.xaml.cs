@@ -192,12 +192,14 @@ namespace QuataTix.Views.Phone
                     soundVolume = (double)appSettings.soundVolume;
                 }
 
+                suppressNotification = true;
+                redSlider.Value = soundVolume;
+                suppressNotification = false;
+                soundMuted = appSettings.soundMute == true;
+
                 conn.Update(appSettings);
                 conn.Close();
             }
-
-            suppressNotification = true;
-            redSlider.Value = soundVolume;
 
             if (soundVolume > .66)
             {
@@ -216,8 +218,10 @@ namespace QuataTix.Views.Phone
             {
                 AudioIcon.Text = "\ue811";
             }
-
-            AudioIcon.Text = volumeIcon;
+            else
+            {
+                AudioIcon.Text = volumeIcon;
+            }
         }
 
 
@@ -334,7 +338,7 @@ namespace QuataTix.Views.Phone
             if (layoutModel.IsTimesheetsEnabled == true)
             {
                 tabsCollection.Add(timesheetsTab);
-                if (layoutModel.IsProjectsEnabled == false)
+                if (layoutModel.IsProjectsEnabled == false && layoutModel.IsCheckInOutEnabled == false)
                 {
                     leftArrowTimeSHeets.IsVisible = false;
                 }
@@ -342,7 +346,7 @@ namespace QuataTix.Views.Phone
                 {
                     leftArrowTimeSHeets.IsVisible = true;
                 }
-                if (layoutModel.IsCheckInOutEnabled == false && layoutModel.IsNotificationsEnabled == false && layoutModel.IsCalendarEnabled == false)
+                if (layoutModel.IsNotificationsEnabled == false && layoutModel.IsCalendarEnabled == false)
                 {
                     rightArrowTimeSHeets.IsVisible = false;
                 }
@@ -354,7 +358,7 @@ namespace QuataTix.Views.Phone
             if (layoutModel.IsNotificationsEnabled == true)
             {
                 tabsCollection.Add(notiuficationsTab);
-                if (layoutModel.IsProjectsEnabled == false && layoutModel.IsTimesheetsEnabled == false)
+                if (layoutModel.IsCheckInOutEnabled == false && layoutModel.IsProjectsEnabled == false && layoutModel.IsTimesheetsEnabled == false)
                 {
                     leftArrowNotifications.IsVisible = false;
                 }
@@ -362,7 +366,7 @@ namespace QuataTix.Views.Phone
                 {
                     leftArrowNotifications.IsVisible = true;
                 }
-                if (layoutModel.IsCheckInOutEnabled == true && layoutModel.IsCalendarEnabled == false)
+                if (layoutModel.IsCalendarEnabled == false)
                 {
                     rightArrowNotifications.IsVisible = false;
                 }
