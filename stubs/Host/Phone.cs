@@ -417,7 +417,7 @@ namespace QuataTix.Host
                     if (layout.HasError) parts.Add("error=" + Quote(layout.ErrorText));
                     break;
                 case Image image: if (image.Source != null) parts.Add("source=" + image.Source); break;
-                case Syncfusion.SfImageEditor.XForms.SfImageEditor editor: if (editor.Source != null) parts.Add("source=" + editor.Source); break;
+                case SfImageEditor editor: if (editor.Source != null) parts.Add("source=" + editor.Source); break;
                 case SfChip chip: parts.Add(Quote(chip.Text)); break;
                 case ActivityIndicator busy: if (busy.IsRunning) parts.Add("running"); break;
                 case SfCalendar calendar: if (calendar.SelectedRange != null) parts.Add(calendar.SelectedRange.StartDate.ToString("yyyy-MM-dd") + ".." + calendar.SelectedRange.EndDate.ToString("yyyy-MM-dd")); break;
