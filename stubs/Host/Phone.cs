@@ -157,11 +157,22 @@ namespace QuataTix.Host
                 }
                 if (Handler(e, "Tapped") != null)
                 {
-                    Raise(e, "Tapped", new TapEventArgs { Touches = new[] { new Point(1, 1) } });
+                    Raise(e, "Tapped", new TapEventArgs { Touches = new[] { Touch(element, e) } });
                     return;
                 }
             }
             throw new InvalidOperationException("nothing to tap there");
+        }
+
+        // Where a tap on an element lands in the element that answers it: 1,1 inside the element, moved right by the
+        // fixed-width grid columns before it (nothing else is laid out).
+        static Point Touch(Element element, Element target)
+        {
+            double x = 1;
+            for (var e = element; e != target; e = e.Parent)
+                if (e.Parent is Grid grid)
+                    x += grid.ColumnDefinitions.Take(Grid.GetColumn(e)).Sum(c => (c.Width.IsAbsolute ? c.Width.Value : 0) + grid.ColumnSpacing);
+            return new Point(x, 1);
         }
 
         void TypeText(Element element, string text)
@@ -407,6 +418,7 @@ namespace QuataTix.Host
                 case ActivityIndicator busy: if (busy.IsRunning) parts.Add("running"); break;
                 case SfCalendar calendar: if (calendar.SelectedRange != null) parts.Add(calendar.SelectedRange.StartDate.ToString("yyyy-MM-dd") + ".." + calendar.SelectedRange.EndDate.ToString("yyyy-MM-dd")); break;
                 case SfNavigationDrawer drawer: parts.Add(drawer.IsOpen ? "open" : "closed"); break;
+                case BoxView box: if (box.BackgroundColor != Color.Default) parts.Add("bg=" + box.BackgroundColor.ToHex()); break;
             }
             bool gesture = Handler(e, "Tapped") != null || Handler(e, "LongPressing") != null;
             if (gesture)
