@@ -342,6 +342,12 @@ namespace QuataTix.Views.Tablet
 
             MessagingCenter.Subscribe<NotificationsPopupView>(this, "mark unread", (s) =>
             {
+                // only the dashboard on top opened the popup (pages it replaced stay in the navigation stack)
+                if (Navigation.NavigationStack.LastOrDefault() != this)
+                {
+                    return;
+                }
+
                 Grid notificationCardGrid = (Grid)selectedNotification.Children[0];
                 BoxView descriptionIndicator = (BoxView)notificationCardGrid.Children[0];
 
@@ -358,7 +364,7 @@ namespace QuataTix.Views.Tablet
                 // call endpoint
                 NotificationsService.SubmitAcknowledgement(selectedNotification.Notification, false, 2); // 2 stands for unread
 
-                selectedNotification.Notification.IsAcknowledged = true;
+                selectedNotification.Notification.IsAcknowledged = false;
             });
 
 
