@@ -422,6 +422,7 @@ namespace QuataTix.Host
                 case ActivityIndicator busy: if (busy.IsRunning) parts.Add("running"); break;
                 case SfCalendar calendar: if (calendar.SelectedRange != null) parts.Add(calendar.SelectedRange.StartDate.ToString("yyyy-MM-dd") + ".." + calendar.SelectedRange.EndDate.ToString("yyyy-MM-dd")); break;
                 case SfNavigationDrawer drawer: parts.Add(drawer.IsOpen ? "open" : "closed"); break;
+                case BoxView box: if (box.BackgroundColor != Color.Default) parts.Add("bg=" + box.BackgroundColor.ToHex()); break;
             }
             bool gesture = Handler(e, "Tapped") != null || Handler(e, "LongPressing") != null;
             if (gesture)
