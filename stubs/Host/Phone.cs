@@ -449,6 +449,12 @@ namespace QuataTix.Host
                 foreach (var popup in PopupNavigation.Instance.PopupStack.ToList())
                     PopupNavigation.Instance.RemovePageAsync(popup);
             });
+            // The app's hub connections close with its process.
+            if (App?.MainPage is NavigationPage navigation)
+                foreach (var page in navigation.NavigationStack)
+                    foreach (var field in page.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public))
+                        if (field.GetValue(page) is Microsoft.AspNetCore.SignalR.Client.HubConnection hub)
+                            hub.DisposeAsync().AsTask().Wait(TimeSpan.FromSeconds(5));
             Ui.Dispose();
             MessagingCenter.ClearSubscribers();
             App = null;
