@@ -244,7 +244,7 @@ namespace Xamarin.Forms
         public Style BasedOn { get; set; }
         public IList<Setter> Setters { get; } = new List<Setter>();
 
-        // Style values fill what the element has not set itself.
+        // Sets the style's values on the element (the base style's first).
         internal void ApplyTo(BindableObject target)
         {
             BasedOn?.ApplyTo(target);
