@@ -4,6 +4,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Diagnostics.Tracing;
 using System.Threading;
 using Xamarin.Forms.Internals;
 
@@ -133,46 +134,40 @@ namespace QuataTix.Host
         }
     }
 
-    // Counts the HTTP requests the app has out (through the runtime's diagnostic events).
-    static class HttpTracker
+    // Counts the HTTP requests the app has out, through HttpClient's own events: a request ends after its body is read,
+    // just before the awaiting code goes on.
+    sealed class HttpTracker : EventListener
     {
+        static HttpTracker listener;
         static int inFlight;
         static long lastDone;
-        static bool started;
 
         public static int InFlight => Volatile.Read(ref inFlight);
 
-        // When the last response's headers came; its body is read after that.
+        // When the last request ended.
         public static long LastDone => Interlocked.Read(ref lastDone);
 
         public static void Start()
         {
-            if (started)
-                return;
-            started = true;
-            DiagnosticListener.AllListeners.Subscribe(new Observer<DiagnosticListener>(listener =>
-            {
-                if (listener.Name == "HttpHandlerDiagnosticListener")
-                    listener.Subscribe(new Observer<KeyValuePair<string, object>>(e =>
-                    {
-                        if (e.Key == "System.Net.Http.HttpRequestOut.Start")
-                            Interlocked.Increment(ref inFlight);
-                        else if (e.Key == "System.Net.Http.HttpRequestOut.Stop")
-                        {
-                            Interlocked.Exchange(ref lastDone, Stopwatch.GetTimestamp());
-                            Interlocked.Decrement(ref inFlight);
-                        }
-                    }), name => name.StartsWith("System.Net.Http.HttpRequestOut"));
-            }));
+            if (listener == null)
+                listener = new HttpTracker();
         }
 
-        sealed class Observer<T> : IObserver<T>
+        protected override void OnEventSourceCreated(EventSource source)
         {
-            readonly Action<T> next;
-            public Observer(Action<T> next) { this.next = next; }
-            public void OnCompleted() { }
-            public void OnError(Exception error) { }
-            public void OnNext(T value) => next(value);
+            if (source.Name == "System.Net.Http")
+                EnableEvents(source, EventLevel.Informational);
+        }
+
+        protected override void OnEventWritten(EventWrittenEventArgs e)
+        {
+            if (e.EventName == "RequestStart")
+                Interlocked.Increment(ref inFlight);
+            else if (e.EventName == "RequestStop")
+            {
+                Interlocked.Exchange(ref lastDone, Stopwatch.GetTimestamp());
+                Interlocked.Decrement(ref inFlight);
+            }
         }
     }
 }

@@ -14,7 +14,6 @@ namespace QuataTix.Tests
 {
     public class ProjectsTests : AppTest
     {
-        static readonly Color Highlighted = Color.Yellow;
 
         // Logs in on the tablet and declines the location popup the check-in column opens.
         void LogInTablet(string email = "worker@demo.example")
@@ -36,6 +35,9 @@ namespace QuataTix.Tests
             Phone.Find<StackLayout>("projectsList").Children.OfType<ProjectGridTemplateContainer>().ToArray();
 
         static Grid TileGrid(ProjectGridTemplateContainer tile) => (Grid)tile.Children[0];
+
+        // A highlighted tile carries the trigger that gives its colour back when the highlight ends (its colour may be mid-flash).
+        static bool IsHighlighted(ProjectGridTemplateContainer tile) => TileGrid(tile).Triggers.Count > 0;
 
         bool IsPopupOpen() => Phone.Top is ProjectPopupView;
 
@@ -95,7 +97,7 @@ namespace QuataTix.Tests
             Assert.Equal(("Website Relaunch", "Public site and shop", 60), (project.Name, project.Description, project.Completion));
             Assert.False(IsPopupOpen());
             Assert.Contains("\"PRJ-0001: Website Relaunch\"", screen);
-            Assert.Equal(Highlighted, TileGrid(Tiles().Single(t => t.Project.Id == 1)).BackgroundColor);
+            Assert.True(IsHighlighted(Tiles().Single(t => t.Project.Id == 1)));
         }
 
         [Fact]
@@ -130,7 +132,7 @@ namespace QuataTix.Tests
             Assert.Equal((3, 1, 5), (project.ClientId, project.AssignedToWorkerId, project.Completion));
             Assert.False(IsPopupOpen());
             Assert.Contains("\"PRJ-1001: Warehouse Survey\"", screen);
-            Assert.Equal(Highlighted, TileGrid(Tiles().Single(t => t.Project.Id == project.Id)).BackgroundColor);
+            Assert.True(IsHighlighted(Tiles().Single(t => t.Project.Id == project.Id)));
         }
 
         [Fact]
