@@ -14,7 +14,6 @@ namespace QuataTix.Tests
 {
     public class ProjectsTests : AppTest
     {
-
         // Logs in on the tablet and declines the location popup the check-in column opens.
         void LogInTablet(string email = "worker@demo.example")
         {
