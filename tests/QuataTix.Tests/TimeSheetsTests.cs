@@ -89,6 +89,24 @@ namespace QuataTix.Tests
             Phone.Do("tap createBtn");
 
             Assert.Equal(new TimeSpan(17, 30, 0), Sheets().Single(s => s.Date == DateTime.Today).Finished);
+
+            // Checking in (then out) on a new sheet turns the popup into the edit of the sheet it made.
+            foreach (var (button, done) in new[] { ("checkInBtn", "CHECKED IN"), ("checkOutBtn", "CHECKED OUT") })
+            {
+                lock (Store.Sync)
+                    Store.GetTenant("demo").TimeSheets.RemoveAll(s => s.WorkerId == 1 && s.Date == DateTime.Today);
+                Phone.Do("tap floatingActionBtn");
+                Phone.Do("tap createNewTimeSheetBtn");
+                Phone.Do("tap locationHomeBtn");
+                Phone.Do("tap " + button);
+                var screen = Phone.Do("tap 2");
+                Assert.Contains("title  Label  \"EDIT DAILY TIMES SHEET\"", screen);
+                Assert.Contains(button + "  SfButton  \"" + done + "\"  disabled", screen);
+                Phone.Do("type minutesEntry 20");
+                Phone.Do("tap createBtn");
+                Assert.Equal(20, Sheets().Single(s => s.Date == DateTime.Today).TimeOffInMinutes);
+                Assert.Empty(PopupNavigation.Instance.PopupStack);
+            }
         }
 
         [Fact]

@@ -10,6 +10,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Threading.Tasks;
 using Rg.Plugins.Popup.Pages;
 
 using Xamarin.Essentials;
@@ -36,9 +37,9 @@ namespace QuataTix.Views.Tablet
         public TimeSheetSummaryPopupView()
         {
             InitializeComponent();
-            createBtn.Clicked += (s, e) =>
+            createBtn.Clicked += async (s, e) =>
             {
-                Create();
+                await Create();
             };
         }
 
@@ -100,9 +101,9 @@ namespace QuataTix.Views.Tablet
             }
 
             createBtn.Clicked -= updateClicked;
-            updateClicked = (s, e) =>
+            updateClicked = async (s, e) =>
             {
-                Update();
+                await Update();
             };
             createBtn.Clicked += updateClicked;
             createBtn.IsVisible = isTypeOpen;
@@ -118,7 +119,7 @@ namespace QuataTix.Views.Tablet
             await PopupNavigation.Instance.PopAsync(true);
         }
 
-        private async void Create(bool isClose = true, bool isCheckIn = false, bool isCheckOut = false)
+        private async Task Create(bool isClose = true, bool isCheckIn = false, bool isCheckOut = false)
         {
             errorMessage.IsVisible = false;
             DateTime startTime = new DateTime(startTimeEntry.Time.Ticks);
@@ -169,7 +170,7 @@ namespace QuataTix.Views.Tablet
             }
         }
 
-        private async void Update(bool isClose = true)
+        private async Task Update(bool isClose = true)
         {
             if (timeSheet == null) return;
             errorMessage.IsVisible = false;
@@ -255,11 +256,11 @@ namespace QuataTix.Views.Tablet
                 }
                 if (IsUpdate == false)
                 {
-                    Create(false, true, false);
+                    await Create(false, true, false);
                 }
                 else
                 {
-                    Update(false);
+                    await Update(false);
                 }
                 GetCheckInOut();
                 checkInPopUp.IsOpen = false;
@@ -316,11 +317,11 @@ namespace QuataTix.Views.Tablet
                 }
                 if (IsUpdate == false)
                 {
-                    Create(false, false, true);
+                    await Create(false, false, true);
                 }
                 else
                 {
-                    Update(false);
+                    await Update(false);
                 }
                 GetCheckInOut();
                 checkInPopUp.IsOpen = false;
@@ -335,9 +336,8 @@ namespace QuataTix.Views.Tablet
         {
             try
             {
-                if (timeSheet == null) return;
                 var filters = new List<FilterModel>();
-                var date = timeSheet.Date.ToString();
+                var date = dateEntry.Date.ToString();
                 filters.Add(new FilterModel
                 {
                     Name = "date",
@@ -349,7 +349,7 @@ namespace QuataTix.Views.Tablet
                 var timeSheetRecords = await TimeSheetsService.Read(new ReadModel { Filters = filters });
                 if (timeSheetRecords != null && timeSheetRecords.Count() > 0)
                 {
-                    var checkInOutRecords = await TimeSheetsService.GetCheckInOut((timeSheet.Date));
+                    var checkInOutRecords = await TimeSheetsService.GetCheckInOut((dateEntry.Date));
                     InitUpdate(timeSheetRecords[0], true, checkInOutRecords);
                 }
             }
