@@ -1,6 +1,7 @@
 // Stand-in for the company's REST API + SignalR hub: the hub at {server}/{env}/chatHub (anonymous, default
 // negotiate). Each connection joins its environment's group; the server pushes "SyncNotifications"(string)
-// to that group when a notification is added, "refresh projects"(string) when a project is created or updated,
+// to the connections that the addressee registered (deviceconnections/submit) when a notification is added,
+// "refresh projects"(string) to the group when a project is created or updated,
 // and "ReceiveMessage"(user, message) for SendMessage.
 using Microsoft.AspNetCore.SignalR;
 using QuataTix.Server.Wire;

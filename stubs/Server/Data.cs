@@ -262,7 +262,7 @@ namespace QuataTix.Server
     {
         public int Id { get; set; }
         public int WorkerId { get; set; }
-        /// <summary>0 = this week, 1 = last week...; with Weekday 1 (Monday) .. 7 (Sunday). Days that are not before today are skipped.</summary>
+        /// <summary>0 = this week, 1 = last week...; with Weekday 1 (Sunday) .. 7 (Saturday). Days that are not before today are skipped.</summary>
         public int WeeksAgo { get; set; }
         public int Weekday { get; set; }
         public string Started { get; set; }

@@ -55,7 +55,7 @@ namespace QuataTix.Server
                     try { Directory.Delete(dataDir, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
                 });
             }
-            store.NotificationAdded += (env, n) => _ = hub.Clients.Group(ChatHub.GroupOf(env)).SendAsync("SyncNotifications", n.Subject);
+            store.NotificationAdded += (env, n) => _ = hub.Clients.Clients(store.GetTenant(env).Workers.Where(w => w.Id == n.WorkerId).SelectMany(w => w.DeviceConnections).ToList()).SendAsync("SyncNotifications", n.Subject);
             store.ProjectsChanged += (env, p) => _ = hub.Clients.Group(ChatHub.GroupOf(env)).SendAsync("refresh projects", p.Code);
 
             app.Use(WriteErrors);

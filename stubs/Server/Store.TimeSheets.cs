@@ -49,7 +49,7 @@ namespace QuataTix.Server
 
         /// <summary>
         /// time-sheets/read: filters "today" ["true"], "date" [a date], "statusId" ["1"|"2"|"3"],
-        /// "date-week" [first day of a week] (the 7 days from that day's Monday); unknown filters are ignored.
+        /// "date-week" [first day of a week] (the 7 days from that day's Sunday); unknown filters are ignored.
         /// Newest date first; Total = the number of sheets found.
         /// </summary>
         public TimeSheetPaginationReadModel ReadTimeSheets(Caller c, ReadModel read)
@@ -81,8 +81,8 @@ namespace QuataTix.Server
                             q = q.Where(s => s.StatusId == statusId);
                             break;
                         case "date-week":
-                            var monday = WeekStart(Lenient.ClientDate(value, "date-week"));
-                            q = q.Where(s => s.Date >= monday && s.Date < monday.AddDays(7));
+                            var sunday = WeekStart(Lenient.ClientDate(value, "date-week"));
+                            q = q.Where(s => s.Date >= sunday && s.Date < sunday.AddDays(7));
                             break;
                     }
                 }
@@ -112,7 +112,7 @@ namespace QuataTix.Server
             }
         }
 
-        /// <summary>time-sheets/weeks/{statusId}: the Monday-Sunday weeks holding a sheet of that status, newest first.</summary>
+        /// <summary>time-sheets/weeks/{statusId}: the Sunday-Saturday weeks holding a sheet of that status, newest first.</summary>
         public List<TimeSheetWeekReadModel> Weeks(Caller c, int statusId)
         {
             lock (Sync)
@@ -121,8 +121,8 @@ namespace QuataTix.Server
                     .Select(s => WeekStart(s.Date)).Distinct().OrderByDescending(d => d)
                     .Select(d => new TimeSheetWeekReadModel
                     {
-                        WeekNumber = ISOWeek.GetWeekOfYear(d),
-                        Name = $"WEEK {ISOWeek.GetWeekOfYear(d)}",
+                        WeekNumber = WeekNumber(d),
+                        Name = $"WEEK {WeekNumber(d)}",
                         WeekFirstDay = d,
                         WeekLastDay = d.AddDays(6),
                     }).ToList();
@@ -140,7 +140,7 @@ namespace QuataTix.Server
         /// <summary>
         /// The app's TimeSheetListModel: times as "h:mm tt" or ""; billable = sum of the records;
         /// time off = hours*60+minutes; allocated = finished - started - time off (0 unless both times are set);
-        /// WeekNumber = ISO week; TimeSheetDetails never null.
+        /// WeekNumber = WeekNumber(date); TimeSheetDetails never null.
         /// </summary>
         private TimeSheetListModel ToModel(Tenant t, TimeSheet s)
         {
@@ -164,7 +164,7 @@ namespace QuataTix.Server
                 TimeOffInMinutes = s.TimeOffInMinutes,
                 TotalTimeOffInMinutes = timeOff,
                 TotalAllocatedTimeInMinutes = allocated,
-                WeekNumber = ISOWeek.GetWeekOfYear(s.Date),
+                WeekNumber = WeekNumber(s.Date),
                 StatusId = s.StatusId,
                 Status = SheetStatus.Name(s.StatusId),
                 TimeSheetDetails = s.Records.OrderBy(r => r.DisplayOrder).ThenBy(r => r.Id).Select(r => ToModel(t, s, r)).ToList(),
@@ -294,7 +294,7 @@ namespace QuataTix.Server
             }
         }
 
-        /// <summary>time-sheets/submit-for-approval/{date}: the open sheets of that date's Monday-Sunday week become submitted.</summary>
+        /// <summary>time-sheets/submit-for-approval/{date}: the open sheets of that date's Sunday-Saturday week become submitted.</summary>
         public int SubmitWeek(Caller c, DateTime anyDayOfWeek)
         {
             lock (Sync)
@@ -308,7 +308,7 @@ namespace QuataTix.Server
                 sheets.ForEach(s => s.StatusId = SheetStatus.Submitted);
                 if (c.Worker.ManagerId.HasValue)
                 {
-                    AddNotification(c.Tenant.Name, c.Worker.ManagerId.Value, $"Time Sheet submitted: week {ISOWeek.GetWeekOfYear(from)}",
+                    AddNotification(c.Tenant.Name, c.Worker.ManagerId.Value, $"Time Sheet submitted: week {WeekNumber(from)}",
                         $"{c.Worker.Name} submitted the time sheets of the week of {from:MMM dd, yyyy} for approval.", "Time Sheet Submitted", 3, c.Worker.Name, c.Worker.Id, from.ToString("yyyy-MM-dd"));
                 }
                 return sheets.Count;

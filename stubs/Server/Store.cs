@@ -50,7 +50,7 @@ namespace QuataTix.Server
         /// <summary>Folder of the uploaded receipts: {UploadsDir}/{env}/{FileReceiptPath}.</summary>
         public string UploadsDir { get; }
 
-        /// <summary>Raised (inside the lock) for every notification added; ServerHost pushes "SyncNotifications" to the environment's hub connections.</summary>
+        /// <summary>Raised (inside the lock) for every notification added; ServerHost pushes "SyncNotifications" to the hub connections its worker registered.</summary>
         public event Action<string, Notification> NotificationAdded;
 
         public Store(string seedPath, string dataDir)
@@ -96,7 +96,7 @@ namespace QuataTix.Server
             }
 
             var today = Today;
-            var monday = WeekStart(today);
+            var sunday = WeekStart(today);
             foreach (var s in seed.Environments)
             {
                 var t = new Tenant
@@ -150,7 +150,7 @@ namespace QuataTix.Server
                 }
                 foreach (var ts in s.TimeSheets)
                 {
-                    var date = monday.AddDays(-7 * ts.WeeksAgo + (ts.Weekday - 1));
+                    var date = sunday.AddDays(-7 * ts.WeeksAgo + (ts.Weekday - 1));
                     if (date >= today)
                     {
                         continue;
@@ -772,8 +772,11 @@ namespace QuataTix.Server
             return items.Skip((Math.Max(page, 1) - 1) * pageSize).Take(pageSize);
         }
 
-        /// <summary>Monday of the date's week.</summary>
-        public static DateTime WeekStart(DateTime date) => date.Date.AddDays(-(((int)date.DayOfWeek + 6) % 7));
+        /// <summary>Sunday of the date's week.</summary>
+        public static DateTime WeekStart(DateTime date) => date.Date.AddDays(-(int)date.DayOfWeek);
+
+        /// <summary>The ISO number of the date's week (that of its Monday).</summary>
+        public static int WeekNumber(DateTime date) => ISOWeek.GetWeekOfYear(WeekStart(date).AddDays(1));
 
         /// <summary>Raised (inside the lock) for every project created or updated; ServerHost pushes "refresh projects" to the environment's hub connections.</summary>
         public event Action<string, Project> ProjectsChanged;

@@ -69,8 +69,7 @@ namespace Syncfusion.XForms.ComboBox
 
         void OnSelectedItemChanged(object item)
         {
-            if (item != null)
-                Set(item, nameof(SelectedValue));
+            Set(item, nameof(SelectedValue));
             SelectionChanged?.Invoke(this, new SelectionChangedEventArgs { Value = item });
         }
     }

@@ -162,8 +162,7 @@ namespace QuataTix.Tests
             Assert.Contains("\"TIME SHEETS: " + sunday.ToString("MM/dd/yyyy") + " to " + sunday.AddDays(6).ToString("MM/dd/yyyy") + "\"", Phone.Do("press timeSheetsList/0"));
             Phone.Do("tap submitTimeSheetsBtn");
 
-            var monday = Store.WeekStart(day);
-            Assert.All(Sheets().Where(s => s.Date >= monday && s.Date < monday.AddDays(7)), s => Assert.Equal(SheetStatus.Submitted, s.StatusId));
+            Assert.All(Sheets().Where(s => s.Date >= sunday && s.Date < sunday.AddDays(7)), s => Assert.Equal(SheetStatus.Submitted, s.StatusId));
             Assert.Equal(SheetStatus.Open, Sheets().Single(s => s.Date == DateTime.Today.AddDays(-40)).StatusId);
             Assert.Equal(Dates(SheetStatus.Submitted).Take(10), Days());
         }
