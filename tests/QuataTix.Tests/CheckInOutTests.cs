@@ -4,6 +4,7 @@ using System.Threading;
 using QuataTix.Helpers;
 using QuataTix.Models;
 using QuataTix.Server;
+using QuataTix.Views.Tablet;
 using SQLite;
 using Syncfusion.XForms.Buttons;
 using Xamarin.Forms;
@@ -203,6 +204,18 @@ namespace QuataTix.Tests
             var screen = Phone.Do("pick checkOutTime 16:00");
             Assert.Equal((new TimeSpan(7, 45, 0), new TimeSpan(16, 0, 0)), (TodaysSheet().Started.Value, TodaysSheet().Finished.Value));
             Assert.Contains("accountedTimeLabel  Label  \"Time Duration: 08:15:00\"", screen);
+
+            // Two refreshes at once (closing the phone's form sends two) fill the pickers without saving them.
+            Phone.Ui.Invoke(() =>
+            {
+                MessagingCenter.Send((TabletMainPage)CurrentPage, "get check in-out");
+                MessagingCenter.Send((TabletMainPage)CurrentPage, "get check in-out");
+            });
+            Phone.Ui.WaitIdle(TimeSpan.FromSeconds(15));
+            Assert.Contains("checkInTime  TimePicker  07:45", Phone.Screen());
+            Assert.Null(Find<Label>("errorMsg").Text);
+            Phone.Do("pick checkInTime 08:00");
+            Assert.Equal((new TimeSpan(8, 0, 0), new TimeSpan(16, 0, 0)), (TodaysSheet().Started.Value, TodaysSheet().Finished.Value));
             Assert.Contains(Today.ToString("MMM dd, yyyy, ddd").ToUpper(), Phone.Do("rotate"));
         }
 

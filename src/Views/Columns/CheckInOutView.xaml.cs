@@ -162,7 +162,6 @@ namespace QuataTix.Views.Columns
             try
             {
                 MessagingCenter.Send(this, "loading", true);
-                _viewModel.IsUpdate = false;
                 var filterList = new List<FilterModel>();
 
                 var currentDate = DateTime.Now.Date.AddDays(_viewModel.AddDaysCount);
@@ -173,6 +172,7 @@ namespace QuataTix.Views.Columns
                 dateLabel.Text = currentDate.ToString("MMMM d, yyyy");
                 var timeSheetRecords = await TimeSheetsService.Read(new ReadModel { Filters = filterList });
                 var checkInOutRecord = await TimeSheetsService.GetCheckInOut(currentDate);
+                _viewModel.IsUpdate = false;
 
                 _viewModel.CheckInId = 0;
 
