@@ -20,8 +20,7 @@ namespace QuataTix.Models
                 {
                     _content = value;
                     PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Content)));
-                    Stream net = new MemoryStream(value);
-                    Source = ImageSource.FromStream(() => { return net; });
+                    Source = value == null ? null : ImageSource.FromStream(() => { return new MemoryStream(value); });
                 }
             }
         }

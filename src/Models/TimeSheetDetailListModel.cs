@@ -19,7 +19,7 @@ namespace QuataTix.Models
         {
             get
             {
-                if (ProjectTaskName == "") {
+                if (string.IsNullOrEmpty(ProjectTaskName)) {
                     return "";
                 }
                 return $"({ProjectTaskName})";

@@ -152,6 +152,7 @@ namespace QuataTix.Views
             }
             catch (Exception)
             {
+                loginLoading.IsVisible = false;
                 emailEntryLayout.HasError = true;
                 emailEntryLayout.ErrorText = "Something went wrong...";
             }
@@ -218,7 +219,7 @@ namespace QuataTix.Views
             else
             {   
                 users = activeDatabaseConnection.Table<UserModel>().ToList(); //Added to List to avoid Errors when the Database data changes
-                envContentContainer.IsVisible = true;
+                envContentContainer.IsVisible = !formContainer.IsVisible;
                 envEditBtn.IsVisible = true;
                 noEnvLbl.IsVisible = false;
             }
@@ -291,7 +292,10 @@ namespace QuataTix.Views
                 SQLiteConnection activeDatabaseConnection = new SQLiteConnection(SxAppConfig.DatabaseLocation, true);
                 UserModel dbuser = activeDatabaseConnection.Table<UserModel>().Where(u => ((u.Email == user.Email) && (u.Environment == user.Environment))).FirstOrDefault();
                 if (dbuser == null)
+                {
+                    activeDatabaseConnection.Close();
                     return;
+                }
                 activeDatabaseConnection.Delete<UserModel>(dbuser.Id);
                 activeDatabaseConnection.Close();
                 

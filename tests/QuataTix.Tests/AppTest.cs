@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
 using QuataTix.Host;
 using QuataTix.Server;
@@ -62,6 +63,24 @@ namespace QuataTix.Tests
             Phone.Do("type passwordEntry password1");
             Phone.Do("tap loginBtn");
             return Phone;
+        }
+
+        // Runs the steps with the app pointed at a gateway that answers every request with 502 and an HTML page.
+        protected void BehindFailingGateway(Action steps)
+        {
+            var gateway = WebApplication.Create(new[] { "--urls", "http://127.0.0.1:0" });
+            gateway.Run(ctx => { ctx.Response.StatusCode = 502; return ctx.Response.WriteAsync("<html><body>502 Bad Gateway</body></html>"); });
+            gateway.StartAsync().GetAwaiter().GetResult();
+            Environment.SetEnvironmentVariable("QUATATIX_SERVER", ServerHost.BaseAddress(gateway));
+            try
+            {
+                steps();
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("QUATATIX_SERVER", ServerHost.BaseAddress(server));
+                gateway.StopAsync().GetAwaiter().GetResult();
+            }
         }
 
         public void Dispose()

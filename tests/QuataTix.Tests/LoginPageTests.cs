@@ -101,6 +101,7 @@ namespace QuataTix.Tests
             var screen = Phone.Do("tap envContent/0/0/0");
             Assert.Contains("\"Session expired. Please log in again.\"", screen);
             Assert.Contains("loginBtn  SfButton  \"RECONNECT\"", screen);
+            Assert.DoesNotContain("envContentContainer", screen);
             Phone.Do("type passwordEntry password1");
             Phone.Do("tap loginBtn");
             Assert.IsType<TabletMainPage>(CurrentPage);

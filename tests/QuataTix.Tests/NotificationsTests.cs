@@ -8,6 +8,7 @@ using QuataTix.Assets.UIHelpers;
 using QuataTix.Helpers;
 using QuataTix.Server;
 using QuataTix.Server.Wire;
+using QuataTix.Services;
 using QuataTix.Views.Tablet;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
@@ -139,6 +140,14 @@ namespace QuataTix.Tests
             Assert.Equal("New project PRJ-1001: Roof Inspection: unread", Column()[1]);
             Assert.Contains("audio: play", output.ToString());
             Assert.NotEqual(token, SxAppConfig.ActiveUser.Token);
+        }
+
+        [Fact]
+        public void Registering_the_device_behind_a_failing_gateway_returns_its_status()
+        {
+            OpenDashboard();
+            BehindFailingGateway(() => Assert.Equal("Bad Gateway",
+                new DeviceConnectionService().SubmitConnection(new Models.DeviceConnectionModel { ConnectionId = "device", IsConnected = true }).GetAwaiter().GetResult()));
         }
 
         [Fact]

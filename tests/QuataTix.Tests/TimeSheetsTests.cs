@@ -186,6 +186,7 @@ namespace QuataTix.Tests
             var screen = Phone.Do("tap createBtn");
             Assert.Contains("errorMessage  Label  \"The time sheet of " + submitted.ToString("yyyy-MM-dd") + " is submitted and can no longer be changed\"", screen);
             Assert.Contains("minutesEntry  Entry  \"0\"", screen);
+            BehindFailingGateway(() => Assert.Contains("errorMessage  Label  \"Bad Gateway\"", Phone.Do("tap createBtn")));
 
             Phone.Do("pick dateEntry " + DateTime.Today.ToString("yyyy-MM-dd"));
             Phone.Do("tap createBtn");

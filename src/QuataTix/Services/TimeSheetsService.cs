@@ -36,8 +36,15 @@ namespace QuataTix.Services
                     return "success";
                 }
                 var responseString = await formContent.Content.ReadAsStringAsync();
-                var obj = JObject.Parse(responseString);
-                return (string)obj["message"];
+                try
+                {
+                    var obj = JObject.Parse(responseString);
+                    return (string)obj["message"];
+                }
+                catch (JsonReaderException)
+                {
+                    return formContent.ReasonPhrase;
+                }
             }
         }
 
@@ -61,8 +68,15 @@ namespace QuataTix.Services
                     return "success";
                 }
                 var responseString = await formContent.Content.ReadAsStringAsync();
-                var obj = JObject.Parse(responseString);
-                return (string)obj["message"];
+                try
+                {
+                    var obj = JObject.Parse(responseString);
+                    return (string)obj["message"];
+                }
+                catch (JsonReaderException)
+                {
+                    return formContent.ReasonPhrase;
+                }
             }
         }
 
@@ -86,8 +100,15 @@ namespace QuataTix.Services
                     return "success";
                 }
                 var responseString = await formContent.Content.ReadAsStringAsync();
-                var obj = JObject.Parse(responseString);
-                return (string)obj["message"];
+                try
+                {
+                    var obj = JObject.Parse(responseString);
+                    return (string)obj["message"];
+                }
+                catch (JsonReaderException)
+                {
+                    return formContent.ReasonPhrase;
+                }
             }
         }
 
@@ -111,8 +132,15 @@ namespace QuataTix.Services
                     return "success";
                 }
                 var responseString = await formContent.Content.ReadAsStringAsync();
-                var obj = JObject.Parse(responseString);
-                return (string)obj["message"];
+                try
+                {
+                    var obj = JObject.Parse(responseString);
+                    return (string)obj["message"];
+                }
+                catch (JsonReaderException)
+                {
+                    return formContent.ReasonPhrase;
+                }
             }
         }
 
@@ -136,8 +164,15 @@ namespace QuataTix.Services
                     return "success";
                 }
                 var responseString = await formContent.Content.ReadAsStringAsync();
-                var obj = JObject.Parse(responseString);
-                return (string)obj["message"];
+                try
+                {
+                    var obj = JObject.Parse(responseString);
+                    return (string)obj["message"];
+                }
+                catch (JsonReaderException)
+                {
+                    return formContent.ReasonPhrase;
+                }
             }
         }
 
@@ -162,8 +197,15 @@ namespace QuataTix.Services
                     return "success";
                 }
                 var responseString = await formContent.Content.ReadAsStringAsync();
-                var obj = JObject.Parse(responseString);
-                return (string)obj["message"];
+                try
+                {
+                    var obj = JObject.Parse(responseString);
+                    return (string)obj["message"];
+                }
+                catch (JsonReaderException)
+                {
+                    return formContent.ReasonPhrase;
+                }
             }
         }
 
@@ -187,8 +229,15 @@ namespace QuataTix.Services
                     return "success";
                 }
                 var responseString = await formContent.Content.ReadAsStringAsync();
-                var obj = JObject.Parse(responseString);
-                return (string)obj["message"];
+                try
+                {
+                    var obj = JObject.Parse(responseString);
+                    return (string)obj["message"];
+                }
+                catch (JsonReaderException)
+                {
+                    return formContent.ReasonPhrase;
+                }
             }
 
         }
@@ -212,8 +261,15 @@ namespace QuataTix.Services
                     return "success";
                 }
                 var responseString = await formContent.Content.ReadAsStringAsync();
-                var obj = JObject.Parse(responseString);
-                return (string)obj["message"];
+                try
+                {
+                    var obj = JObject.Parse(responseString);
+                    return (string)obj["message"];
+                }
+                catch (JsonReaderException)
+                {
+                    return formContent.ReasonPhrase;
+                }
             }
         }
 

@@ -65,21 +65,25 @@ namespace QuataTix.Services.Auth
                     SxAppConfig.ActiveUser = user;
 
                     // And Save User.
-                    var conn = new SQLiteConnection(SxAppConfig.DatabaseLocation);
-                    conn.Table<UserModel>();
-                    conn.CreateTable<UserModel>();
-                    var usr = conn.Table<UserModel>().Where(u => u.Email == email && u.Environment == user.Environment).FirstOrDefault();
-                    if (usr == null)
+                    using (var conn = new SQLiteConnection(SxAppConfig.DatabaseLocation))
                     {
-                        conn.Insert(user);
+                        conn.Table<UserModel>();
+                        conn.CreateTable<UserModel>();
+                        var usr = conn.Table<UserModel>().Where(u => u.Email == email && u.Environment == user.Environment).FirstOrDefault();
+                        if (usr == null)
+                        {
+                            conn.Insert(user);
+                        }
+                        else
+                        {
+                            usr.Token = user.Token;
+                            usr.TokenExpirationDate = user.TokenExpirationDate;
+                            usr.Name = user.Name;
+                            usr.IsManager = user.IsManager;
+                            conn.Update(usr);
+                        }
+                        conn.Close();
                     }
-                    else
-                    {
-                        usr.Token = user.Token;
-                        usr.TokenExpirationDate = user.TokenExpirationDate;
-                        conn.Update(usr);
-                    }
-                    conn.Close();
                     return "success";
                 }
                 return "fail";

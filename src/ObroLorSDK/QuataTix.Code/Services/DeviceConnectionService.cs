@@ -30,8 +30,15 @@ namespace QuataTix.Services
                 return ("success");
             }
             var resultValue = await _apiResponse.Content.ReadAsStringAsync();
-            var dynObj = JObject.Parse(resultValue);
-            return (string)dynObj["message"];
+            try
+            {
+                var dynObj = JObject.Parse(resultValue);
+                return (string)dynObj["message"];
+            }
+            catch (JsonReaderException)
+            {
+                return _apiResponse.ReasonPhrase;
+            }
         }
     }
 }

@@ -125,8 +125,15 @@ namespace QuataTix.Services
                 return ("success");
             }
             var resultValue = await _apiResponse.Content.ReadAsStringAsync();
-            var dynObj = JObject.Parse(resultValue);
-            return (string)dynObj["message"];
+            try
+            {
+                var dynObj = JObject.Parse(resultValue);
+                return (string)dynObj["message"];
+            }
+            catch (JsonReaderException)
+            {
+                return _apiResponse.ReasonPhrase;
+            }
         }
 
         public static async Task<decimal?> GetKilometerCalculationRate()
@@ -192,8 +199,15 @@ namespace QuataTix.Services
                 return ("success");
             }
             var resultValue = await _apiResponse.Content.ReadAsStringAsync();
-            var dynObj = JObject.Parse(resultValue);
-            return (string)dynObj["message"];
+            try
+            {
+                var dynObj = JObject.Parse(resultValue);
+                return (string)dynObj["message"];
+            }
+            catch (JsonReaderException)
+            {
+                return _apiResponse.ReasonPhrase;
+            }
         }
 
         public static async Task<string> SubmitExpenseForApproval(int reportId)
@@ -212,8 +226,15 @@ namespace QuataTix.Services
                 return ("success");
             }
             var resultValue = await _apiResponse.Content.ReadAsStringAsync();
-            var dynObj = JObject.Parse(resultValue);
-            return (string)dynObj["message"];
+            try
+            {
+                var dynObj = JObject.Parse(resultValue);
+                return (string)dynObj["message"];
+            }
+            catch (JsonReaderException)
+            {
+                return _apiResponse.ReasonPhrase;
+            }
         }
     }
 }

@@ -78,8 +78,15 @@ namespace QuataTix.Services
                 return ("success");
             }
             var resultValue = await _apiResponse.Content.ReadAsStringAsync();
-            var dynObj = JObject.Parse(resultValue);
-            return (string)dynObj["message"];
+            try
+            {
+                var dynObj = JObject.Parse(resultValue);
+                return (string)dynObj["message"];
+            }
+            catch (JsonReaderException)
+            {
+                return _apiResponse.ReasonPhrase;
+            }
         }
 
         public static async Task<string> UpdateProject(ProjectSubmitModel project)
@@ -99,10 +106,17 @@ namespace QuataTix.Services
                 return ("success");
             }
             var resultValue = await _apiResponse.Content.ReadAsStringAsync();
-            var dynObj = JObject.Parse(resultValue);
-            return (string)dynObj["message"];
+            try
+            {
+                var dynObj = JObject.Parse(resultValue);
+                return (string)dynObj["message"];
+            }
+            catch (JsonReaderException)
+            {
+                return _apiResponse.ReasonPhrase;
+            }
         }
 
-        public static List<string> CompletionValues = new List<string>() { "1", "5", "10", "15", "20", "25", "30", "35", "40", "45", "50", "55", "60", "65", "70", "75", "80", "90", "95", "100" };
+        public static List<string> CompletionValues = new List<string>() { "1", "5", "10", "15", "20", "25", "30", "35", "40", "45", "50", "55", "60", "65", "70", "75", "80", "85", "90", "95", "100" };
     }
 }

@@ -11,6 +11,7 @@ namespace QuataTix.Services
     {
         private static readonly TimeSpan Interval = TimeSpan.FromMinutes(5);
         private bool running;
+        private int starts;
 
         public event EventHandler WorkerStopped;
 
@@ -23,12 +24,13 @@ namespace QuataTix.Services
                 return;
 
             running = true;
+            var start = ++starts;
             BackgroundWork();
             Device.StartTimer(Interval, () =>
             {
-                if (running)
+                if (running && start == starts)
                     BackgroundWork();
-                return running;
+                return running && start == starts;
             });
         }
 
