@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Threading;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
 using QuataTix.Host;
@@ -62,6 +64,21 @@ namespace QuataTix.Tests
             Phone.Do("type passwordEntry password1");
             Phone.Do("tap loginBtn");
             return Phone;
+        }
+
+        // A flashing tile changes its colour every second: its next changes come on the UI thread.
+        protected void AssertFlashesOnTheUiThread(Xamarin.Forms.Grid tile)
+        {
+            var ui = Phone.Ui.Invoke(() => Thread.CurrentThread);
+            var threads = new List<Thread>();
+            tile.PropertyChanged += (s, e) => { if (e.PropertyName == "BackgroundColor") lock (threads) threads.Add(Thread.CurrentThread); };
+            for (var i = 0; i < 50 && threads.Count < 2; i++)
+                Thread.Sleep(100);
+            lock (threads)
+            {
+                Assert.NotEmpty(threads);
+                Assert.All(threads, thread => Assert.Same(ui, thread));
+            }
         }
 
         public void Dispose()

@@ -50,6 +50,8 @@ namespace QuataTix.Tests
 
             Assert.Equal(new[] { "[Today]", "New project PRJ-0002: Mobile App Rollout: unread", "Time Sheet approved: read",
                 "[Older]", "Expenses approved: ER-21: unread", "Quote for Fabrikam: read" }, Column());
+            Phone.Do("pinch notificationList 0.5");
+            AssertFlashesOnTheUiThread((Grid)Phone.Find<NotificationGridTemplateContainer>("notificationList/1").Children[0]); // made this minute
             Phone.Do("tap notificationsNewTab");
             Assert.Equal(new[] { "[Today]", "New project PRJ-0002: Mobile App Rollout: unread", "[Older]", "Expenses approved: ER-21: unread" }, Column());
             Assert.Contains("notifcalendar  SfCalendar", Phone.Do("tap notificationsDateTab"));

@@ -97,6 +97,9 @@ namespace QuataTix.Tests
             Assert.False(IsPopupOpen());
             Assert.Contains("\"PRJ-0001: Website Relaunch\"", screen);
             Assert.True(IsHighlighted(Tiles().Single(t => t.Project.Id == 1)));
+            AssertFlashesOnTheUiThread(TileGrid(Tiles().Single(t => t.Project.Id == 1)));
+            Phone.Do("pinch projectsList 0.5");
+            AssertFlashesOnTheUiThread(TileGrid(Tiles().Single(t => t.Project.Id == 1)));
         }
 
         [Fact]

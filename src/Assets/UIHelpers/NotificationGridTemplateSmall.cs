@@ -162,11 +162,11 @@ namespace QuataTix.Assets.UIHelpers
 		{
             if (isHighlighted)
             {
-                GridTemplate.BackgroundColor = (Color)Resources["notificationsTileColor"];
+                Device.BeginInvokeOnMainThread(() => GridTemplate.BackgroundColor = (Color)Resources["notificationsTileColor"]);
             }
             else
             {
-                GridTemplate.BackgroundColor = Color.FromHex("#b0a2d2");
+                Device.BeginInvokeOnMainThread(() => GridTemplate.BackgroundColor = Color.FromHex("#b0a2d2"));
             }
             return !isHighlighted;
         }

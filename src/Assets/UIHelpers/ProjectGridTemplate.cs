@@ -119,11 +119,11 @@ namespace QuataTix.Assets.UIHelpers
         {
             if (isHighlighted)
             {
-                GridTemplate.BackgroundColor = Color.FromHex(project.PriorityColor);
+                Device.BeginInvokeOnMainThread(() => GridTemplate.BackgroundColor = Color.FromHex(project.PriorityColor));
             }
             else
             {
-                GridTemplate.BackgroundColor = Color.Yellow;
+                Device.BeginInvokeOnMainThread(() => GridTemplate.BackgroundColor = Color.Yellow);
             }
             return !isHighlighted;
         }
