@@ -229,6 +229,7 @@ namespace QuataTix.Tests
                 entry.FileReceiptPath = "receipts/405.png";
             }
             LogInToExpenses();
+            Phone.Do("scroll expensesList"); // an update after paging reloads from the first page
             var screen = Phone.Do("tap expensesList/1");
             Assert.Contains("title  Label  \"Edit Expense for ER-23\"", screen);
             Assert.Contains("descriptionEntry  Editor  \"Lunch with client\"", screen);

@@ -66,14 +66,22 @@ namespace QuataTix.Tests
         [Fact]
         public void Scrolling_to_the_end_loads_the_next_page()
         {
-            for (var i = 0; i < 20; i++)
+            for (var i = 0; i < 40; i++)
                 Store.AddNotification("demo", 1, "Reminder " + i, "Fill in your time sheet.");
             OpenDashboard();
 
             Assert.Equal(20, Column().Count(line => !line.StartsWith("[")));
+            // Scroll events that come while the next page loads fetch it once.
+            Phone.Ui.Invoke(() =>
+            {
+                MessagingCenter.Send((TabletMainPage)CurrentPage, "load more notifications");
+                MessagingCenter.Send((TabletMainPage)CurrentPage, "load more notifications");
+            });
+            Phone.Ui.WaitIdle(TimeSpan.FromSeconds(15));
+            Assert.Equal(40, Column().Count(line => !line.StartsWith("[")));
             Phone.Do("scroll notificationList");
             var column = Column();
-            Assert.Equal(24, column.Count(line => !line.StartsWith("[")));
+            Assert.Equal(44, column.Count(line => !line.StartsWith("[")));
             Assert.Equal("Quote for Fabrikam: read", column.Last());
         }
 

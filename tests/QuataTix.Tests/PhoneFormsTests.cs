@@ -71,6 +71,7 @@ namespace QuataTix.Tests
         public void A_new_record_needs_client_project_hours_and_minutes_and_saving_reloads_the_time_sheets()
         {
             LogInPhone("timesheetsTab");
+            Phone.Do("scroll timeSheetsList"); // saving after paging reloads from the first page
             Phone.Do("tap floatingActionBtn");
             Phone.Do("tap createNewTimeSheetRecordBtn");
             Phone.Do("type hoursEntry");

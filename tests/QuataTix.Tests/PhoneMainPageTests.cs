@@ -69,6 +69,7 @@ namespace QuataTix.Tests
             Assert.Contains(Day(lastWeek), Phone.Do("tap timeSheetsSubmittedTab"));
             var weeks = Phone.Find<SfComboBox>("timeSheetWeekDropdown").DataSource.Cast<Models.TimeSheets.TimeSheetWeekReadModel>().ToList();
             Assert.Equal(2, weeks.Count);
+            Phone.Do("scroll timeSheetsList"); // a week picked after paging is read from its first page
             var picked = Phone.Do("pick timeSheetWeekDropdown " + weeks.Single(w => w.WeekFirstDay <= older && older <= w.WeekLastDay).Name);
             Assert.Contains(Day(older), picked);
             Assert.DoesNotContain(Day(lastWeek), picked);

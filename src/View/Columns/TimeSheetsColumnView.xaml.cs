@@ -21,7 +21,7 @@ namespace QuataTix.Views.Columns {
     public partial class TimeSheetsColumnView : Xamarin.Forms.ContentView {
         public static readonly BindableProperty TimeSheetTypeProperty =
             BindableProperty.Create(propertyName: "TimeSheetType", returnType: typeof(string), declaringType: typeof(TimeSheetsColumnView), defaultValue: "", defaultBindingMode: BindingMode.TwoWay, propertyChanged: TimeSheetTypeChanged);
-        public string TimeSheetType { get; set; }
+        public string TimeSheetType { get { return (string)GetValue(TimeSheetTypeProperty); } set { SetValue(TimeSheetTypeProperty, value); } }
 
         public int? lastLoadedTimeSheetRecordId = null;
         public int? lastLoadedTimeSheetRecordIndex = null;
@@ -90,6 +90,7 @@ namespace QuataTix.Views.Columns {
                     loading = true;
                     timeSheetsList.Children.Clear();
                     _viewModel.TimeSheetType = "open";
+                    _viewModel.Page = 1;
                     await DisplayTimeSheetsList(_viewModel.GetWorkerTimeSheets());
                 }
             });
@@ -100,6 +101,7 @@ namespace QuataTix.Views.Columns {
                     _lastUpdatedTimeSheetId = timeSheetId;
                     timeSheetsList.Children.Clear();
                     _viewModel.TimeSheetType = "open";
+                    _viewModel.Page = 1;
                     await DisplayTimeSheetsList(_viewModel.GetWorkerTimeSheets());
                 }                
             });
@@ -109,6 +111,7 @@ namespace QuataTix.Views.Columns {
                     loading = true;
                     timeSheetsList.Children.Clear();
                     _viewModel.TimeSheetType = "open";
+                    _viewModel.Page = 1;
                     await DisplayTimeSheetsList(_viewModel.GetWorkerTimeSheets());
                 }
             });
@@ -118,6 +121,7 @@ namespace QuataTix.Views.Columns {
                     loading = true;
                     timeSheetsList.Children.Clear();
                     _viewModel.TimeSheetType = "open";
+                    _viewModel.Page = 1;
                     await DisplayTimeSheetsList(_viewModel.GetWorkerTimeSheets());
                 }
             });
@@ -133,6 +137,7 @@ namespace QuataTix.Views.Columns {
             MessagingCenter.Subscribe<CheckInOutView>(this, "load more time sheets", async (sender) => {
                 if (!loading) {
                     loading = true;
+                    _viewModel.Page = 1;
                     await DisplayTimeSheetsList(_viewModel.GetWorkerTimeSheets(), true);
                 }
             });
@@ -175,10 +180,11 @@ namespace QuataTix.Views.Columns {
                             Filters = filtersList
                         };
 
+                        _viewModel.Page = 1;
                         await DisplayTimeSheetsList(_viewModel.Read(readModel));
                     }
                     catch (Exception) { 
-                        
+                        loading = false;
                     }
                 }
                 

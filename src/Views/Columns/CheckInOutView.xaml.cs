@@ -386,6 +386,7 @@ namespace QuataTix.Views.Columns
                 if (res != "success")
                 {
                     this.ShowError(res);
+                    GetCheckInOut();
                     return;
                 }
 
@@ -440,6 +441,7 @@ namespace QuataTix.Views.Columns
                 if (res != "success")
                 {
                     this.ShowError(res);
+                    GetCheckInOut();
                     return;
                 }
 

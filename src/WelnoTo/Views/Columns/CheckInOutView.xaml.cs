@@ -259,7 +259,7 @@ namespace QuataTix.Views.Columns
             AbsoluteLayout.SetLayoutFlags(loading, AbsoluteLayoutFlags.All);
             loading.Children.Add(loadingFrame);
 
-            rootGrid.Children.Add(loading);
+            rootGrid.Children.Add(loading, 0, 3, 0, 7);
             #endregion
 
             Content = rootGrid;

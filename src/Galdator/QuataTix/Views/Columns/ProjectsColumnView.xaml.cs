@@ -33,7 +33,7 @@ namespace QuataTix.Views.Columns
         #endregion
 
         #region Properties
-        public string ProjectType { get; set; }
+        public string ProjectType { get { return (string)GetValue(ProjectTypeProperty); } set { SetValue(ProjectTypeProperty, value); } }
         public event ProjectLongPressingEventHandler ProjectLongPressing;
         public event ProjectLongPressedEventHandler ProjectLongPressed;
         public event ProjectDraggingEventHandler ProjectDragging;
@@ -109,10 +109,10 @@ namespace QuataTix.Views.Columns
 
             MessagingCenter.Subscribe<TabletMainPage>(this, "load more projects", async (sender) =>
             {
-                if (this.viewModel.ProjectType != "personal")
+                if (this.viewModel.ProjectType != "personal" && !this.viewModel.IsLoading)
                 {
                     this.viewModel.Page = this.viewModel.Page + 1;
-                    DisplayProjectsList(this.viewModel.GetProjects());
+                    await DisplayProjectsList(this.viewModel.GetProjects());
                 }
                 else
                 {

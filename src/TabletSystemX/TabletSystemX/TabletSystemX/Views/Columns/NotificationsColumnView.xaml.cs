@@ -33,8 +33,8 @@ namespace QuataTix.Views.Columns
 
         public string NotificationsFilter
         {
-            get;
-            set;
+            get { return (string)GetValue(NotificationsFilterProperty); }
+            set { SetValue(NotificationsFilterProperty, value); }
         }
 
         public SelectionRange NotificationsRange
@@ -61,7 +61,7 @@ namespace QuataTix.Views.Columns
 
         public event PropertyChangedEventHandler PropertyChanged;
 
-        public static void NotificationFilterChanged(BindableObject bindable, object oldValue, object newValue)
+        public static async void NotificationFilterChanged(BindableObject bindable, object oldValue, object newValue)
         {
             if ((string)newValue == "date")
             {
@@ -83,11 +83,11 @@ namespace QuataTix.Views.Columns
                 view.nmdl.Filters.IsAcknowledged = -1;
             }
             view.notificationList.Children.Clear();
-            view.DisplayNotifications(view._viewModel.GetNotifications(view.nmdl), false);
+            await view.DisplayNotifications(view._viewModel.GetNotifications(view.nmdl), false);
             view.busy = false;
         }
 
-        public void NotificationFilterChanged()
+        public async void NotificationFilterChanged()
         {
             busy = true;
             _viewModel.NotificationFilter = "date";
@@ -97,11 +97,11 @@ namespace QuataTix.Views.Columns
             nmdl.Filters.DateRangeFrom = fromDate;
             nmdl.Filters.IsAcknowledged = -1;
             notificationList.Children.Clear();
-            DisplayNotifications(_viewModel.GetNotifications(nmdl), false);
+            await DisplayNotifications(_viewModel.GetNotifications(nmdl), false);
             busy = false;
         }
 
-        public void LoadMoreNotifications()
+        public async void LoadMoreNotifications()
         {
             if (busy)
             {
@@ -109,7 +109,7 @@ namespace QuataTix.Views.Columns
             }
             busy = true;
             nmdl.Pagination.Page++;
-            DisplayNotifications(_viewModel.GetNotifications(nmdl), true);
+            await DisplayNotifications(_viewModel.GetNotifications(nmdl), true);
             busy = false;
         }
 
@@ -186,6 +186,11 @@ namespace QuataTix.Views.Columns
                     notificationList.Children.Clear();
                     notificationList.Children.Add(noNotifs);
                 }
+                else
+                {
+                    notificationList.HorizontalOptions = LayoutOptions.Fill;
+                    notificationList.VerticalOptions = LayoutOptions.Fill;
+                }
             }
 
             notifications = notifications ?? new List<NotificationModel>();
@@ -195,7 +200,7 @@ namespace QuataTix.Views.Columns
             var yesterdayNotifs = notifications.Where(x => x.CreatedAt.Date.Equals(today.AddDays(-1)));
             var firstDayOfWeek = today.AddDays(-(int)today.DayOfWeek);
             var thisWeekNotifs = notifications.Where(x => (x.CreatedAt.Date >= firstDayOfWeek) && (x.CreatedAt.Date <= today.AddDays(-2)));
-            var prevWeekNotifs = notifications.Where(x => (x.CreatedAt.Date >= firstDayOfWeek.AddDays(-7)) && (x.CreatedAt.Date <= firstDayOfWeek.AddDays(-1)));
+            var prevWeekNotifs = notifications.Where(x => (x.CreatedAt.Date >= firstDayOfWeek.AddDays(-7)) && (x.CreatedAt.Date <= firstDayOfWeek.AddDays(-1)) && (x.CreatedAt.Date <= today.AddDays(-2)));
             var olderNotifs = notifications.Where(x => x.CreatedAt.Date <= firstDayOfWeek.AddDays(-8));
 
             int today_count = todayNotifs.Count();

@@ -54,7 +54,7 @@ global::MR.Gestures.StackLayout __rootStackLayout;
             expensesList = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::MR.Gestures.StackLayout>(this, "expensesList");
         }
 
-        public string ExpensesType { get; set; }
+        public string ExpensesType { get { return (string)GetValue(ExpensesTypeProperty); } set { SetValue(ExpensesTypeProperty, value); } }
         
         private static void ExpensesTypeChanged(global::Xamarin.Forms.BindableObject bindable, object oldValue, object newValue)
         {
@@ -104,6 +104,8 @@ global::MR.Gestures.StackLayout __rootStackLayout;
 
             MessagingCenter.Subscribe<Phone.PhoneExpenseFormPage>(this, "expense entry updated", async (sender) =>
             {
+                _viewModel.Page = 1;
+
                 await DisplayExpensesList(_viewModel.GetExpenses());
             });
 
@@ -116,6 +118,8 @@ global::MR.Gestures.StackLayout __rootStackLayout;
 
             MessagingCenter.Subscribe<Tablet.ExpensePopupView>(this, "expense entry updated", async (sender) =>
             {
+                _viewModel.Page = 1;
+
                 await DisplayExpensesList(_viewModel.GetExpenses());
             });
 
