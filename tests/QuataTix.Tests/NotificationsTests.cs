@@ -51,6 +51,8 @@ namespace QuataTix.Tests
 
             Assert.Equal(new[] { "[Today]", "New project PRJ-0002: Mobile App Rollout: unread", "Time Sheet approved: read",
                 "[Older]", "Expenses approved: ER-21: unread", "Quote for Fabrikam: read" }, Column());
+            Phone.Do("pinch notificationList 0.5");
+            AssertFlashesOnTheUiThread((Grid)Phone.Find<NotificationGridTemplateContainer>("notificationList/1").Children[0]); // made this minute
             Phone.Do("tap notificationsNewTab");
             Assert.Equal(new[] { "[Today]", "New project PRJ-0002: Mobile App Rollout: unread", "[Older]", "Expenses approved: ER-21: unread" }, Column());
             Assert.Contains("notifcalendar  SfCalendar", Phone.Do("tap notificationsDateTab"));
@@ -65,14 +67,22 @@ namespace QuataTix.Tests
         [Fact]
         public void Scrolling_to_the_end_loads_the_next_page()
         {
-            for (var i = 0; i < 20; i++)
+            for (var i = 0; i < 40; i++)
                 Store.AddNotification("demo", 1, "Reminder " + i, "Fill in your time sheet.");
             OpenDashboard();
 
             Assert.Equal(20, Column().Count(line => !line.StartsWith("[")));
+            // Scroll events that come while the next page loads fetch it once.
+            Phone.Ui.Invoke(() =>
+            {
+                MessagingCenter.Send((TabletMainPage)CurrentPage, "load more notifications");
+                MessagingCenter.Send((TabletMainPage)CurrentPage, "load more notifications");
+            });
+            Phone.Ui.WaitIdle(TimeSpan.FromSeconds(15));
+            Assert.Equal(40, Column().Count(line => !line.StartsWith("[")));
             Phone.Do("scroll notificationList");
             var column = Column();
-            Assert.Equal(24, column.Count(line => !line.StartsWith("[")));
+            Assert.Equal(44, column.Count(line => !line.StartsWith("[")));
             Assert.Equal("Quote for Fabrikam: read", column.Last());
         }
 
