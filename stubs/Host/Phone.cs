@@ -187,6 +187,7 @@ namespace QuataTix.Host
             {
                 case InputView input when input.IsEnabled && !input.IsReadOnly: input.Text = text; break;
                 case SfRichTextEditor editor when editor.IsEnabled: editor.Text = text; break;
+                case SfComboBox combo when combo.IsEnabled && combo.IsEditableMode && text == "": combo.SelectedItem = null; break; // its text deleted
                 default: throw new InvalidOperationException("no text can be typed there");
             }
         }
