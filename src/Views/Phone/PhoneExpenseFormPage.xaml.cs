@@ -121,7 +121,7 @@ namespace QuataTix.Views.Phone
 		}
 		private void PopulateExpenseTypeDescription(ExpenseTypeModel expenseType) 
 		{
-			if(expenseType.Name != "Cash Advance (received)" && expenseType.Name != "Other") 
+			if(expenseType != null && expenseType.Name != "Cash Advance (received)" && expenseType.Name != "Other") 
 			{
 				expenseTypeDescriptionContainer.IsVisible = true;
 				expenseTypeDescription.Text = expenseType.Description;

@@ -187,7 +187,7 @@ namespace QuataTix.Views.Phone
                     false,
                     (int)OperationToPerform.Unacknowledge);
              
-                selectedNotification.Notification.IsAcknowledged = true;
+                selectedNotification.Notification.IsAcknowledged = false;
             });
 
             MessagingCenter.Subscribe<NotificationsColumnView>(this, "notifications loaded", (sender) => {
@@ -235,8 +235,8 @@ namespace QuataTix.Views.Phone
             }
         }
 
-		protected override void OnAppearing(){
-            RefreshToken();
+		protected override async void OnAppearing(){
+            await Authentication.RefreshToken();
 			base.OnAppearing ();
 
             if (!Authentication.IsActiveTokenValid())

@@ -41,7 +41,7 @@ namespace QuataTix.Views.Phone
         {
             InitializeComponent();
 
-            createBtn.Clicked += async (s, e) => await Create();
+            createBtn.Clicked += CreateClicked;
         }
 
         public PhoneTimeSheetSummaryFormPage(TimeSheetListModel timesheet, bool isTypeOpen, TImeSheetCheckInOutReadModel checkInOut)
@@ -110,6 +110,7 @@ namespace QuataTix.Views.Phone
                 }
             }
 
+            createBtn.Clicked -= CreateClicked;
             createBtn.Clicked -= UpdateClicked;
             createBtn.Clicked += UpdateClicked;
 
@@ -117,6 +118,11 @@ namespace QuataTix.Views.Phone
 
             createBtn.Text = "\uE802 UPDATE";
 
+        }
+
+        private async void CreateClicked(object sender, EventArgs e)
+        {
+            await Create();
         }
 
         private async void UpdateClicked(object sender, EventArgs e)
@@ -148,6 +154,12 @@ namespace QuataTix.Views.Phone
             if (string.IsNullOrEmpty(minutesEntry.Text))
             {
                 minutesEntry.Text = "0";
+            }
+
+            if (!int.TryParse(hoursEntry.Text, out _) || !int.TryParse(minutesEntry.Text, out _))
+            {
+                ShowError("Time off hours and minutes must be whole numbers");
+                return;
             }
 
             TimeSheetListSubmitModel ts = new TimeSheetListSubmitModel()
@@ -193,7 +205,7 @@ namespace QuataTix.Views.Phone
 
         }
 
-        private async Task Update(bool isClose = true)
+        private async Task Update(bool isClose = true, bool isCheckIn = false)
         {
             if (timeSheet == null)
             {
@@ -213,12 +225,18 @@ namespace QuataTix.Views.Phone
                 minutesEntry.Text = "0";
             }
 
+            if (!int.TryParse(hoursEntry.Text, out _) || !int.TryParse(minutesEntry.Text, out _))
+            {
+                ShowError("Time off hours and minutes must be whole numbers");
+                return;
+            }
+
             TimeSheetListSubmitModel editTimeSheet = new TimeSheetListSubmitModel()
             {
                 Id = timeSheet.Id,
                 Date = dateEntry.Date,
                 Started = timeStart.ToString("h:mm tt", CultureInfo.InvariantCulture),
-                Finished = timeEnd.ToString("h:mm tt", CultureInfo.InvariantCulture),
+                Finished = isCheckIn ? timeSheet.TimeFinished : timeEnd.ToString("h:mm tt", CultureInfo.InvariantCulture),
                 TimeOffInHours = int.Parse(hoursEntry.Text),
                 TimeOffInMinutes = int.Parse(minutesEntry.Text),
             };
@@ -290,14 +308,13 @@ namespace QuataTix.Views.Phone
                 {
                     ShowError(response);
                 }
-
-                if (!IsUpdate)
+                else if (!IsUpdate)
                 {
                     await Create(false, true, false);
                 }
                 else
                 {
-                    await Update(false);
+                    await Update(false, true);
                 }
 
                 
@@ -357,8 +374,7 @@ namespace QuataTix.Views.Phone
                 {
                     ShowError(response);
                 }
-
-                if (!IsUpdate)
+                else if (!IsUpdate)
                 {
                     await Create(false, false, true);
                 }
@@ -442,7 +458,7 @@ namespace QuataTix.Views.Phone
                 }
             } catch (Exception e)
             {
-
+                ShowError("Something went wrong...");
             }
             
             

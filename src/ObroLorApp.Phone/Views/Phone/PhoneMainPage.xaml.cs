@@ -147,7 +147,7 @@ namespace QuataTix.Views.Phone
             item.BackgroundColor = Color.FromHex("#494949");
             sidebar.ToggleDrawer();
             await Navigation.PushAsync(new PhoneLayoutPage());
-            Task.Delay(2000);
+            await Task.Delay(2000);
             item.BackgroundColor = Color.Transparent;
 
         }

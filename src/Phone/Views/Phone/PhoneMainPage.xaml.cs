@@ -460,7 +460,12 @@ namespace QuataTix.Views.Phone
 
                 loading.IsVisible = false;
             }
-            catch(Exception ex) { }
+            catch(Exception ex)
+            {
+                createNewTimeSheetBtn.BackgroundColor = Color.FromHex("#226C35");
+                loading.IsVisible = false;
+                ShowError("Something went wrong...");
+            }
         }
 
         private async void OpenTimeSheetRecordForm(object sender, EventArgs e)

@@ -155,8 +155,10 @@ namespace QuataTix.Views.Phone
                     MessagingCenter.Send(this, "new time sheet record added");
                     MessagingCenter.Send(this, "close action button menu");
                 }
-                
-                ShowError(response);
+                else
+                {
+                    ShowError(response);
+                }
             }
         }
         
@@ -207,7 +209,10 @@ namespace QuataTix.Views.Phone
                     MessagingCenter.Send(this, "time sheet record updated", record.Id);
                     MessagingCenter.Send(this, "close action button menu");
                 }
-                ShowError(response);
+                else
+                {
+                    ShowError(response);
+                }
             }
         }
         
@@ -224,8 +229,15 @@ namespace QuataTix.Views.Phone
             bool clientNull = (clientDropdown.SelectedItem == null);
             bool hoursEmpty = string.IsNullOrEmpty(hoursEntry.Text);
             bool minutesEmpty = string.IsNullOrEmpty(minutesEntry.Text);
+            bool hoursInvalid = !int.TryParse(hoursEntry.Text, out _);
+            bool minutesInvalid = !int.TryParse(minutesEntry.Text, out _);
 
-            if (projectNull || clientNull || (hoursEmpty) || (minutesEmpty))
+            clientDropdownInput.HasError = false;
+            projectDropdownInput.HasError = false;
+            hoursEntryLayout.HasError = false;
+            minutesEntryLayout.HasError = false;
+
+            if (projectNull || clientNull || (hoursInvalid) || (minutesInvalid))
             {
                 if (clientNull)
                 {
@@ -237,15 +249,15 @@ namespace QuataTix.Views.Phone
                     projectDropdownInput.HasError = true;
                     projectDropdownInput.ErrorText = "Project is required";
                 }
-                if (hoursEmpty)
+                if (hoursInvalid)
                 {
                     hoursEntryLayout.HasError = true;
-                    hoursEntryLayout.ErrorText = "Hours are required";
+                    hoursEntryLayout.ErrorText = hoursEmpty ? "Hours are required" : "Hours must be a whole number";
                 }
-                if (minutesEmpty)
+                if (minutesInvalid)
                 {
                     minutesEntryLayout.HasError = true;
-                    minutesEntryLayout.ErrorText = "Minutes are required";
+                    minutesEntryLayout.ErrorText = minutesEmpty ? "Minutes are required" : "Minutes must be a whole number";
                 }
                 return false;
             }
@@ -347,7 +359,10 @@ namespace QuataTix.Views.Phone
             {
                 ToggleProjectDropDown(false);
                 ClientModel selectedClient = clientDropdown.SelectedItem as ClientModel;
-                PopulateProjectsDropDown(selectedClient.Id);
+                if (selectedClient != null)
+                {
+                    PopulateProjectsDropDown(selectedClient.Id);
+                }
             }
         }
 

@@ -142,7 +142,7 @@ namespace QuataTix.Views.Phone
 
             if (gpsSwitch.IsOn != (worker?.IsAutoCheckIn == 1 ? true : false))
             {
-                WorkerService.ToggleAutoCheckIn();
+                await WorkerService.ToggleAutoCheckIn();
             }
 
             // location permissions
@@ -196,6 +196,7 @@ namespace QuataTix.Views.Phone
 
                 if (current is null)
                 {
+                    connection.Close();
                     return;
                 }
 

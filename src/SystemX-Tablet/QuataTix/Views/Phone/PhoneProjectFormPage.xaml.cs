@@ -79,7 +79,7 @@ namespace QuataTix.Views.Phone
                     ClientId = clientsModel.Id,
                     Name = projectNameEntry.Text,
                     Description = descriptionEntry.Text,
-                    Completion = int.Parse((string) completionDropdown.SelectedValue)
+                    Completion = int.Parse((string) completionDropdown.SelectedValue ?? "0")
                 };
                 var response = await ProjectsService.CreateProject(projectModel);
                 if (response == "success")
@@ -108,7 +108,7 @@ namespace QuataTix.Views.Phone
                     ClientId = clientId,
                     Name = projectNameEntry.Text,
                     Description = descriptionEntry.Text,
-                    Completion = int.Parse((string) completionDropdown.SelectedValue),
+                    Completion = int.Parse((string) completionDropdown.SelectedValue ?? "0"),
                     Enabled = enabled,
                     AssignedToWorkerId = assignedToWorkerId
                 };

@@ -17,9 +17,7 @@ namespace QuataTix.Views.Phone
         public PhoneImagePage(byte[] receiptFile)
         {
             InitializeComponent();
-            MemoryStream memoryStream = new MemoryStream(receiptFile);
-
-            image.Source = ImageSource.FromStream(() => memoryStream);
+            image.Source = ImageSource.FromStream(() => new MemoryStream(receiptFile));
         }
 
         public PhoneImagePage(string url)
