@@ -5,6 +5,7 @@ using System.Text.RegularExpressions;
 using QuataTix.Host;
 using QuataTix.Models;
 using QuataTix.Server;
+using Wire = QuataTix.Server.Wire;
 using QuataTix.Views.Phone;
 using Syncfusion.SfImageEditor.XForms;
 using Syncfusion.XForms.Buttons;
@@ -29,6 +30,8 @@ namespace QuataTix.Tests
         Worker Wendy => Store.FindWorker("demo", "worker@demo.example");
 
         Tenant Demo => Store.GetTenant("demo");
+
+        Caller AsWendy => new Caller(Demo, Wendy);
 
         // The path of the list tile showing the text.
         static string TileOf(string screen, string text) =>
@@ -82,10 +85,15 @@ namespace QuataTix.Tests
             Assert.Equal("Minutes are required", Error("minutesEntryLayout"));
 
             Phone.Do("pick clientDropdown Northwind Traders");
+            Phone.Do("type clientDropdown"); // its text deleted
+            Phone.Do("pick clientDropdown Northwind Traders");
             Phone.Do("pick projectDropdown Data Migration");
-            Phone.Do("type hoursEntry 2");
+            Phone.Do("type hoursEntry 2.5");
             Phone.Do("type minutesEntry 30");
             Phone.Do("pick workShiftDropdown After Hours");
+            Phone.Do("tap createBtn");
+            Assert.Equal("Hours must be a whole number", Error("hoursEntryLayout"));
+            Phone.Do("type hoursEntry 2");
             var screen = Phone.Do("tap createBtn");
 
             var record = Store.TimeSheetsOf("demo", Wendy.Id).Single(s => s.Date == DateTime.Today).Records.Single();
@@ -130,13 +138,47 @@ namespace QuataTix.Tests
             lock (Store.Sync)
                 Assert.Equal(new[] { "in:1", "out:1" }, Demo.Checks.Where(c => c.WorkerId == Wendy.Id).Select(c => c.Type + ":" + c.LocationId));
 
+            Phone.Do("type hoursEntry 1.5");
+            Phone.Do("tap createBtn");
+            var error = Phone.Find<Label>("errorMessage");
+            Assert.Equal("Time off hours and minutes must be whole numbers", error.Text);
             Phone.Do("type hoursEntry 1");
             var screen = Phone.Do("tap createBtn");
+            Assert.False(error.IsVisible); // no CREATE beside the UPDATE
             var sheet = Store.TimeSheetsOf("demo", Wendy.Id).Single(s => s.Date == DateTime.Today);
             Assert.True(sheet.Started.HasValue && sheet.Finished.HasValue && sheet.TimeOffInHours == 1);
             Assert.Contains("\"" + DateTime.Today.ToString("MMM dd, yyyy, ddd").ToUpper() + "\"", screen);
             Phone.Do("pick tabView checkInOutTab");
             Assert.Equal("CHECKED OUT", Phone.Find<SfButton>("checkOutBtn").Text);
+        }
+
+        [Fact]
+        public void A_check_in_refused_on_a_new_daily_sheet_shows_why_and_saves_no_sheet()
+        {
+            Store.CheckInOut(AsWendy, new Wire.TimeSheetCheckSubmitModel { Type = "in", LocationId = 1 }); // on another device
+            LogInPhone("timesheetsTab");
+            Phone.Do("tap floatingActionBtn");
+            Phone.Do("tap createNewTimeSheetBtn");
+            Phone.Do("tap locationOfficeBtn");
+            Phone.Do("tap checkInBtn");
+            Phone.Do("tap 2");
+            Assert.True(Phone.Find<Label>("errorMessage").IsVisible);
+            Assert.Equal("You have already checked in today", Phone.Find<Label>("errorMessage").Text);
+            Assert.DoesNotContain(Store.TimeSheetsOf("demo", Wendy.Id), s => s.Date == DateTime.Today);
+        }
+
+        [Fact]
+        public void Checking_in_on_todays_open_sheet_leaves_its_finish_unset()
+        {
+            Store.CreateTimeSheet(AsWendy, new Wire.TimeSheetListSubmitModel { Date = DateTime.Today, Started = "8:00 AM", Finished = "" });
+            LogInPhone("timesheetsTab");
+            Phone.Do("tap floatingActionBtn");
+            Phone.Do("tap createNewTimeSheetBtn");
+            Phone.Do("tap locationOfficeBtn");
+            Phone.Do("tap checkInBtn");
+            Phone.Do("tap 2");
+            Assert.False(Phone.Find<Label>("errorMessage").IsVisible);
+            Assert.Null(Store.TimeSheetsOf("demo", Wendy.Id).Single(s => s.Date == DateTime.Today).Finished);
         }
 
         [Fact]
@@ -222,6 +264,8 @@ namespace QuataTix.Tests
             Phone.Do("pick paymentDropdown Cash");
             Phone.Do("tap nextBtn");
             Phone.Do("pick expenseTypeDropdown Other");
+            Phone.Do("pick otherExpenseTypeDropdown Parking");
+            Phone.Do("type otherExpenseTypeDropdown"); // its text deleted
             Phone.Do("pick otherExpenseTypeDropdown Parking");
             Phone.Do("pick localeDropdown United States");
             Phone.Do("type foreignReceiptAmountEntry 20");

@@ -160,6 +160,7 @@ namespace QuataTix.Tests
             Assert.IsType<PhoneMainPage>(CurrentPage);
             Assert.False(Assigned().IsAcknowledged);
             Assert.Equal(Color.FromHex("#513E81"), Strip());
+            Assert.False(Phone.Find<NotificationGridTemplateContainer>("notificationList/1").Notification.IsAcknowledged);
         }
 
         [Fact]
@@ -196,6 +197,20 @@ namespace QuataTix.Tests
             var sidebar = Phone.Do("tap sidebarBtn");
             Assert.Equal("acme", SxAppConfig.ActiveUser.Environment);
             Assert.DoesNotContain("bg=#FFF10000", sidebar);
+        }
+
+        [Fact]
+        public void An_expired_token_opens_one_reconnect_form_when_the_dashboard_shows_again()
+        {
+            LogInPhone();
+            Store.ExpireTokens();
+            SxAppConfig.ActiveUser.TokenExpirationDate = DateTime.Today; // the day it runs out
+            Phone.Do("tap sidebarBtn");
+            Phone.Do("tap logOutBtn");
+
+            Assert.Contains("loginBtn  SfButton  \"RECONNECT\"", Phone.Do("back"));
+            var pages = ((NavigationPage)Phone.App.MainPage).NavigationStack.Select(p => p.GetType());
+            Assert.Equal(new[] { typeof(LoginPage), typeof(PhoneMainPage), typeof(LoginPage) }, pages);
         }
 
         [Fact]
