@@ -143,12 +143,13 @@ namespace QuataTix.Views.Tablet
         {
             bool projectNameIsInvalid = string.IsNullOrEmpty(projectNameEntry.Text);
             bool clientIdIsInvalid = clientDropdown.SelectedItem == null;
+            bool completionIsInvalid = completionDropdown.SelectedValue == null;
             if (!checkClient)
             {
                 clientIdIsInvalid = false;
             }
 
-            bool isInvalid = (projectNameIsInvalid || clientIdIsInvalid);
+            bool isInvalid = (projectNameIsInvalid || clientIdIsInvalid || completionIsInvalid);
 
             if (isInvalid)
             {
@@ -163,6 +164,11 @@ namespace QuataTix.Views.Tablet
             if (clientIdIsInvalid)
             {
                 clientDropdown.BackgroundColor = Color.FromHex("FFA2A2");
+            }
+
+            if (completionIsInvalid)
+            {
+                completionDropdown.BackgroundColor = Color.FromHex("FFA2A2");
             }
 
             return !isInvalid;

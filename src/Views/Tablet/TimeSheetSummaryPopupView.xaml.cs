@@ -33,14 +33,16 @@ namespace QuataTix.Views.Tablet
         private TimeSheetListModel timeSheet;
         private int LocationId = 0;
         private int CheckInId = 0;
+        private EventHandler<EventArgs> createClicked;
         private EventHandler<EventArgs> updateClicked;
         public TimeSheetSummaryPopupView()
         {
             InitializeComponent();
-            createBtn.Clicked += async (s, e) =>
+            createClicked = async (s, e) =>
             {
                 await Create();
             };
+            createBtn.Clicked += createClicked;
         }
 
         public TimeSheetSummaryPopupView(TimeSheetListModel timesheet, bool isTypeOpen, TImeSheetCheckInOutReadModel checkInOut)
@@ -100,6 +102,7 @@ namespace QuataTix.Views.Tablet
                 }
             }
 
+            createBtn.Clicked -= createClicked;
             createBtn.Clicked -= updateClicked;
             updateClicked = async (s, e) =>
             {
@@ -131,6 +134,11 @@ namespace QuataTix.Views.Tablet
             if (string.IsNullOrEmpty(minutesEntry.Text))
             {
                 minutesEntry.Text = "0";
+            }
+            if (!Int32.TryParse(hoursEntry.Text, out _) || !Int32.TryParse(minutesEntry.Text, out _))
+            {
+                ShowError("Make sure all fields are filled out.");
+                return;
             }
             var timesheetSubmit = new TimeSheetListSubmitModel
             {
@@ -183,6 +191,11 @@ namespace QuataTix.Views.Tablet
             if (string.IsNullOrEmpty(minutesEntry.Text))
             {
                 minutesEntry.Text = "0";
+            }
+            if (!Int32.TryParse(hoursEntry.Text, out _) || !Int32.TryParse(minutesEntry.Text, out _))
+            {
+                ShowError("Make sure all fields are filled out.");
+                return;
             }
             var result = await TimeSheetsService.UpdateDailyTimeSheet(new TimeSheetListSubmitModel
             {
@@ -253,6 +266,8 @@ namespace QuataTix.Views.Tablet
                 if (result != "success")
                 {
                     ShowError(result);
+                    checkInPopUp.IsOpen = false;
+                    return;
                 }
                 if (IsUpdate == false)
                 {
@@ -314,6 +329,8 @@ namespace QuataTix.Views.Tablet
                 if (result != "success")
                 {
                     ShowError(result);
+                    checkInPopUp.IsOpen = false;
+                    return;
                 }
                 if (IsUpdate == false)
                 {

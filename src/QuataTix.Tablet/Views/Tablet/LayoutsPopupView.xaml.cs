@@ -166,8 +166,8 @@ namespace QuataTix.Views.Tablet
             }
             else
             {
-                minusBtn.IsEnabled = false;
-                minusBtn.BackgroundColor = Color.Gray;
+                plusBtn.IsEnabled = false;
+                plusBtn.BackgroundColor = Color.Gray;
             }
             if (numCols > 1)
             {

@@ -28,13 +28,13 @@ namespace QuataTix.Views.Tablet
         private ExpenseReportModel _longPressedExpense;
 
         [Obsolete]
-        public void EditLayoutTapped(object sender, Gestures.TapEventArgs e)
+        public async void EditLayoutTapped(object sender, Gestures.TapEventArgs e)
         {
             (sender as Gestures.StackLayout).BackgroundColor = Color.FromHex("#494949");
             var backgroundTappedButton = (Gestures.StackLayout)sender;
             sidebar.ToggleDrawer();
             PopupNavigation.PushAsync(new LayoutsPopupView());
-            Task.Delay(2000);
+            await Task.Delay(2000);
             backgroundTappedButton.BackgroundColor = Color.Transparent;
         }
 
@@ -310,7 +310,7 @@ namespace QuataTix.Views.Tablet
         #region Notifications Calendar Date Filtering
         void GetDateRange(object sender, Syncfusion.XForms.ComboBox.SelectionChangedEventArgs e)
         {
-            if((sender as SfComboBox).SelectedValue== "Date")
+            if((sender as SfComboBox).SelectedValue as string == "Date")
             {
                 notifcalendar.TranslateTo(notificationsTitleContainer.X + 5, 70, 250);
                 notifcalendar.IsVisible = true;
@@ -373,7 +373,7 @@ namespace QuataTix.Views.Tablet
 
             dragInitated = true;
             tempDragGridContainer.IsVisible = true;
-            if((screenWidth>screenHeight && portraitProjectsColumnView.projectTileSize == "small") || (screenWidth < screenHeight && landscapeProjectsColumnView.projectTileSize == "small"))
+            if((screenWidth>screenHeight && landscapeProjectsColumnView.projectTileSize == "small") || (screenWidth < screenHeight && portraitProjectsColumnView.projectTileSize == "small"))
             {
                 tempDragBox.HeightRequest = 42;
             }

@@ -178,13 +178,14 @@ namespace QuataTix.Views.Tablet
             bool isHoursEmpty = String.IsNullOrEmpty(hoursEntry.Text);
             bool isMinutesEmpty = String.IsNullOrEmpty(minutesEntry.Text);
             bool isTimeEmpty = isHoursEmpty && isMinutesEmpty;
+            bool isTimeInvalid = !(isHoursEmpty || Int32.TryParse(hoursEntry.Text, out _)) || !(isMinutesEmpty || Int32.TryParse(minutesEntry.Text, out _));
 
-            if(isProjectEmpty || isClientEmpty || isTimeEmpty) {
+            if(isProjectEmpty || isClientEmpty || isTimeEmpty || isTimeInvalid) {
                 ShowError("Make sure all fields are filled out.");
 
                 if (isProjectEmpty) projectDropdown.BackgroundColor = Color.FromHex("FFA2A2");
                 if (isClientEmpty) clientDropdown.BackgroundColor = Color.FromHex("FFA2A2");
-                if (isTimeEmpty) {
+                if (isTimeEmpty || isTimeInvalid) {
                     hoursEntryLayout.BackgroundColor = Color.FromHex("FFA2A2");
                     minutesEntryLayout.BackgroundColor = Color.FromHex("FFA2A2");
                 }

@@ -442,6 +442,7 @@ namespace QuataTix.Views.Tablet
                 var connectionBuilder = ub.WithUrl(sx_hub).WithAutomaticReconnect();
 
                 _hubConnection = connectionBuilder.Build();
+                _hubConnection.Closed += (Exception e) => { return ConnectToHub(); };
 
                 ConnectToHub();
 

@@ -236,6 +236,11 @@ namespace QuataTix.Views.Tablet
                         db.Insert(layoutModel);
                         layoutModel = db.Table<LayoutModel>().First();
                         layoutId = layoutModel.Id;
+
+                        var appSettings = db.Table<AppSettingsModel>().First();
+                        appSettings.LayoutId = layoutId.Value;
+                        appSettings.DefaultLayoutId = layoutId;
+                        db.Update(appSettings);
                     }
                     else
                     {
@@ -428,7 +433,6 @@ namespace QuataTix.Views.Tablet
                 IsConnected = true
             };
             await _deviceConnectionService.SubmitConnection(device);
-            _hubConnection.Closed += (Exception e) => { return ConnectToHub(); };
         }
 
         public void ToggleAudio(object sender, TapEventArgs e)
@@ -471,7 +475,7 @@ namespace QuataTix.Views.Tablet
             AudioIcon.Text = volumeIcon;
 
             _audioPlayer.Volume = soundVolume;
-            soundMuted = false;
+            soundMuted = soundMuted && suppressNotification; // setting the saved volume (SetVolume) keeps the saved mute
 
             using (var db = new SQLiteConnection(SxAppConfig.DatabaseLocation))
             {

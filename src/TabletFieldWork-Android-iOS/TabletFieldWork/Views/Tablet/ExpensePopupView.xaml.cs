@@ -223,7 +223,7 @@ namespace QuataTix.Views.Tablet {
 
 			var expense = expenseTypeDropdown.SelectedItem as ExpenseTypeModel;
 			if (expense.Name == "Kilometres") {
-				if (string.IsNullOrEmpty ( kilometersEntry.Text )) {
+				if (!decimal.TryParse ( kilometersEntry.Text, out _ )) {
 					ShowError3 ();
 					kilometersEntryLayout.ContainerBackgroundColor = formFieldRed;
 					return false;

@@ -193,12 +193,18 @@ namespace QuataTix.ViewModels.Tablet
 
         public void OnRightTabClickedHorizontal()
         {
-            SelectedTabIndexHorizontal += 1;
+            if (SelectedTabIndexHorizontal < 4)
+            {
+                SelectedTabIndexHorizontal += 1;
+            }
         }
 
         public void OnLeftTabClickedHorizontal()
         {
-            SelectedTabIndexHorizontal -= 1;
+            if (SelectedTabIndexHorizontal > 0)
+            {
+                SelectedTabIndexHorizontal -= 1;
+            }
         }
 
         public void ToggleDrawer()
