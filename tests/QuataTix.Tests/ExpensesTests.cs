@@ -185,6 +185,8 @@ namespace QuataTix.Tests
             Phone.Do("pick expenseTypeDropdown Kilometres");
             Phone.Do("tap createBtn");
             Assert.Equal(Red, Phone.Find<SfTextInputLayout>("kilometersEntryLayout").ContainerBackgroundColor);
+            Phone.Do("type kilometersEntry 12 km"); // no number, so no amount
+            Assert.Contains("errorMessage3  Label  \"Make sure all fields are filled out.\"", Phone.Do("tap createBtn"));
             Phone.Do("pick expenseTypeDropdown Other");
             Phone.Do("tap createBtn");
             Assert.Equal(Red, Phone.Find<SfComboBox>("otherExpenseTypeDropdown").BackgroundColor);

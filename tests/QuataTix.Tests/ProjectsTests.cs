@@ -135,7 +135,7 @@ namespace QuataTix.Tests
         }
 
         [Fact]
-        public void A_missing_name_or_client_shows_the_error_and_sends_nothing()
+        public void A_missing_name_client_or_completion_shows_the_error_and_sends_nothing()
         {
             LogInTablet();
             var count = Demo.Projects.Count;
@@ -149,6 +149,12 @@ namespace QuataTix.Tests
 
             Phone.Do("type projectNameEntry Warehouse Survey");
             Phone.Do("tap createBtn");
+            Assert.True(IsPopupOpen());
+            Phone.Do("pick clientDropdown Fabrikam Inc");
+            Phone.Do("pick completionDropdown 5");
+            Phone.Ui.Invoke(() => Phone.Find<SfComboBox>("completionDropdown").Clear()); // the combo box's clear button
+            Phone.Do("tap createBtn");
+            Assert.Equal(Color.FromHex("FFA2A2"), Phone.Find<SfComboBox>("completionDropdown").BackgroundColor);
             Assert.True(IsPopupOpen());
             Assert.Equal(count, Demo.Projects.Count);
         }

@@ -114,6 +114,15 @@ namespace QuataTix.Tests
             Assert.True(Visible("landscapeLayout"));
             Assert.True(Visible("floatingActionBtn"));
             Assert.Equal(0.962, AbsoluteLayout.GetLayoutBounds(Phone.Find("createNewProjectBtn")).X);
+
+            // Settings without layouts: the new default layout becomes the settings' layout.
+            Stop();
+            using (var db = new SQLiteConnection(SxAppConfig.DatabaseLocation))
+                db.DeleteAll<LayoutModel>();
+            Start();
+            Phone.Do("tap envContent/0/0/0");
+            Assert.Equal(Layouts().Single().Id, Settings().LayoutId);
+            Assert.Equal(Layouts().Single().Id, Settings().DefaultLayoutId);
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using QuataTix.Assets.UIHelpers;
 using QuataTix.Models;
 using QuataTix.Server;
@@ -75,6 +76,8 @@ namespace QuataTix.Tests
             Assert.Contains("title  Label  \"NEW DAILY TIME SHEET\"", Phone.Do("tap createNewTimeSheetBtn"));
             Phone.Do("pick startTimeEntry 08:30");
             Phone.Do("pick endTimeEntry 16:45");
+            Phone.Do("type hoursEntry 1.5");
+            Assert.Contains("errorMessage  Label  \"Make sure all fields are filled out.\"", Phone.Do("tap createBtn"));
             Phone.Do("type hoursEntry 1");
             Phone.Do("type minutesEntry 15");
             Phone.Do("tap createBtn");
@@ -103,10 +106,24 @@ namespace QuataTix.Tests
                 Assert.Contains("title  Label  \"EDIT DAILY TIMES SHEET\"", screen);
                 Assert.Contains(button + "  SfButton  \"" + done + "\"  disabled", screen);
                 Phone.Do("type minutesEntry 20");
+                var popup = Phone.Top;
                 Phone.Do("tap createBtn");
                 Assert.Equal(20, Sheets().Single(s => s.Date == DateTime.Today).TimeOffInMinutes);
                 Assert.Empty(PopupNavigation.Instance.PopupStack);
+                Assert.False(((Label)popup.GetType().GetField("errorMessage", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(popup)).IsVisible); // no CREATE beside UPDATE
             }
+
+            // A refused check-in saves nothing and shows why.
+            lock (Store.Sync)
+                Store.GetTenant("demo").TimeSheets.RemoveAll(s => s.WorkerId == 1 && s.Date == DateTime.Today);
+            Phone.Do("tap floatingActionBtn");
+            Phone.Do("tap createNewTimeSheetBtn");
+            Phone.Do("tap locationHomeBtn");
+            Phone.Do("tap checkInBtn");
+            var refused = Phone.Do("tap 2");
+            Assert.Contains("errorMessage  Label  \"You have already checked in today\"", refused);
+            Assert.Contains("title  Label  \"NEW DAILY TIME SHEET\"", refused);
+            Assert.DoesNotContain(Sheets(), s => s.Date == DateTime.Today);
         }
 
         [Fact]
@@ -182,6 +199,8 @@ namespace QuataTix.Tests
             Phone.Do("tap otherActivityRadioBtn");
             Phone.Do("pick projectDropdown Training");
             Phone.Do("pick dateEntry " + submitted.ToString("yyyy-MM-dd"));
+            Phone.Do("type hoursEntry 1.5");
+            Assert.Contains("errorMessage  Label  \"Make sure all fields are filled out.\"", Phone.Do("tap createBtn"));
             Phone.Do("type hoursEntry 1");
             var screen = Phone.Do("tap createBtn");
             Assert.Contains("errorMessage  Label  \"The time sheet of " + submitted.ToString("yyyy-MM-dd") + " is submitted and can no longer be changed\"", screen);
