@@ -94,7 +94,8 @@ namespace QuataTix.Tests
             Assert.Equal(new TimeSpan(17, 30, 0), Sheets().Single(s => s.Date == DateTime.Today).Finished);
 
             // Checking in (then out) on a new sheet turns the popup into the edit of the sheet it made.
-            foreach (var (button, done) in new[] { ("checkInBtn", "CHECKED IN"), ("checkOutBtn", "CHECKED OUT") })
+            // (The other picker keeps its default, 5:00 PM or 9:00 AM, so it is set to a time that fits any hour of the run.)
+            foreach (var (button, done, other) in new[] { ("checkInBtn", "CHECKED IN", "endTimeEntry 23:59"), ("checkOutBtn", "CHECKED OUT", "startTimeEntry 00:00") })
             {
                 lock (Store.Sync)
                     Store.GetTenant("demo").TimeSheets.RemoveAll(s => s.WorkerId == 1 && s.Date == DateTime.Today);
@@ -105,6 +106,7 @@ namespace QuataTix.Tests
                 var screen = Phone.Do("tap 2");
                 Assert.Contains("title  Label  \"EDIT DAILY TIMES SHEET\"", screen);
                 Assert.Contains(button + "  SfButton  \"" + done + "\"  disabled", screen);
+                Phone.Do("pick " + other);
                 Phone.Do("type minutesEntry 20");
                 var popup = Phone.Top;
                 Phone.Do("tap createBtn");
@@ -124,6 +126,18 @@ namespace QuataTix.Tests
             Assert.Contains("errorMessage  Label  \"You have already checked in today\"", refused);
             Assert.Contains("title  Label  \"NEW DAILY TIME SHEET\"", refused);
             Assert.DoesNotContain(Sheets(), s => s.Date == DateTime.Today);
+
+            // Checking in on today's open sheet that has no finish leaves the finish unset.
+            Store.CreateTimeSheet(new Caller(Store.GetTenant("demo"), Store.FindWorker("demo", "worker@demo.example")), new Server.Wire.TimeSheetListSubmitModel { Date = DateTime.Today, Started = "12:00 AM", Finished = "" });
+            lock (Store.Sync)
+                Store.GetTenant("demo").Checks.RemoveAll(c => c.WorkerId == 1);
+            Phone.Do("tap xIcon");
+            Phone.Do("tap floatingActionBtn");
+            Phone.Do("tap createNewTimeSheetBtn");
+            Phone.Do("tap locationHomeBtn");
+            Phone.Do("tap checkInBtn");
+            Assert.DoesNotContain("errorMessage", Phone.Do("tap 2"));
+            Assert.Null(Sheets().Single(s => s.Date == DateTime.Today).Finished);
         }
 
         [Fact]

@@ -178,7 +178,7 @@ namespace QuataTix.Views.Tablet
             }
         }
 
-        private async Task Update(bool isClose = true)
+        private async Task Update(bool isClose = true, bool isCheckIn = false)
         {
             if (timeSheet == null) return;
             errorMessage.IsVisible = false;
@@ -202,7 +202,7 @@ namespace QuataTix.Views.Tablet
                 Id = timeSheet.Id,
                 Date = dateEntry.Date,
                 Started = startTime.ToString("h:mm tt", CultureInfo.InvariantCulture),
-                Finished = endTime.ToString("h:mm tt", CultureInfo.InvariantCulture),
+                Finished = isCheckIn ? timeSheet.TimeFinished : endTime.ToString("h:mm tt", CultureInfo.InvariantCulture),
                 TimeOffInHours = Int32.Parse(hoursEntry.Text),
                 TimeOffInMinutes = Int32.Parse(minutesEntry.Text)
             });
@@ -275,7 +275,7 @@ namespace QuataTix.Views.Tablet
                 }
                 else
                 {
-                    await Update(false);
+                    await Update(false, true);
                 }
                 GetCheckInOut();
                 checkInPopUp.IsOpen = false;
