@@ -54,6 +54,10 @@ namespace QuataTix.Tests
             Phone.Do("type projectNameEntry Fence Repair");
             Phone.Do("pick clientDropdown Contoso Ltd");
             Phone.Do("pick completionDropdown 20");
+            Phone.Ui.Invoke(() => Phone.Find<SfComboBox>("completionDropdown").Clear()); // the combo box's clear button
+            Phone.Do("tap createBtn");
+            Assert.Equal("Completion is required", Error("completionDropdownInput"));
+            Phone.Do("pick completionDropdown 20");
             var screen = Phone.Do("tap createBtn");
             Project created;
             lock (Store.Sync)
@@ -275,6 +279,9 @@ namespace QuataTix.Tests
             Assert.Equal("Local Receipt Amount is required", Error("localReceiptAmountEntryLayout"));
 
             Phone.Do("pick expenseTypeDropdown Kilometres");
+            Phone.Do("type kilometersEntry 12 km");
+            Phone.Do("tap createBtn");
+            Assert.Equal("Kilometers are required", Error("kilometersEntryLayout"));
             Phone.Do("type kilometersEntry 40");
             Assert.Equal("$22.00", Phone.Find<Label>("finalAmountLbl").Text);
             Phone.Do("tap createBtn");

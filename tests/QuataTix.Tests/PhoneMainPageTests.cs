@@ -232,6 +232,16 @@ namespace QuataTix.Tests
             Phone.Do("tap sidebarBtn");
             Assert.Equal(0.8, Phone.Find<Slider>("redSlider").Value);
             Assert.Equal("\ue811", Phone.Find<Label>("AudioIcon").Text);
+
+            // Settings without layouts: the new default layout becomes the settings' layout.
+            Stop();
+            using (var db = new SQLiteConnection(SxAppConfig.DatabaseLocation))
+                db.DeleteAll<LayoutModel>();
+            Start("phone");
+            Phone.Do("tap envContent/0/0/0");
+            using (var db = new SQLiteConnection(SxAppConfig.DatabaseLocation))
+                Assert.Equal(db.Table<LayoutModel>().Single().Id, db.Table<AppSettingsModel>().Single().LayoutId);
+            Assert.IsType<PhoneMainPage>(CurrentPage);
         }
 
         [Fact]

@@ -272,7 +272,7 @@ namespace QuataTix.Views.Phone
 			var expenseTypeName = (expenseTypeDropdown.SelectedItem as ExpenseTypeModel).Name;
 			if(expenseTypeName == "Kilometres")
 			{
-				if(string.IsNullOrEmpty(kilometersEntry.Text))
+				if(!decimal.TryParse(kilometersEntry.Text, out _))
 				{
 					ShowError3();
 					kilometersEntryLayout.HasError = true;

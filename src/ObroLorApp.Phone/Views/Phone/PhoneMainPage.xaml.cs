@@ -255,6 +255,15 @@ namespace QuataTix.Views.Phone
                         CalendarColumnSpan = 1,
                         ChangesMade = true
                     });
+
+                    conn.CreateTable<AppSettingsModel>();
+                    var appSettings = conn.Table<AppSettingsModel>().FirstOrDefault();
+                    if (appSettings != null)
+                    {
+                        appSettings.LayoutId = conn.Table<LayoutModel>().First().Id;
+                        appSettings.DefaultLayoutId = appSettings.LayoutId;
+                        conn.Update(appSettings);
+                    }
                 }
 
                 conn.CreateTable<AppSettingsModel>();

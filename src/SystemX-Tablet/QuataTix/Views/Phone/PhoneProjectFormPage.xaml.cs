@@ -79,7 +79,7 @@ namespace QuataTix.Views.Phone
                     ClientId = clientsModel.Id,
                     Name = projectNameEntry.Text,
                     Description = descriptionEntry.Text,
-                    Completion = int.Parse((string) completionDropdown.SelectedValue ?? "0")
+                    Completion = int.Parse((string) completionDropdown.SelectedValue)
                 };
                 var response = await ProjectsService.CreateProject(projectModel);
                 if (response == "success")
@@ -108,7 +108,7 @@ namespace QuataTix.Views.Phone
                     ClientId = clientId,
                     Name = projectNameEntry.Text,
                     Description = descriptionEntry.Text,
-                    Completion = int.Parse((string) completionDropdown.SelectedValue ?? "0"),
+                    Completion = int.Parse((string) completionDropdown.SelectedValue),
                     Enabled = enabled,
                     AssignedToWorkerId = assignedToWorkerId
                 };
@@ -130,12 +130,13 @@ namespace QuataTix.Views.Phone
         {
             bool projectNameEmpty = string.IsNullOrEmpty(projectNameEntry.Text);
             bool clientEmpty = clientDropdown.SelectedItem == null;
+            bool completionEmpty = completionDropdown.SelectedValue == null;
             if (!checkClient)
             {
                 clientEmpty = false;
             }
 
-            if (projectNameEmpty || clientEmpty)
+            if (projectNameEmpty || clientEmpty || completionEmpty)
             {
                 if (projectNameEmpty)
                 {
@@ -147,6 +148,12 @@ namespace QuataTix.Views.Phone
                 {
                     clientDropdownInput.HasError = true;
                     clientDropdownInput.ErrorText = "Client is required";
+                }
+
+                if (completionEmpty)
+                {
+                    completionDropdownInput.HasError = true;
+                    completionDropdownInput.ErrorText = "Completion is required";
                 }
 
                 return false;
