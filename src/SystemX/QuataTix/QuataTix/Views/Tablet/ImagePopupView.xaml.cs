@@ -26,8 +26,7 @@ namespace QuataTix.Views.Tablet
 		public ImagePopupView(byte[] receiptFile)
 		{
 			InitializeComponent();
-			MemoryStream stream = new MemoryStream(receiptFile);
-			image.Source= ImageSource.FromStream(() => stream);
+			image.Source= ImageSource.FromStream(() => new MemoryStream(receiptFile));
 		}
 
 		public ImagePopupView(string url)
