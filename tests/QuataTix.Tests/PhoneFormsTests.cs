@@ -158,30 +158,29 @@ namespace QuataTix.Tests
         }
 
         [Fact]
-        public void A_check_in_refused_on_a_new_daily_sheet_shows_why_and_saves_no_sheet()
+        public void A_refused_check_in_saves_no_sheet_and_one_on_todays_open_sheet_leaves_its_finish_unset()
         {
+            void CheckInAtTheOffice()
+            {
+                Phone.Do("tap floatingActionBtn");
+                Phone.Do("tap createNewTimeSheetBtn");
+                Phone.Do("tap locationOfficeBtn");
+                Phone.Do("tap checkInBtn");
+                Phone.Do("tap 2");
+            }
+
             Store.CheckInOut(AsWendy, new Wire.TimeSheetCheckSubmitModel { Type = "in", LocationId = 1 }); // on another device
             LogInPhone("timesheetsTab");
-            Phone.Do("tap floatingActionBtn");
-            Phone.Do("tap createNewTimeSheetBtn");
-            Phone.Do("tap locationOfficeBtn");
-            Phone.Do("tap checkInBtn");
-            Phone.Do("tap 2");
+            CheckInAtTheOffice();
             Assert.True(Phone.Find<Label>("errorMessage").IsVisible);
             Assert.Equal("You have already checked in today", Phone.Find<Label>("errorMessage").Text);
             Assert.DoesNotContain(Store.TimeSheetsOf("demo", Wendy.Id), s => s.Date == DateTime.Today);
-        }
 
-        [Fact]
-        public void Checking_in_on_todays_open_sheet_leaves_its_finish_unset()
-        {
+            Phone.Do("tap xIcon");
+            lock (Store.Sync)
+                Demo.Checks.RemoveAll(c => c.WorkerId == Wendy.Id);
             Store.CreateTimeSheet(AsWendy, new Wire.TimeSheetListSubmitModel { Date = DateTime.Today, Started = "8:00 AM", Finished = "" });
-            LogInPhone("timesheetsTab");
-            Phone.Do("tap floatingActionBtn");
-            Phone.Do("tap createNewTimeSheetBtn");
-            Phone.Do("tap locationOfficeBtn");
-            Phone.Do("tap checkInBtn");
-            Phone.Do("tap 2");
+            CheckInAtTheOffice();
             Assert.False(Phone.Find<Label>("errorMessage").IsVisible);
             Assert.Null(Store.TimeSheetsOf("demo", Wendy.Id).Single(s => s.Date == DateTime.Today).Finished);
         }
