@@ -1,5 +1,5 @@
 // Stand-in for the company's REST API + SignalR hub: the JSON shapes on the wire.
-// Names and types follow the app's models (src/Models/**, src/QuataTix/Models/**), PascalCase. They live in
+// Names and types follow the app's models (src/Models/**), PascalCase. They live in
 // their own namespace so that tests importing both the app's QuataTix.Models and QuataTix.Server see no clash.
 namespace QuataTix.Server.Wire
 {
