@@ -12,20 +12,20 @@ namespace QuataTix.Services
 {
     public static class NotificationsService
     {
-        public static async Task<List<NotificationModel>> SubmitAcknowledgement(NotificationModel nmdl, bool b, int device)
+        public static async Task<List<NotificationModel>> SubmitAcknowledgement(NotificationModel notification, bool isAcknowledged, int device)
         {
             var apiRequestUri = new Uri(Constants.GenerateApiUrl(SxAppConfig.ActiveUser.Environment) + "notifications/submit-acknowledgement");
-            var reminder = new NotificationSubmitAcknowledgementModel();
-            reminder.IsAcknowledged = b;
-            reminder.AcknowledgementId = nmdl.Id;
-            reminder.DeviceTypeId = device;
+            var acknowledgement = new NotificationSubmitAcknowledgementModel();
+            acknowledgement.IsAcknowledged = isAcknowledged;
+            acknowledgement.AcknowledgementId = notification.Id;
+            acknowledgement.DeviceTypeId = device;
 
             // send the change to the server
             HttpResponseMessage apiResponse;
             using (var apiClient = new HttpClient())
             {
                 apiClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", SxAppConfig.ActiveUser.Token);
-                var content = new StringContent(JsonConvert.SerializeObject(reminder), Encoding.UTF8, "application/json");
+                var content = new StringContent(JsonConvert.SerializeObject(acknowledgement), Encoding.UTF8, "application/json");
                 apiResponse = await apiClient.PostAsync(apiRequestUri, content);
             }
 
