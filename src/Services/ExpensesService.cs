@@ -151,9 +151,7 @@ namespace QuataTix.Services
             {
                 var resultValue = await _apiResponse.Content.ReadAsStringAsync();
 
-                decimal thisThing = JsonConvert.DeserializeObject<decimal>(resultValue);
-
-                return (thisThing);
+                return JsonConvert.DeserializeObject<decimal>(resultValue);
             }
             else
             {

@@ -292,8 +292,7 @@ namespace QuataTix.Services
                     {
                         var responseString = await formContent.Content.ReadAsStringAsync();
 
-                        var obj = JsonConvert.DeserializeObject<List<TimeSheetWeekReadModel>>(responseString);
-                        return obj;
+                        return JsonConvert.DeserializeObject<List<TimeSheetWeekReadModel>>(responseString);
                     }
 
                     return new List<TimeSheetWeekReadModel>();
@@ -365,8 +364,7 @@ namespace QuataTix.Services
                     {
                         var responseString = await formContent.Content.ReadAsStringAsync();
 
-                        var obj = JsonConvert.DeserializeObject<TImeSheetCheckInOutReadModel>(responseString);
-                        return obj;
+                        return JsonConvert.DeserializeObject<TImeSheetCheckInOutReadModel>(responseString);
                     }
                 }
 
@@ -396,8 +394,7 @@ namespace QuataTix.Services
                     {
                         var responseString = await formContent.Content.ReadAsStringAsync();
 
-                        var obj = JsonConvert.DeserializeObject<List<TimeSheetLocationReadModel>>(responseString);
-                        return obj;
+                        return JsonConvert.DeserializeObject<List<TimeSheetLocationReadModel>>(responseString);
                     }
 
                     return new List<TimeSheetLocationReadModel>();

@@ -39,8 +39,7 @@ namespace QuataTix.Services
                     {
                         var responseString = await formContent.Content.ReadAsStringAsync();
 
-                        var obj = JsonConvert.DeserializeObject<WorkerGpsReturnModel>(responseString);
-                        return obj;
+                        return JsonConvert.DeserializeObject<WorkerGpsReturnModel>(responseString);
                     }
 
                     return null;
@@ -74,8 +73,7 @@ namespace QuataTix.Services
                     if (formContent.IsSuccessStatusCode)
                     {
                         var responseString = await formContent.Content.ReadAsStringAsync();
-                        var obj = JsonConvert.DeserializeObject<bool>(responseString);
-                        return obj;
+                        return JsonConvert.DeserializeObject<bool>(responseString);
                     }
 
                     return false;
@@ -109,8 +107,7 @@ namespace QuataTix.Services
                     if (formContent.IsSuccessStatusCode)
                     {
                         var responseString = await formContent.Content.ReadAsStringAsync();
-                        var obj = JsonConvert.DeserializeObject<WorkerReadModel>(responseString);
-                        return obj;
+                        return JsonConvert.DeserializeObject<WorkerReadModel>(responseString);
                     }
 
                     return null;

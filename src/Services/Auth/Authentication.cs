@@ -194,8 +194,7 @@ namespace QuataTix.Services.Auth
                 if (formContent.IsSuccessStatusCode)
                 {
                     var responseString = await formContent.Content.ReadAsStringAsync();
-                    var obj = JsonConvert.DeserializeObject<VersionReadModel>(responseString);
-                    return obj;
+                    return JsonConvert.DeserializeObject<VersionReadModel>(responseString);
                 }
 
                 return null;
