@@ -378,22 +378,22 @@ namespace QuataTix.Views
 
         private async void CheckUpdate()
         {
-            String currentVertion = VersionTracking.CurrentVersion;
+            String currentVersion = VersionTracking.CurrentVersion;
             VersionReadModel response = await Authentication.GetVersion();
 
-            if (currentVertion != null && response != null && response.MobileVersionAndroid != null && response.MobileVersionIos != null)
+            if (currentVersion != null && response != null && response.MobileVersionAndroid != null && response.MobileVersionIos != null)
             {
                 string redirectUrl = "https://play.google.com/store/apps/details?id=obrolor.obrolormobile";
 
                 if (Device.RuntimePlatform == Device.iOS)
                 {
-                    if(currentVertion == response.MobileVersionIos)
+                    if(currentVersion == response.MobileVersionIos)
                             return;
                     redirectUrl = "https://apps.apple.com/ca/app/obrolor-app/idAPPLE_APP_ID?platform=iphone";
                 }
                 else if (Device.RuntimePlatform == Device.Android)
                 {
-                    if(currentVertion == response.MobileVersionAndroid)
+                    if(currentVersion == response.MobileVersionAndroid)
                             return;
                 }
 
