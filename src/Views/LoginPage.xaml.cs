@@ -252,13 +252,13 @@ namespace QuataTix.Views
                 envLoading.IsRunning = true;
 
                 EnvironmentFrameTemplateContainer frame = sender as EnvironmentFrameTemplateContainer;
-                Frame user = frame.Children[0] as Frame;
-                if (user == null)
+                Frame userFrame = frame.Children[0] as Frame;
+                if (userFrame == null)
                 {
                     envLoading.IsRunning = false;
                     return;
                 }
-                user.Content.BackgroundColor = Color.FromHex("#CECECE");
+                userFrame.Content.BackgroundColor = Color.FromHex("#CECECE");
                 SxAppConfig.ActiveUser = frame.User;
 
                 if (SxAppConfig.IsTablet())
