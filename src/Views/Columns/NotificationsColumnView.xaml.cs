@@ -22,7 +22,7 @@ namespace QuataTix.Views.Columns
         private DateTime toDate = DateTime.MaxValue;
         public string notificationTileSize = "regular";
 
-        private NotificationPostRequestModel nmdl;
+        private NotificationPostRequestModel notificationsRequest;
 
         private bool busy;
 
@@ -70,20 +70,20 @@ namespace QuataTix.Views.Columns
             var view = (NotificationsColumnView)bindable;
             view.busy = true;
             view._viewModel.NotificationFilter = (string)newValue;
-            view.nmdl.Pagination.Page = 1;
-            view.nmdl.Pagination.PageSize = 20;
-            view.nmdl.Filters.DateRangeTo = DateTime.MaxValue;
-            view.nmdl.Filters.DateRangeFrom = DateTime.MinValue;
+            view.notificationsRequest.Pagination.Page = 1;
+            view.notificationsRequest.Pagination.PageSize = 20;
+            view.notificationsRequest.Filters.DateRangeTo = DateTime.MaxValue;
+            view.notificationsRequest.Filters.DateRangeFrom = DateTime.MinValue;
             if ((string)newValue == "new")
             {
-                view.nmdl.Filters.IsAcknowledged = 0;
+                view.notificationsRequest.Filters.IsAcknowledged = 0;
             }
             else
             {
-                view.nmdl.Filters.IsAcknowledged = -1;
+                view.notificationsRequest.Filters.IsAcknowledged = -1;
             }
             view.notificationList.Children.Clear();
-            await view.DisplayNotifications(view._viewModel.GetNotifications(view.nmdl), false);
+            await view.DisplayNotifications(view._viewModel.GetNotifications(view.notificationsRequest), false);
             view.busy = false;
         }
 
@@ -91,13 +91,13 @@ namespace QuataTix.Views.Columns
         {
             busy = true;
             _viewModel.NotificationFilter = "date";
-            nmdl.Pagination.Page = 1;
-            nmdl.Pagination.PageSize = 20;
-            nmdl.Filters.DateRangeTo = toDate;
-            nmdl.Filters.DateRangeFrom = fromDate;
-            nmdl.Filters.IsAcknowledged = -1;
+            notificationsRequest.Pagination.Page = 1;
+            notificationsRequest.Pagination.PageSize = 20;
+            notificationsRequest.Filters.DateRangeTo = toDate;
+            notificationsRequest.Filters.DateRangeFrom = fromDate;
+            notificationsRequest.Filters.IsAcknowledged = -1;
             notificationList.Children.Clear();
-            await DisplayNotifications(_viewModel.GetNotifications(nmdl), false);
+            await DisplayNotifications(_viewModel.GetNotifications(notificationsRequest), false);
             busy = false;
         }
 
@@ -108,8 +108,8 @@ namespace QuataTix.Views.Columns
                 return;
             }
             busy = true;
-            nmdl.Pagination.Page++;
-            await DisplayNotifications(_viewModel.GetNotifications(nmdl), true);
+            notificationsRequest.Pagination.Page++;
+            await DisplayNotifications(_viewModel.GetNotifications(notificationsRequest), true);
             busy = false;
         }
 
@@ -120,13 +120,13 @@ namespace QuataTix.Views.Columns
                 return;
             }
             busy = true;
-            int temp = nmdl.Pagination.Page;
-            nmdl.Pagination.Page = 1;
-            nmdl.Pagination.PageSize = temp * 20;
+            int loadedPages = notificationsRequest.Pagination.Page;
+            notificationsRequest.Pagination.Page = 1;
+            notificationsRequest.Pagination.PageSize = loadedPages * 20;
             notificationList.Children.Clear();
-            await DisplayNotifications(_viewModel.GetNotifications(nmdl), false);
-            nmdl.Pagination.Page = temp;
-            nmdl.Pagination.PageSize = 20;
+            await DisplayNotifications(_viewModel.GetNotifications(notificationsRequest), false);
+            notificationsRequest.Pagination.Page = loadedPages;
+            notificationsRequest.Pagination.PageSize = 20;
             busy = false;
         }
 
@@ -135,16 +135,16 @@ namespace QuataTix.Views.Columns
             InitializeComponent();
             _viewModel = new NotificationsColumnViewModel();
 
-            nmdl = new NotificationPostRequestModel();
-            nmdl.Pagination = new PaginationModel()
+            notificationsRequest = new NotificationPostRequestModel();
+            notificationsRequest.Pagination = new PaginationModel()
             {
                 Page = 1,
                 PageSize = 20,
                 IsAscending = false
             };
-            nmdl.Filters = new NotificationPostRequestFiltersModel();
-            nmdl.Filters.IsAcknowledged = -1;
-            DisplayNotifications(_viewModel.GetNotifications(nmdl), false);
+            notificationsRequest.Filters = new NotificationPostRequestFiltersModel();
+            notificationsRequest.Filters.IsAcknowledged = -1;
+            DisplayNotifications(_viewModel.GetNotifications(notificationsRequest), false);
 
             MessagingCenter.Subscribe<Views.Phone.PhoneMainPage>(this, "reload notifications list", async (sender) =>
             {
@@ -170,7 +170,7 @@ namespace QuataTix.Views.Columns
         {
             var notifications = await notificationsTask;
 
-            if (nmdl.Pagination.Page == 1)
+            if (notificationsRequest.Pagination.Page == 1)
             {
                 if (notifications == null || notifications.Count == 0)
                 {
