@@ -44,7 +44,7 @@ namespace QuataTix.Assets.UIHelpers
             }
             GridTemplate.Children.Add(ShiftType, 1, 2, 0, 1);
 
-            var Complimentaty = new Label
+            var Complimentary = new Label
             {
                 Text = record.ComplimentaryWorkString,
                 TextColor = Color.Red,
@@ -52,7 +52,7 @@ namespace QuataTix.Assets.UIHelpers
            
                 Style = (Application.Current.Resources["tileTitle"] as Style)
             };
-            GridTemplate.Children.Add(Complimentaty, 2, 3, 0, 1);
+            GridTemplate.Children.Add(Complimentary, 2, 3, 0, 1);
 
             var TotalTime = new Label
             {

@@ -128,7 +128,7 @@ namespace QuataTix.Assets.UIHelpers
 
             FormattedString Allocated = new FormattedString();
 
-            Span AllcoatedTitle = new Span() { Text = "Allocated: " };
+            Span AllocatedTitle = new Span() { Text = "Allocated: " };
             string AllocatedFormatted = "-";
             if (timesheet.TotalAllocatedTimeInMinutes >= 60)
             {
@@ -140,7 +140,7 @@ namespace QuataTix.Assets.UIHelpers
             }
             Span AllocatedTimeData = new Span() { Text = AllocatedFormatted, FontAttributes = FontAttributes.Bold, FontSize =14 };
 
-            Allocated.Spans.Add(AllcoatedTitle);
+            Allocated.Spans.Add(AllocatedTitle);
             Allocated.Spans.Add(AllocatedTimeData);
 
            

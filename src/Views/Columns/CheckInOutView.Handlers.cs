@@ -19,9 +19,9 @@ namespace QuataTix.Views.Columns {
         /// <param name="acceptFunction">Accept function</param>
         /// <param name="cancelFunction">Cancel function</param>
         /// <param name="labelText">Label text</param>
-        /// <param name="confrimBtnText">Confirm text</param>
-        /// <param name="decilineBtnText">Decline text</param>
-        private void InitPopUps(EventHandler<EventArgs> acceptFunction, EventHandler<EventArgs> cancelFunction, string labelText, string confrimBtnText = "CONFIRM", string decilineBtnText = "CANCEL") {
+        /// <param name="confirmBtnText">Confirm text</param>
+        /// <param name="declineBtnText">Decline text</param>
+        private void InitPopUps(EventHandler<EventArgs> acceptFunction, EventHandler<EventArgs> cancelFunction, string labelText, string confirmBtnText = "CONFIRM", string declineBtnText = "CANCEL") {
 
             checkInPopUp = new SfPopupLayout();
             checkInPopUp.PopupView.WidthRequest = 330;
@@ -59,8 +59,8 @@ namespace QuataTix.Views.Columns {
                     Grid.SetRow(subText, 1);
                     Grid.SetColumnSpan(subText, 2);
 
-                    var confrimBtn = new SfButton {
-                        Text = confrimBtnText,
+                    var confirmBtn = new SfButton {
+                        Text = confirmBtnText,
                         FontSize = 20,
                         CornerRadius = 7,
                         FontAttributes = FontAttributes.Bold,
@@ -68,13 +68,13 @@ namespace QuataTix.Views.Columns {
                         Padding = new Thickness(11),
                         BackgroundColor = successColor
                     };
-                    confrimBtn.Clicked += acceptFunction;
-                    grid.Children.Add(confrimBtn);
-                    Grid.SetRow(confrimBtn, 2);
-                    Grid.SetColumn(confrimBtn, 1);
+                    confirmBtn.Clicked += acceptFunction;
+                    grid.Children.Add(confirmBtn);
+                    Grid.SetRow(confirmBtn, 2);
+                    Grid.SetColumn(confirmBtn, 1);
 
                     var cancelBtn = new SfButton {
-                        Text = decilineBtnText,
+                        Text = declineBtnText,
                         FontSize = 20,
                         CornerRadius = 7,
                         FontAttributes = FontAttributes.Bold,
