@@ -132,8 +132,8 @@ namespace QuataTix.Assets.UIHelpers
             };
             stackLayout.Children.Add(notificationsLabel);
 
-            var timeStampNow = DateTime.Now - notification.CreatedAt;
-            if (timeStampNow.TotalSeconds < 60)
+            var timeSinceCreated = DateTime.Now - notification.CreatedAt;
+            if (timeSinceCreated.TotalSeconds < 60)
 			{
                 var task = Task.Run(async () => { TriggerNewNotification(notification); });
 			}
