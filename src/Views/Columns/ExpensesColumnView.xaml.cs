@@ -12,7 +12,7 @@ namespace QuataTix.Views.Columns {
     [global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
     public partial class ExpensesColumnView : global::Xamarin.Forms.ContentView {
         
-        public static readonly global::Xamarin.Forms.BindableProperty ExpensesTypeProperty = global::Xamarin.Forms.BindableProperty.Create("ExpensesType", typeof(string), typeof(global::QuataTix.Views.Columns.ExpensesColumnView), ((object)(""))
+        public static readonly global::Xamarin.Forms.BindableProperty ExpensesTypeProperty = global::Xamarin.Forms.BindableProperty.Create("ExpensesType", typeof(string), typeof(global::QuataTix.Views.Columns.ExpensesColumnView), ""
                     , defaultBindingMode: global::Xamarin.Forms.BindingMode.TwoWay, propertyChanged: ExpensesTypeChanged);
 
         private global::QuataTix.ViewModels.Columns.ExpensesColumnViewModel _viewModel;

@@ -307,7 +307,7 @@ namespace QuataTix.Views.Columns {
                 var child = timeSheetsList.Children[i];
                 if (child.Bounds.Contains(pos)) {
                     if (child.GetType() == typeof(TimeSheetRecordGridTemplateContainer)) {
-                        return (DateTime?)((TimeSheetRecordGridTemplateContainer)child).Date;
+                        return ((TimeSheetRecordGridTemplateContainer)child).Date;
                     }
                     else {
                         return ((TimeSheetSummaryGridTemplateContainer)child).TimeSheet.Date;
