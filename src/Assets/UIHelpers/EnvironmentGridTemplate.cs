@@ -27,9 +27,7 @@ namespace QuataTix.Assets.UIHelpers
                 VerticalOptions = LayoutOptions.Center
             };
 
-            Label loginLabelTitleHeader = sideBarIcon;
-
-            this.GridTemplate.Children.Add(loginLabelTitleHeader, 0, 1, 0, 2);
+            this.GridTemplate.Children.Add(sideBarIcon, 0, 1, 0, 2);
 
             Label userEnvironment = new Label
             {
@@ -54,7 +52,7 @@ namespace QuataTix.Assets.UIHelpers
 
             if (useDarkColors)
             {
-                loginLabelTitleHeader.TextColor = Color.FromHex("#4C4C4C");
+                sideBarIcon.TextColor = Color.FromHex("#4C4C4C");
                 userEnvironment.TextColor = Color.FromHex("#4C4C4C");
                 userAccount.TextColor = Color.FromHex("#4C4C4C");
 

@@ -135,7 +135,7 @@ namespace QuataTix.Assets.UIHelpers
             var timeSinceCreated = DateTime.Now - notification.CreatedAt;
             if (timeSinceCreated.TotalSeconds < 60)
 			{
-                var task = Task.Run(async () => { TriggerNewNotification(notification); });
+                Task.Run(async () => { TriggerNewNotification(notification); });
 			}
         }
 

@@ -89,7 +89,7 @@ namespace QuataTix.Assets.UIHelpers
 
             if ((DateTime.Now - project.Modified).TotalSeconds < 300 && acknowledgedOn < project.Modified)
             {
-                var task = Task.Factory.StartNew(() => {
+                Task.Factory.StartNew(() => {
                     TriggerUpdatedProject(project);
                 }, TaskCreationOptions.LongRunning);
             }

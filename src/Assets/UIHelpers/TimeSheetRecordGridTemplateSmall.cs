@@ -9,7 +9,7 @@ namespace QuataTix.Assets.UIHelpers
 
         public TimeSheetRecordGridTemplateSmall(TimeSheetDetailListModel record)
         {
-           Grid TTemplate = new Grid()
+            GridTemplate = new Grid()
             {
                 ColumnDefinitions = 
                 {
@@ -20,7 +20,6 @@ namespace QuataTix.Assets.UIHelpers
                 },
                 Padding = 10
             };
-            GridTemplate = TTemplate;
 
             var ClientName = new Label
             {

@@ -22,7 +22,7 @@ namespace QuataTix.Assets.UIHelpers
                 Application.Current.Resources.Add(StyleSheet.FromReader(stylesheet));
             }
 
-            Grid TTemplate = new Grid()
+            GridTemplate = new Grid()
             {
                 RowDefinitions =
                 {
@@ -37,7 +37,6 @@ namespace QuataTix.Assets.UIHelpers
                 },
                 Padding=10
             };
-            GridTemplate = TTemplate;
 
             var Date = new Label
             {

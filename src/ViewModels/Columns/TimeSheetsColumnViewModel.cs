@@ -63,14 +63,12 @@ namespace QuataTix.ViewModels.Columns
 
         public async Task<List<TimeSheetWeekReadModel>> GetWeeks(int statusId)
         {
-            var _apiCallResponse = await TimeSheetsService.GetWeeks(statusId);
-            return _apiCallResponse;
+            return await TimeSheetsService.GetWeeks(statusId);
         }
 
         public async Task<List<TimeSheetListModel>> Read(ReadModel readModel)
         {
-            var _apiCallResponse = await TimeSheetsService.Read(readModel);
-            return _apiCallResponse;
+            return await TimeSheetsService.Read(readModel);
         }
 
         bool SetProperty<T>(ref T storage, T value, [CallerMemberName] string propertyName = null)
