@@ -299,7 +299,7 @@ namespace QuataTix.Views.Columns
                         accountedTime.Text = accountedTimeSpan.ToString();
                     }
 
-                    if (_viewModel.TodayTimeSheetRecord.StatusId == 2 || _viewModel.TodayTimeSheetRecord.StatusId == 3)
+                    if (_viewModel.TodayTimeSheetRecord.StatusId == (int)TimeSheetStatus.Closed || _viewModel.TodayTimeSheetRecord.StatusId == (int)TimeSheetStatus.Submitted)
                     {
                         checkInTime.IsEnabled = false;
                         checkOutTime.IsEnabled = false;
