@@ -9,7 +9,7 @@ namespace QuataTix.Assets.UIHelpers
 
         public TimeSheetRecordGridTemplateSmall(TimeSheetDetailListModel record)
         {
-           Grid TTemplate = new Grid()
+            GridTemplate = new Grid()
             {
                 ColumnDefinitions = 
                 {
@@ -20,7 +20,6 @@ namespace QuataTix.Assets.UIHelpers
                 },
                 Padding = 10
             };
-            GridTemplate = TTemplate;
 
             var ClientName = new Label
             {
@@ -44,7 +43,7 @@ namespace QuataTix.Assets.UIHelpers
             }
             GridTemplate.Children.Add(ShiftType, 1, 2, 0, 1);
 
-            var Complimentaty = new Label
+            var Complimentary = new Label
             {
                 Text = record.ComplimentaryWorkString,
                 TextColor = Color.Red,
@@ -52,7 +51,7 @@ namespace QuataTix.Assets.UIHelpers
            
                 Style = (Application.Current.Resources["tileTitle"] as Style)
             };
-            GridTemplate.Children.Add(Complimentaty, 2, 3, 0, 1);
+            GridTemplate.Children.Add(Complimentary, 2, 3, 0, 1);
 
             var TotalTime = new Label
             {

@@ -22,7 +22,7 @@ namespace QuataTix.Assets.UIHelpers
                 Application.Current.Resources.Add(StyleSheet.FromReader(stylesheet));
             }
 
-            Grid TTemplate = new Grid()
+            GridTemplate = new Grid()
             {
                 RowDefinitions =
                 {
@@ -37,7 +37,6 @@ namespace QuataTix.Assets.UIHelpers
                 },
                 Padding=10
             };
-            GridTemplate = TTemplate;
 
             var Date = new Label
             {
@@ -128,7 +127,7 @@ namespace QuataTix.Assets.UIHelpers
 
             FormattedString Allocated = new FormattedString();
 
-            Span AllcoatedTitle = new Span() { Text = "Allocated: " };
+            Span AllocatedTitle = new Span() { Text = "Allocated: " };
             string AllocatedFormatted = "-";
             if (timesheet.TotalAllocatedTimeInMinutes >= 60)
             {
@@ -140,7 +139,7 @@ namespace QuataTix.Assets.UIHelpers
             }
             Span AllocatedTimeData = new Span() { Text = AllocatedFormatted, FontAttributes = FontAttributes.Bold, FontSize =14 };
 
-            Allocated.Spans.Add(AllcoatedTitle);
+            Allocated.Spans.Add(AllocatedTitle);
             Allocated.Spans.Add(AllocatedTimeData);
 
            
