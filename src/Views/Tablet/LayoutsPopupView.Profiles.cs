@@ -93,9 +93,9 @@ namespace QuataTix.Views.Tablet
                 }
                 else
                 {
-                    var defaultModel = db.Table<AppSettingsModel>().First();
-                    defaultModel.LayoutId = selectedLayoutId.Value;
-                    db.Update(defaultModel);
+                    var appSettings = db.Table<AppSettingsModel>().First();
+                    appSettings.LayoutId = selectedLayoutId.Value;
+                    db.Update(appSettings);
                 }
                 db.Close();
             }

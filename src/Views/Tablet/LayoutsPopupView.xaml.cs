@@ -70,7 +70,7 @@ namespace QuataTix.Views.Tablet
 
         private void SwitchChanged(object sender, Syncfusion.XForms.Buttons.SwitchStateChangedEventArgs e)
         {
-            var test = sender as SfSwitch;
+            var changedSwitch = sender as SfSwitch;
 
             if ((sender as SfSwitch).Equals(projectsSwitch))
             {
@@ -89,7 +89,7 @@ namespace QuataTix.Views.Tablet
                     projectsSwitch.IsOn = false;
                 }
             }
-            if (test.Equals(timesheetsSwitch))
+            if (changedSwitch.Equals(timesheetsSwitch))
             {
                 if (timesheetsSwitch.IsOn == false)
                 {
@@ -106,7 +106,7 @@ namespace QuataTix.Views.Tablet
                     timesheetsSwitch.IsOn = false;
                 }
             }
-            if (test.Equals(notificationsSwitch) || switchingProfiles == 2)
+            if (changedSwitch.Equals(notificationsSwitch) || switchingProfiles == 2)
             {
                 if (notificationsSwitch.IsOn == false)
                 {
@@ -123,7 +123,7 @@ namespace QuataTix.Views.Tablet
                     notificationsSwitch.IsOn = false;
                 }
             }
-            if (test.Equals(calendarSwitch))
+            if (changedSwitch.Equals(calendarSwitch))
             {
                 if (calendarSwitch.IsOn == false)
                 {
@@ -244,23 +244,23 @@ namespace QuataTix.Views.Tablet
 
         private void PlusBtnClicked(object sender, EventArgs e)
         {
-            var test = sender as SfButton;
+            var clickedBtn = sender as SfButton;
             if ((sender as SfButton).Equals(projectsPlusBtn))
             {
                 projectsNumCols++;
                 EnableMinusBtn(projectsMinusBtn);
             }
-            if (test.Equals(timesheetsPlusBtn))
+            if (clickedBtn.Equals(timesheetsPlusBtn))
             {
                 timesheetsNumCols++;
                 EnableMinusBtn(timesheetsMinusBtn);
             }
-            if (test.Equals(notificationsPlusBtn))
+            if (clickedBtn.Equals(notificationsPlusBtn))
             {
                 notificationsNumCols++;
                 EnableMinusBtn(notificationsMinusBtn);
             }
-            if (test.Equals(calendarPlusBtn))
+            if (clickedBtn.Equals(calendarPlusBtn))
             {
                 calendarNumCols++;
                 EnableMinusBtn(calendarMinusBtn);
@@ -271,20 +271,20 @@ namespace QuataTix.Views.Tablet
 
         private void MinusBtnClicked(object sender, EventArgs e)
         {
-            var test = sender as SfButton;
+            var clickedBtn = sender as SfButton;
             if ((sender as SfButton).Equals(projectsMinusBtn))
             {
                 projectsNumCols--;
             }
-            if (test.Equals(timesheetsMinusBtn))
+            if (clickedBtn.Equals(timesheetsMinusBtn))
             {
                 timesheetsNumCols--;
             }
-            if (test.Equals(notificationsMinusBtn))
+            if (clickedBtn.Equals(notificationsMinusBtn))
             {
                 notificationsNumCols--;
             }
-            if (test.Equals(calendarMinusBtn))
+            if (clickedBtn.Equals(calendarMinusBtn))
             {
                 calendarNumCols--;
             }
