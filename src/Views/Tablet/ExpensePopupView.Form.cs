@@ -178,28 +178,28 @@ namespace QuataTix.Views.Tablet {
 		private bool ValidateReceiptStep () {
 			errorMessage2.IsVisible = false;
 
-			var clientDropdownHasValue = clientDropdown.SelectedItem == null ? true : false;
-			var dateEntryHasValue = dateEntry.Date == null ? true : false;
-			var descriptionEntryHasValue = string.IsNullOrEmpty ( descriptionEntry.Text ) ? true : false;
-			var paymentDropdownHasValue = paymentDropdown.SelectedItem == null ? true : false;
+			var clientDropdownHasNoValue = clientDropdown.SelectedItem == null ? true : false;
+			var dateEntryHasNoValue = dateEntry.Date == null ? true : false;
+			var descriptionEntryHasNoValue = string.IsNullOrEmpty ( descriptionEntry.Text ) ? true : false;
+			var paymentDropdownHasNoValue = paymentDropdown.SelectedItem == null ? true : false;
 
-			if (clientDropdownHasValue || dateEntryHasValue || descriptionEntryHasValue || paymentDropdownHasValue) {
+			if (clientDropdownHasNoValue || dateEntryHasNoValue || descriptionEntryHasNoValue || paymentDropdownHasNoValue) {
 				var formFieldRed = (Color)Application.Current.Resources[ "lightRedErrorColor" ];
 				errorMessage2.IsVisible = true;
 				errorMessage2.Text = "Make sure all required fields are filled out.";
-				if (clientDropdownHasValue) {
+				if (clientDropdownHasNoValue) {
 					clientDropdown.BackgroundColor = formFieldRed;
 				}
 
-				if (dateEntryHasValue) {
+				if (dateEntryHasNoValue) {
 					dateEntryLayout.ContainerBackgroundColor = formFieldRed;
 				}
 
-				if (descriptionEntryHasValue) {
+				if (descriptionEntryHasNoValue) {
 					descriptionEntry.BackgroundColor = formFieldRed;
 				}
 
-				if (paymentDropdownHasValue) {
+				if (paymentDropdownHasNoValue) {
 					paymentDropdown.BackgroundColor = formFieldRed;
 				}
 				return false;
@@ -221,20 +221,20 @@ namespace QuataTix.Views.Tablet {
 				return false;
 			}
 
-			var expense = expenseTypeDropdown.SelectedItem as ExpenseTypeModel;
-			if (expense.Name == "Kilometres") {
+			var expenseType = expenseTypeDropdown.SelectedItem as ExpenseTypeModel;
+			if (expenseType.Name == "Kilometres") {
 				if (!decimal.TryParse ( kilometersEntry.Text, out _ )) {
 					ShowError3 ();
 					kilometersEntryLayout.ContainerBackgroundColor = formFieldRed;
 					return false;
 				}
-			} else if (expense.Name == "Cash Advance (received)") {
+			} else if (expenseType.Name == "Cash Advance (received)") {
 				if (string.IsNullOrEmpty ( finalAmountEntry.Text )) {
 					ShowError3 ();
 					finalAmountEntryLayout.ContainerBackgroundColor = formFieldRed;
 					return false;
 				}
-			} else if (expense.Name == "Other") {
+			} else if (expenseType.Name == "Other") {
 				if (otherExpenseTypeDropdown.SelectedItem == null) {
 					ShowError3 ();
 					otherExpenseTypeDropdown.BackgroundColor = formFieldRed;
@@ -269,8 +269,8 @@ namespace QuataTix.Views.Tablet {
 				}
 			} else {
 				var foreignHasNoValue = string.IsNullOrEmpty ( foreignReceiptAmountEntry.Text );
-				var localeHasNoValue = string.IsNullOrEmpty ( localReceiptAmountEntry.Text );
-				if (foreignHasNoValue || localeHasNoValue) {
+				var localHasNoValue = string.IsNullOrEmpty ( localReceiptAmountEntry.Text );
+				if (foreignHasNoValue || localHasNoValue) {
 					ShowError3 ();
 					if (string.IsNullOrEmpty ( foreignReceiptAmountEntry.Text )) {
 						foreignReceiptAmountEntryLayout.ContainerBackgroundColor = formFieldRed;
@@ -447,26 +447,26 @@ namespace QuataTix.Views.Tablet {
 				var preTaxAmount = finalAmountDouble / calculator;
 
 				if (selectedLocale.Localtax != null) {
-					var test = ( selectedLocale.Localtax / 100 );
-					var localTax = ( test * preTaxAmount );
+					var taxRate = ( selectedLocale.Localtax / 100 );
+					var localTax = ( taxRate * preTaxAmount );
 					hstEntry.Text = string.Format ( "{0:.00}", localTax );
 				}
 
 				if (selectedLocale.Localtax2 != null) {
-					var test2 = ( selectedLocale.Localtax2 / 100 );
-					var localTax2 = ( test2 * preTaxAmount );
+					var taxRate2 = ( selectedLocale.Localtax2 / 100 );
+					var localTax2 = ( taxRate2 * preTaxAmount );
 					gstEntry.Text = string.Format ( "{0:.00}", localTax2 );
 				}
 
 				if (selectedLocale.Localtax3 != null) {
-					var test3 = ( selectedLocale.Localtax3 / 100 );
-					var localTax3 = ( test3 * preTaxAmount );
+					var taxRate3 = ( selectedLocale.Localtax3 / 100 );
+					var localTax3 = ( taxRate3 * preTaxAmount );
 					pstEntry.Text = string.Format ( "{0:.00}", localTax3 );
 				}
 
 				if (selectedLocale.Localtax4 != null) {
-					var test4 = ( selectedLocale.Localtax4 / 100 );
-					var localTax4 = ( test4 * preTaxAmount );
+					var taxRate4 = ( selectedLocale.Localtax4 / 100 );
+					var localTax4 = ( taxRate4 * preTaxAmount );
 					qstEntry.Text = string.Format ( "{0:.00}", localTax4 );
 				}
 			}
