@@ -317,11 +317,11 @@ namespace QuataTix.Views.Tablet
                 expensesTab = tabView.Items.Where(x => x.Title == "expensesTab").FirstOrDefault();
             }
 
-            TabItemCollection col = new TabItemCollection();
+            TabItemCollection tabItems = new TabItemCollection();
 
             if (layoutModel.IsCheckInOutEnabled)
             {
-                col.Add(checkInOutTab);
+                tabItems.Add(checkInOutTab);
                 floatingActionBtn.IsVisible = screenWidth > screenHeight;
             }
             else
@@ -330,23 +330,23 @@ namespace QuataTix.Views.Tablet
             }
             if (layoutModel.IsProjectsEnabled)
             {
-                col.Add(projectsTab);
+                tabItems.Add(projectsTab);
             }
             if (layoutModel.IsTimesheetsEnabled)
             {
-                col.Add(timesheetsTab);
+                tabItems.Add(timesheetsTab);
             }
             if (layoutModel.IsNotificationsEnabled)
             {
-                col.Add(notiuficationsTab);
+                tabItems.Add(notiuficationsTab);
             }
             if (layoutModel.IsCalendarEnabled)
             {
-                col.Add(expensesTab);
+                tabItems.Add(expensesTab);
             }
 
             tabView.Items = new TabItemCollection();
-            tabView.Items = col;
+            tabView.Items = tabItems;
             tabView.DisplayMode = TabDisplayMode.ImageWithText;
             tabView.TabHeaderPosition = TabHeaderPosition.Bottom;
             tabView.VisibleHeaderCount = 0;

@@ -437,9 +437,9 @@ namespace QuataTix.Views.Tablet
             {
                 Uri sx_hub = new Uri(Constants.GenerateSignalrUrl(SxAppConfig.ActiveUser.Environment));
 
-                var ub = new HubConnectionBuilder();
+                var hubConnectionBuilder = new HubConnectionBuilder();
 
-                var connectionBuilder = ub.WithUrl(sx_hub).WithAutomaticReconnect();
+                var connectionBuilder = hubConnectionBuilder.WithUrl(sx_hub).WithAutomaticReconnect();
 
                 _hubConnection = connectionBuilder.Build();
                 _hubConnection.Closed += (Exception e) => { return ConnectToHub(); };
