@@ -24,7 +24,7 @@ namespace QuataTix.Views.Tablet
     public partial class TabletMainPage : ContentPage
     {
         private double screenWidth, screenHeight;
-        private bool dragInitated, isDragging, newItemBeingAdded;
+        private bool dragInitiated, isDragging, newItemBeingAdded;
         private ExpenseReportModel _longPressedExpense;
 
         [Obsolete]
@@ -371,7 +371,7 @@ namespace QuataTix.Views.Tablet
             projectsListContainerScrollable.Orientation = ScrollOrientation.Neither; ;
             projectsListContainerScrollable.InputTransparent = true;
 
-            dragInitated = true;
+            dragInitiated = true;
             tempDragGridContainer.IsVisible = true;
             if((screenWidth>screenHeight && landscapeProjectsColumnView.projectTileSize == "small") || (screenWidth < screenHeight && portraitProjectsColumnView.projectTileSize == "small"))
             {
@@ -389,7 +389,7 @@ namespace QuataTix.Views.Tablet
 
         public void ProjectDragging(object sender, Gestures.PanEventArgs e)
         {
-            if (dragInitated)
+            if (dragInitiated)
             {
                 isDragging = true;
 
@@ -430,7 +430,7 @@ namespace QuataTix.Views.Tablet
                 tempDragGridContainer.IsVisible = false;
                 projectsListContainerScrollable.Orientation = ScrollOrientation.Vertical;
                 projectsListContainerScrollable.InputTransparent = false;
-                dragInitated = false;
+                dragInitiated = false;
                 e.Handled = true;
             }
             catch (Exception ex)

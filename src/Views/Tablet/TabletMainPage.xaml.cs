@@ -152,7 +152,7 @@ namespace QuataTix.Views.Tablet
             loading.BindingContext = landscapeProjectsColumnView.viewModel;
             loading.BindingContext = portraitProjectsColumnView.viewModel;
             loading.SetBinding(IsVisibleProperty, "IsLoading");
-            dragInitated = false;
+            dragInitiated = false;
 
             // audio player
             _audioPlayer = CrossSimpleAudioPlayer.CreateSimpleAudioPlayer();
