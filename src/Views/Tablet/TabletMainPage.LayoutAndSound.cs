@@ -138,7 +138,7 @@ namespace QuataTix.Views.Tablet
                     }
                     else
                     {
-                        soundVolume = (double)appSettings.soundVolume.Value;
+                        soundVolume = appSettings.soundVolume.Value;
                     }
                     soundMuted = appSettings.soundMute == true;
                     db.Update(appSettings);
@@ -459,7 +459,7 @@ namespace QuataTix.Views.Tablet
 
         public void OnSliderValueChanged(object sender, ValueChangedEventArgs args)
         {
-            soundVolume = (double)args.NewValue;
+            soundVolume = args.NewValue;
             if (soundVolume > .66)
             {
                 volumeIcon = "\ue812";
