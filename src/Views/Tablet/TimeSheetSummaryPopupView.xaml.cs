@@ -255,12 +255,11 @@ namespace QuataTix.Views.Tablet
                 {
                     localIP = "blocked";
                 }
-                var localIP2 = localIP;
                 var result = await TimeSheetsService.CheckInOut(new TimeSheetCheckSubmitModel
                 {
                     Type = "in",
                     SourceApp = "mobile",
-                    SourceIp = localIP2 != null ? localIP2.ToString() : "",
+                    SourceIp = localIP != null ? localIP.ToString() : "",
                     LocationId = LocationId
                 });
                 if (result != "success")
@@ -318,12 +317,11 @@ namespace QuataTix.Views.Tablet
                 {
                     localIP = "blocked";
                 }
-                var localIP2 = localIP;
                 var result = await TimeSheetsService.CheckInOut(new TimeSheetCheckSubmitModel
                 {
                     Type = "out",
                     SourceApp = "mobile",
-                    SourceIp = localIP2 != null ? localIP2.ToString() : "",
+                    SourceIp = localIP != null ? localIP.ToString() : "",
                     LocationId = LocationId
                 });
                 if (result != "success")
