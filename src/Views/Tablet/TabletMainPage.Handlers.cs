@@ -368,7 +368,7 @@ namespace QuataTix.Views.Tablet
             var container = sender as ProjectGridTemplateContainer;
             mainGrid.RaiseChild(tempDragGridContainer);
 
-            projectsListContainerScrollable.Orientation = ScrollOrientation.Neither; ;
+            projectsListContainerScrollable.Orientation = ScrollOrientation.Neither;
             projectsListContainerScrollable.InputTransparent = true;
 
             dragInitiated = true;

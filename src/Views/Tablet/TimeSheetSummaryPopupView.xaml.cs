@@ -557,9 +557,9 @@ namespace QuataTix.Views.Tablet
             locationClientBtn.BackgroundColor = Color.White;
             locationHomeBtn.BackgroundColor = Color.White;
             locationOfficeBtn.BackgroundColor = Color.White;
-            locationClientBtn.BorderColor = (Color)Application.Current.Resources["disabledColor"]; ;
-            locationHomeBtn.BorderColor = (Color)Application.Current.Resources["disabledColor"]; ;
-            locationOfficeBtn.BorderColor = (Color)Application.Current.Resources["disabledColor"]; ;
+            locationClientBtn.BorderColor = (Color)Application.Current.Resources["disabledColor"];
+            locationHomeBtn.BorderColor = (Color)Application.Current.Resources["disabledColor"];
+            locationOfficeBtn.BorderColor = (Color)Application.Current.Resources["disabledColor"];
             locationClientBtn.IsEnabled = true;
             locationHomeBtn.IsEnabled = true;
             locationOfficeBtn.IsEnabled = true;
