@@ -255,12 +255,11 @@ namespace QuataTix.Views.Tablet
                 {
                     localIP = "blocked";
                 }
-                var localIP2 = localIP;
                 var result = await TimeSheetsService.CheckInOut(new TimeSheetCheckSubmitModel
                 {
                     Type = "in",
                     SourceApp = "mobile",
-                    SourceIp = localIP2 != null ? localIP2.ToString() : "",
+                    SourceIp = localIP != null ? localIP.ToString() : "",
                     LocationId = LocationId
                 });
                 if (result != "success")
@@ -318,12 +317,11 @@ namespace QuataTix.Views.Tablet
                 {
                     localIP = "blocked";
                 }
-                var localIP2 = localIP;
                 var result = await TimeSheetsService.CheckInOut(new TimeSheetCheckSubmitModel
                 {
                     Type = "out",
                     SourceApp = "mobile",
-                    SourceIp = localIP2 != null ? localIP2.ToString() : "",
+                    SourceIp = localIP != null ? localIP.ToString() : "",
                     LocationId = LocationId
                 });
                 if (result != "success")
@@ -559,9 +557,9 @@ namespace QuataTix.Views.Tablet
             locationClientBtn.BackgroundColor = Color.White;
             locationHomeBtn.BackgroundColor = Color.White;
             locationOfficeBtn.BackgroundColor = Color.White;
-            locationClientBtn.BorderColor = (Color)Application.Current.Resources["disabledColor"]; ;
-            locationHomeBtn.BorderColor = (Color)Application.Current.Resources["disabledColor"]; ;
-            locationOfficeBtn.BorderColor = (Color)Application.Current.Resources["disabledColor"]; ;
+            locationClientBtn.BorderColor = (Color)Application.Current.Resources["disabledColor"];
+            locationHomeBtn.BorderColor = (Color)Application.Current.Resources["disabledColor"];
+            locationOfficeBtn.BorderColor = (Color)Application.Current.Resources["disabledColor"];
             locationClientBtn.IsEnabled = true;
             locationHomeBtn.IsEnabled = true;
             locationOfficeBtn.IsEnabled = true;
