@@ -1,8 +1,0 @@
-using Xamarin.Forms;
-
-namespace QuataTix.Views.Phone
-{
-    public partial class PhoneExpenseFormPage : ContentPage
-    {
-    }
-}
