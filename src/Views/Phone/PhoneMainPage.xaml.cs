@@ -64,8 +64,8 @@ namespace QuataTix.Views.Phone
             Stream stream = assembly.GetManifestResourceStream("QuataTix.Assets.SoundEffects.appointed.mp3");
             _audioPlayer.Load(stream);
 
-            var approvedSelcted = 1;
-            PopulateWeeks(approvedSelcted);
+            var openStatusId = 1;
+            PopulateWeeks(openStatusId);
 			// Set Layout //
 			SetLayout ();
 			MessagingCenter.Subscribe<ProjectsColumnView> (this, "scroll to new project", async(sender) => {
@@ -310,7 +310,7 @@ namespace QuataTix.Views.Phone
             var selectedColor = (Color)Application.Current.Resources["systemxTertiaryColor"];
             var openStatusId = 1;
 			var closedStatusId = 2;
-			var approvedSelcted = 3;
+			var submittedStatusId = 3;
 
 			if (tab.Equals(timeSheetsOpenTab))
 			{
@@ -330,7 +330,7 @@ namespace QuataTix.Views.Phone
 				_viewModel.SelectedTimeSheetType = "submitted";
 				timeSheetsSubmittedTabBorder.BackgroundColor = selectedColor;
 				timeSheetsSubmittedTabLbl.TextColor = selectedColor;
-				PopulateWeeks(approvedSelcted);
+				PopulateWeeks(submittedStatusId);
 			}
 			else
 			{
