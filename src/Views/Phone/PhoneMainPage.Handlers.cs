@@ -38,21 +38,21 @@ namespace QuataTix.Views.Phone
                 bool isTokenExpired = userModels[i].TokenExpirationDate.Date <= DateTime.Now.Date;
                 bool isActive = ((userModels[i].Email == Helpers.SxAppConfig.ActiveUser.Email) && (userModels[i].Environment == Helpers.SxAppConfig.ActiveUser.Environment));
 
-                Assets.UIHelpers.EnvironmentFrameTemplateContainer NewEnv = new Assets.UIHelpers.EnvironmentFrameTemplateContainer(userModels[i]);
-                Assets.UIHelpers.EnvironmentFrameTemplate ENVFRAME = new Assets.UIHelpers.EnvironmentFrameTemplate(userModels[i], isActive, isTokenExpired, false);
+                Assets.UIHelpers.EnvironmentFrameTemplateContainer environmentFrameContainer = new Assets.UIHelpers.EnvironmentFrameTemplateContainer(userModels[i]);
+                Assets.UIHelpers.EnvironmentFrameTemplate environmentFrameTemplate = new Assets.UIHelpers.EnvironmentFrameTemplate(userModels[i], isActive, isTokenExpired, false);
 
-                NewEnv.Children.Add(ENVFRAME.FrameTemplate);
+                environmentFrameContainer.Children.Add(environmentFrameTemplate.FrameTemplate);
 
                 if (isTokenExpired)
                 {
-                    NewEnv.Tapped += (s, e) => ReAuthenticate(s, e);
+                    environmentFrameContainer.Tapped += (s, e) => ReAuthenticate(s, e);
                 }
                 else
                 {
-                    NewEnv.Tapped += (s, e) => NavigateToEnvironment(s, e); 
+                    environmentFrameContainer.Tapped += (s, e) => NavigateToEnvironment(s, e); 
                 }
 
-                envContainer.Children.Add(NewEnv);
+                envContainer.Children.Add(environmentFrameContainer);
             }
         }
 
