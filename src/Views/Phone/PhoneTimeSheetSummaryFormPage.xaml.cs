@@ -516,7 +516,7 @@ namespace QuataTix.Views.Phone
                     Grid.SetRow(lblMsg, 1);
                     Grid.SetColumnSpan(lblMsg, 2);
 
-                    SfButton btnDelete = new SfButton()
+                    SfButton btnConfirm = new SfButton()
                     {
                         Text = (isCheckIn ? "CHECK IN" : "CHECK OUT"),
                         FontSize = 20,
@@ -528,15 +528,15 @@ namespace QuataTix.Views.Phone
                     };
                     if (isCheckIn)
                     {
-                        btnDelete.Clicked += CheckIn;
+                        btnConfirm.Clicked += CheckIn;
                     }
                     else
                     {
-                        btnDelete.Clicked += CheckOut;
+                        btnConfirm.Clicked += CheckOut;
                     }
-                    grid.Children.Add(btnDelete);
-                    Grid.SetRow(btnDelete, 2);
-                    Grid.SetColumn(btnDelete, 1);
+                    grid.Children.Add(btnConfirm);
+                    Grid.SetRow(btnConfirm, 2);
+                    Grid.SetColumn(btnConfirm, 1);
 
                     SfButton btnCancel = new SfButton()
                     {
