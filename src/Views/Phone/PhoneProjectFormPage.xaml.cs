@@ -73,10 +73,10 @@ namespace QuataTix.Views.Phone
         {
             if (ValidateForm())
             {
-                var clientsModel = clientDropdown.SelectedItem as ClientModel;
+                var selectedClient = clientDropdown.SelectedItem as ClientModel;
                 var projectModel = new ProjectSubmitModel
                 {
-                    ClientId = clientsModel.Id,
+                    ClientId = selectedClient.Id,
                     Name = projectNameEntry.Text,
                     Description = descriptionEntry.Text,
                     Completion = int.Parse((string) completionDropdown.SelectedValue)
