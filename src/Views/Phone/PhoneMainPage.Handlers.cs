@@ -243,11 +243,11 @@ namespace QuataTix.Views.Phone
                 isEditable = false;
             }
 
-            (tsrTemplateContainer as Assets.UIHelpers.TimeSheetRecordGridTemplateContainer).BackgroundColor = Color.FromHex("A3CBAE");
+            tsrTemplateContainer.BackgroundColor = Color.FromHex("A3CBAE");
 
             await Navigation.PushAsync(new PhoneTimeSheetRecordFormPage(tsrTemplateContainer.TimeSheetRecord, tsrTemplateContainer.Date, isEditable));
 
-            (tsrTemplateContainer as Assets.UIHelpers.TimeSheetRecordGridTemplateContainer).BackgroundColor = (Color)Application.Current.Resources["timeSheetRecordTileColor"];
+            tsrTemplateContainer.BackgroundColor = (Color)Application.Current.Resources["timeSheetRecordTileColor"];
 
             loading.IsVisible = false;
         }
@@ -271,11 +271,11 @@ namespace QuataTix.Views.Phone
 
             Assets.UIHelpers.TimeSheetSummaryGridTemplateContainer tssTemplateContainer = sender as Assets.UIHelpers.TimeSheetSummaryGridTemplateContainer;
 
-            (tssTemplateContainer as Assets.UIHelpers.TimeSheetSummaryGridTemplateContainer).BackgroundColor = Color.FromHex("#1A3921");
+            tssTemplateContainer.BackgroundColor = Color.FromHex("#1A3921");
 
             await Navigation.PushAsync(new PhoneTimeSheetSummaryFormPage(tssTemplateContainer.TimeSheet, isEditable, checkInOut));
 
-            (tssTemplateContainer as Assets.UIHelpers.TimeSheetSummaryGridTemplateContainer).BackgroundColor = (Color)Application.Current.Resources["timeSheetTileColor"];
+            tssTemplateContainer.BackgroundColor = (Color)Application.Current.Resources["timeSheetTileColor"];
 
             loading.IsVisible = false;
         }
