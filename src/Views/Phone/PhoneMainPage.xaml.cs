@@ -64,7 +64,7 @@ namespace QuataTix.Views.Phone
             Stream stream = assembly.GetManifestResourceStream("QuataTix.Assets.SoundEffects.appointed.mp3");
             _audioPlayer.Load(stream);
 
-            var openStatusId = 1;
+            var openStatusId = (int)Models.TimeSheetStatus.Open;
             PopulateWeeks(openStatusId);
 			// Set Layout //
 			SetLayout ();
@@ -308,9 +308,9 @@ namespace QuataTix.Views.Phone
 			var tab = sender as StackLayout;
 			var transparentBg = (Color)Application.Current.Resources["loginBgColor"];
             var selectedColor = (Color)Application.Current.Resources["systemxTertiaryColor"];
-            var openStatusId = 1;
-			var closedStatusId = 2;
-			var submittedStatusId = 3;
+            var openStatusId = (int)Models.TimeSheetStatus.Open;
+			var closedStatusId = (int)Models.TimeSheetStatus.Closed;
+			var submittedStatusId = (int)Models.TimeSheetStatus.Submitted;
 
 			if (tab.Equals(timeSheetsOpenTab))
 			{
