@@ -38,21 +38,21 @@ namespace QuataTix.Views.Phone
                 bool isTokenExpired = userModels[i].TokenExpirationDate.Date <= DateTime.Now.Date;
                 bool isActive = ((userModels[i].Email == Helpers.SxAppConfig.ActiveUser.Email) && (userModels[i].Environment == Helpers.SxAppConfig.ActiveUser.Environment));
 
-                Assets.UIHelpers.EnvironmentFrameTemplateContainer NewEnv = new Assets.UIHelpers.EnvironmentFrameTemplateContainer(userModels[i]);
-                Assets.UIHelpers.EnvironmentFrameTemplate ENVFRAME = new Assets.UIHelpers.EnvironmentFrameTemplate(userModels[i], isActive, isTokenExpired, false);
+                Assets.UIHelpers.EnvironmentFrameTemplateContainer environmentFrameContainer = new Assets.UIHelpers.EnvironmentFrameTemplateContainer(userModels[i]);
+                Assets.UIHelpers.EnvironmentFrameTemplate environmentFrameTemplate = new Assets.UIHelpers.EnvironmentFrameTemplate(userModels[i], isActive, isTokenExpired, false);
 
-                NewEnv.Children.Add(ENVFRAME.FrameTemplate);
+                environmentFrameContainer.Children.Add(environmentFrameTemplate.FrameTemplate);
 
                 if (isTokenExpired)
                 {
-                    NewEnv.Tapped += (s, e) => ReAuthenticate(s, e);
+                    environmentFrameContainer.Tapped += (s, e) => ReAuthenticate(s, e);
                 }
                 else
                 {
-                    NewEnv.Tapped += (s, e) => NavigateToEnvironment(s, e); 
+                    environmentFrameContainer.Tapped += (s, e) => NavigateToEnvironment(s, e); 
                 }
 
-                envContainer.Children.Add(NewEnv);
+                envContainer.Children.Add(environmentFrameContainer);
             }
         }
 
@@ -243,11 +243,11 @@ namespace QuataTix.Views.Phone
                 isEditable = false;
             }
 
-            (tsrTemplateContainer as Assets.UIHelpers.TimeSheetRecordGridTemplateContainer).BackgroundColor = Color.FromHex("A3CBAE");
+            tsrTemplateContainer.BackgroundColor = Color.FromHex("A3CBAE");
 
             await Navigation.PushAsync(new PhoneTimeSheetRecordFormPage(tsrTemplateContainer.TimeSheetRecord, tsrTemplateContainer.Date, isEditable));
 
-            (tsrTemplateContainer as Assets.UIHelpers.TimeSheetRecordGridTemplateContainer).BackgroundColor = (Color)Application.Current.Resources["timeSheetRecordTileColor"];
+            tsrTemplateContainer.BackgroundColor = (Color)Application.Current.Resources["timeSheetRecordTileColor"];
 
             loading.IsVisible = false;
         }
@@ -271,11 +271,11 @@ namespace QuataTix.Views.Phone
 
             Assets.UIHelpers.TimeSheetSummaryGridTemplateContainer tssTemplateContainer = sender as Assets.UIHelpers.TimeSheetSummaryGridTemplateContainer;
 
-            (tssTemplateContainer as Assets.UIHelpers.TimeSheetSummaryGridTemplateContainer).BackgroundColor = Color.FromHex("#1A3921");
+            tssTemplateContainer.BackgroundColor = Color.FromHex("#1A3921");
 
             await Navigation.PushAsync(new PhoneTimeSheetSummaryFormPage(tssTemplateContainer.TimeSheet, isEditable, checkInOut));
 
-            (tssTemplateContainer as Assets.UIHelpers.TimeSheetSummaryGridTemplateContainer).BackgroundColor = (Color)Application.Current.Resources["timeSheetTileColor"];
+            tssTemplateContainer.BackgroundColor = (Color)Application.Current.Resources["timeSheetTileColor"];
 
             loading.IsVisible = false;
         }
