@@ -53,6 +53,9 @@ namespace QuataTix.Tests
             var older = DateTime.Today.AddDays(-28);
             Store.CreateTimeSheet(As("worker@demo.example"), new Wire.TimeSheetListSubmitModel { Date = older, Started = "9:00 AM", Finished = "" });
             Store.SubmitWeek(As("worker@demo.example"), older);
+            var notifications = Store.GetTenant("demo").Notifications;
+            notifications.Single(n => n.Id == 101).CreatedAt = Store.Now; // "Project Assigned" today, "Time Sheet Approved" yesterday, at any hour
+            notifications.Single(n => n.Id == 102).CreatedAt = Store.Today.AddDays(-1).AddHours(12);
             LogInPhone();
 
             using (var db = new SQLiteConnection(SxAppConfig.DatabaseLocation))
