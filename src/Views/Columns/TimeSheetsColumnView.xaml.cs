@@ -302,7 +302,7 @@ namespace QuataTix.Views.Columns {
             DisplayTimeSheetsList(_viewModel.GetWorkerTimeSheets());
         }
 
-        public DateTime? GetTargetTimeSheetId(Point pos) {
+        public DateTime? GetTargetTimeSheetDate(Point pos) {
             for (int i = 0; i < timeSheetsList.Children.Count; i++) {
                 var child = timeSheetsList.Children[i];
                 if (child.Bounds.Contains(pos)) {

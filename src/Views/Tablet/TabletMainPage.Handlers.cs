@@ -412,11 +412,11 @@ namespace QuataTix.Views.Tablet
                 
                 if(screenWidth>screenHeight)
                 {
-                    targetDate = landscapeTimeSheetsColumnView.GetTargetTimeSheetId(new Point(0, dropLocation.Y + timeSheetsListContainerScrollable.ScrollY));
+                    targetDate = landscapeTimeSheetsColumnView.GetTargetTimeSheetDate(new Point(0, dropLocation.Y + timeSheetsListContainerScrollable.ScrollY));
                 }
                 else
                 {
-                    targetDate = portraitTimeSheetsColumnView.GetTargetTimeSheetId(new Point(0, dropLocation.Y + timeSheetsListContainerScrollable.ScrollY));
+                    targetDate = portraitTimeSheetsColumnView.GetTargetTimeSheetDate(new Point(0, dropLocation.Y + timeSheetsListContainerScrollable.ScrollY));
                 }
 
                 if (timeSheetsListContainer.Bounds.Contains(new Point(dropLocation.X + landscapeProjectsListContainer.X, dropLocation.Y + landscapeProjectsListContainer.Y)))
